@@ -1,0 +1,23 @@
+using ObneLin.ViewModels;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace ObneLin.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class ProfiloDestinatario : ContentPage
+    {
+        public ProfiloDestinatario()
+        {
+            InitializeComponent();
+        }
+
+        protected override bool OnBackButtonPressed()
+        {
+            (BindingContext as ProfiloDestinatarioViewModel).GoBack();
+
+            // Returning true consumes the press so the platform doesn't also pop the page.
+            return true;
+        }
+    }
+}
