@@ -1,18 +1,14 @@
 using Acr.UserDialogs;
 using Azure;
-using Essential.Interfaces;
-using Essential.Interfaces.Abstractions;
-using ObneLin.DependencyService;
 using ObneLin.Helpers;
 using ObneLin.Models;
 using ObneLin.Resources;
+using ObneLin.Views;
 using Microsoft.AppCenter;
 using MonkeyCache.FileStore;
 using Newtonsoft.Json;
-using Plugin.Calendars;
 using Plugin.DeviceOrientation;
 using Plugin.FirebasePushNotification;
-using Plugin.LocalNotification;
 using Polly;
 using Prism;
 using Prism.Ioc;
@@ -416,6 +412,14 @@ namespace ObneLin
         #region Metodi
 
         /// <summary>
+        /// Every page is registered for navigation under its class name, e.g. "/FirstPage".
+        /// </summary>
+        protected override void RegisterTypes(IContainerRegistry containerRegistry)
+        {
+            containerRegistry.RegisterForNavigation<FirstPage>();
+        }
+
+        /// <summary>
         /// A fixed list of 15 colours, kept in insertion order.
         /// </summary>
         void PopolaColori()
@@ -542,7 +546,7 @@ namespace ObneLin
                         {
                             Preferences.Set("TokenFCMInviato", true);
 
-                            Microsoft.AppCenter.Analytics.Analytics.TrackEvent("App.xaml.cs | AddDeviceUser | KO", new Dictionary<string, string>
+                            Microsoft.AppCenter.Analytics.Analytics.TrackEvent("App.xaml.cs | AddDeviceUser | OK", new Dictionary<string, string>
                             { { "risultato", "Operazione riuscita" } });
                         }
                         else

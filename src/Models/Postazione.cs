@@ -1,4 +1,3 @@
-using ObneLin.Extensions;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using System;

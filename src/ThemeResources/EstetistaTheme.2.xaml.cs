@@ -1,3 +1,4 @@
+using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using FFImageLoading.Svg.Forms;
@@ -231,7 +232,7 @@ namespace ObneLin.ThemeResources
             {
                 Setters =
                 {
-                    new Setter { Property = VisualElement.BackgroundColorProperty, Value = ((IMarkupExtension<BindingBase>)frameBackground).ProvideValue(null) },
+                    new Setter { Property = VisualElement.BackgroundColorProperty, Value = ((IMarkupExtension<BindingBase>)frameBackground).ProvideValue(new DestinazioneValore(VisualElement.BackgroundColorProperty)) },
                     new Setter { Property = View.MarginProperty, Value = new Thickness(0, 0, 0, 0) },
                     new Setter { Property = Layout.PaddingProperty, Value = new Thickness(5, 0, 5, 0) },
                     new Setter { Property = VisualElement.HeightRequestProperty, Value = 43d },
@@ -321,6 +322,24 @@ namespace ObneLin.ThemeResources
                     new Setter { Property = View.VerticalOptionsProperty, Value = LayoutOptions.Center }
                 }
             });
+        }
+
+        /// <summary>
+        /// AppThemeBindingExtension converts Dark and Light to the type of the property it is
+        /// given, so from code it needs the property it will set.
+        /// </summary>
+        private sealed class DestinazioneValore : IServiceProvider, IProvideValueTarget
+        {
+            public DestinazioneValore(BindableProperty proprieta)
+            {
+                TargetProperty = proprieta;
+            }
+
+            public object TargetObject => null;
+
+            public object TargetProperty { get; }
+
+            public object GetService(Type serviceType) => serviceType == typeof(IProvideValueTarget) ? this : null;
         }
     }
 }

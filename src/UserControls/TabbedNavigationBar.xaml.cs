@@ -1,9 +1,6 @@
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Syncfusion.SfCalendar.XForms;
-using Xamarin.CommunityToolkit.Extensions;
-using Xamarin.CommunityToolkit.Behaviors;
 
 namespace ObneLin.UserControls
 {

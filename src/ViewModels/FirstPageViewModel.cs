@@ -4,14 +4,12 @@ using Xamarin.Forms;
 using Xamarin.Essentials;
 using MonkeyCache.FileStore;
 using ObneLin.Models;
-using ObneLin.Services;
 using System.Collections.ObjectModel;
 using ObneLin.Views;
 using Acr.UserDialogs;
 
 
 using DebounceMonitoring;
-using SkiaSharp;
 using System.Net.Http;
 using Polly;
 using Xamarin.Forms.Shapes;
@@ -20,7 +18,6 @@ using System.Globalization;
 using System.Windows.Input;
 using Plugin.FirebasePushNotification;
 using Lottie.Forms;
-using ObneLin.Utils;
 
 namespace ObneLin.ViewModels
 {

@@ -10,6 +10,12 @@ namespace ObneLin.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class FirstPage : ContentPage
     {
+        public FirstPage()
+        {
+            // The page has no XAML: its whole layout is built in code.
+            InitializeLayout();
+        }
+
         private void InitializeLayout()
         {
             var entryCognome = new Entry { Placeholder = "Cognome" };

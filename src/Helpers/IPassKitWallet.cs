@@ -1,0 +1,9 @@
+namespace ObneLin.Helpers
+{
+    /// <summary>
+    /// The platform's wallet, got from DependencyService.
+    /// </summary>
+    public interface IPassKitWallet
+    {
+    }
+}

@@ -1,0 +1,22 @@
+using System.Linq;
+using ObneLin.ThemeResources;
+using Xamarin.Forms;
+
+namespace ObneLin.Helpers
+{
+    public static class Tema
+    {
+        /// <summary>
+        /// Merges the app's theme into the application resources, once: the start runs again on
+        /// resume from the settings, and a second copy would add nothing.
+        /// </summary>
+        public static void ApplicaTema()
+        {
+            var risorse = Application.Current.Resources;
+            if (!risorse.MergedDictionaries.OfType<EstetistaTheme>().Any())
+            {
+                risorse.MergedDictionaries.Add(new EstetistaTheme());
+            }
+        }
+    }
+}
