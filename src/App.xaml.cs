@@ -3,7 +3,6 @@ using Azure;
 using ObneLin.Helpers;
 using ObneLin.Models;
 using ObneLin.Resources;
-using ObneLin.Views;
 using Microsoft.AppCenter;
 using MonkeyCache.FileStore;
 using Newtonsoft.Json;
@@ -416,7 +415,10 @@ namespace ObneLin
         /// </summary>
         protected override void RegisterTypes(IContainerRegistry containerRegistry)
         {
-            containerRegistry.RegisterForNavigation<FirstPage>();
+            foreach (Type pagina in typeof(App).Assembly.GetTypes().Where(t => t.Namespace == "ObneLin.Views" && typeof(Page).IsAssignableFrom(t)))
+            {
+                containerRegistry.RegisterForNavigation(pagina, pagina.Name);
+            }
         }
 
         /// <summary>

@@ -110,12 +110,9 @@ namespace Prism
             _pages = pages;
         }
 
-        public IContainerRegistry RegisterForNavigation<TView>() where TView : Page =>
-            RegisterForNavigation<TView>(typeof(TView).Name);
-
-        public IContainerRegistry RegisterForNavigation<TView>(string name) where TView : Page
+        public IContainerRegistry RegisterForNavigation(Type view, string name)
         {
-            _pages[name] = typeof(TView);
+            _pages[name] = view;
             return this;
         }
     }
@@ -125,8 +122,6 @@ namespace Prism.Ioc
 {
     public interface IContainerRegistry
     {
-        IContainerRegistry RegisterForNavigation<TView>() where TView : Page;
-
-        IContainerRegistry RegisterForNavigation<TView>(string name) where TView : Page;
+        IContainerRegistry RegisterForNavigation(Type view, string name);
     }
 }

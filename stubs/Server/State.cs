@@ -8,7 +8,7 @@ using Newtonsoft.Json;
 
 namespace ObneLin.Server.Data
 {
-    public class State
+    public partial class State
     {
         /// <summary>Blob folder, relative to the seed file's folder: one subfolder per container.</summary>
         public string CartellaBlob { get; set; } = "blobs";
