@@ -17,6 +17,16 @@ namespace ObneLin.Helpers
             {
                 risorse.MergedDictionaries.Add(new EstetistaTheme());
             }
+
+            // The pages read the fonts as strings, as {StaticResource} gives them: each OnPlatform
+            // of the app's own resources becomes this platform's value.
+            foreach (var chiave in risorse.Keys.ToList())
+            {
+                if (risorse[chiave] is OnPlatform<string> valore)
+                {
+                    risorse[chiave] = (string)valore;
+                }
+            }
         }
     }
 }

@@ -644,13 +644,13 @@ namespace ObneLin.ViewModels
                 }
                 else if (OrdinamentoSelezionato.Descrizione == AppResources.PiuRecente)
                 {
-                    // Ascending order puts the oldest or never-booked dates first.
-                    ListaDaVisualizzare = new ObservableCollection<Prestazione>(ListaDaVisualizzare.OrderBy(item => item.DataUltimaPrenotazione).ThenBy(item => item.Descrizione));
+                    // The latest booked first; never-booked services come last.
+                    ListaDaVisualizzare = new ObservableCollection<Prestazione>(ListaDaVisualizzare.OrderByDescending(item => item.DataUltimaPrenotazione).ThenBy(item => item.Descrizione));
                 }
                 else if (OrdinamentoSelezionato.Descrizione == AppResources.PiuUsato)
                 {
-                    // Ascending order puts the least used services first.
-                    ListaDaVisualizzare = new ObservableCollection<Prestazione>(ListaDaVisualizzare.OrderBy(item => item.Numero).ThenBy(item => item.Descrizione));
+                    // The most used services first.
+                    ListaDaVisualizzare = new ObservableCollection<Prestazione>(ListaDaVisualizzare.OrderByDescending(item => item.Numero).ThenBy(item => item.Descrizione));
                 }
                 else
                 {

@@ -1,7 +1,6 @@
 using ObneLin.Behaviors;
 using ObneLin.Converters;
 using ObneLin.Helpers;
-using ObneLin.Services;
 using FFImageLoading.Forms;
 using FFImageLoading.Svg.Forms;
 using FFImageLoading.Transformations;
@@ -15,11 +14,6 @@ namespace ObneLin.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DettaglioPrestazione : ContentPage
     {
-        public DettaglioPrestazione()
-        {
-            InitializeComponent();
-        }
-
         /// <summary>
         /// Builds the whole page in code; the view model is autowired, so bindings such as
         /// BackCommand and ListaFoto resolve against it.

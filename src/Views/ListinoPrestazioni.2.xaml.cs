@@ -9,14 +9,8 @@ using Prism.Mvvm;
 
 namespace ObneLin.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ListinoPrestazioni : ContentPage
     {
-        public ListinoPrestazioni()
-        {
-            InitializeComponent();
-        }
-
         /// <summary>
         /// Builds the whole page in code; Prism autowiring supplies the view model that every
         /// binding here resolves against.

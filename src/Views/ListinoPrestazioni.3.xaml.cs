@@ -15,7 +15,6 @@ using ObneLin;
 using Xamarin.Forms;
 using ObneLin;
 
-using ObneLin.UC;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -26,11 +25,6 @@ namespace ObneLin.Views
 {
     public partial class ListinoPrestazioni : ContentPage
     {
-        public ListinoPrestazioni()
-        {
-            InitializeComponent();
-        }
-
         private DataTemplate CreaTemplateOrdinamento()
         {
             // The factory runs once per item, so every option gets its own grid, views and tap
