@@ -10,7 +10,6 @@ using System.Collections.ObjectModel;
 using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
-using Xamarin.CommunityToolkit.UI.Views;
 using Prism.Commands;
 using Xamarin.Forms;
 using ObneLin.Helpers;
