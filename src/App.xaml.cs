@@ -399,9 +399,11 @@ namespace ObneLin
             // This is reset on every resume, whatever happened before.
             ContinueWithoutNotification = false;
 
-            // Coming back from the system settings reruns the whole startup, navigation included.
+            // Coming back from the system settings reruns the whole startup, navigation included,
+            // once: a later resume is not a return from the settings.
             if (SonoUscitoPerAndareInSettings)
             {
+                SonoUscitoPerAndareInSettings = false;
                 OnInitialized();
             }
         }

@@ -1,7 +1,6 @@
 using ObneLin.Helpers;
 using ObneLin.Models;
 using ObneLin.Resources;
-using ObneLin.Services;
 using Microsoft.AppCenter.Analytics;
 using Newtonsoft.Json;
 using Polly;
@@ -84,11 +83,12 @@ namespace ObneLin.ViewModels
         public FeedBackViewModel(INavigationService navigationService)
         {
             _navigationService = navigationService;
-            // Segment "0" maps to "Suggerimento" in SegmentChanged. _tipo stays null until that
-            // command fires at least once.
+            // Segment "0" maps to "Suggerimento" in SegmentChanged, which also sets _tipo for the
+            // segment shown selected at the start.
             SelectedSegment = "0";
             Testo = "";
             DescrizioneEtichetta = "";
+            SegmentChanged();
         }
 
         public void GoBack()

@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 using ObneLin.ViewModels;
 using ObneLin.Models;
 using ObneLin.Helpers;
-using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using FFImageLoading.Forms;
 using FFImageLoading.Svg.Forms;
 
@@ -12,7 +11,7 @@ namespace ObneLin.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class About : ContentPage
     {
-private sealed partial class o
+private sealed partial class PersonaTemplateLoader
 {
 /// <summary>
 /// Children stack in order: picture, name, then job.
@@ -42,7 +41,7 @@ VerticalOptions = LayoutOptions.Center,
 HorizontalTextAlignment = TextAlignment.End
 };
 
-label2.FontFamily = (string)FindResource("HelveticaNeue");
+label2.FontFamily = (OnPlatform<string>)FindResource("HelveticaNeue");
 // Passing the label sizes the font for a Label target.
 label2.FontSize = Device.GetNamedSize(NamedSize.Small, label2);
 label2.TextColor = (Color)FindResource("GrigioChiarissimo");
@@ -56,7 +55,7 @@ VerticalOptions = LayoutOptions.Center,
 HorizontalTextAlignment = TextAlignment.Center
 };
 
-label3.FontFamily = (string)FindResource("HelveticaNeue");
+label3.FontFamily = (OnPlatform<string>)FindResource("HelveticaNeue");
 label3.FontSize = Device.GetNamedSize(NamedSize.Small, label3);
 label3.TextColor = (Color)FindResource("GrigioChiarissimo");
 label3.SetBinding(Label.TextProperty, nameof(Persona.Lavoro));

@@ -2,23 +2,18 @@ using System;
 using ObneLin.Models;
 using ObneLin.ViewModels;
 using Plugin.FirebasePushNotification;
-using Xamarin.CommunityToolkit.Helpers;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Syncfusion.SfCalendar.XForms;
 using Xamarin.Forms.PlatformConfiguration;
-using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using ObneLin.Helpers;
 using FFImageLoading.Transformations;
 using FFImageLoading.Svg.Forms;
-using Myfont.Models;
 using DebounceMonitoring;
-using Myfont.Services;
 
 namespace ObneLin.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class About : ContentPage
 	{
 		public About ()
@@ -26,7 +21,7 @@ namespace ObneLin.Views
 			InitializeComponent ();
 		}
 
-		private sealed partial class CreditsTemplate
+		private sealed partial class CreditsTemplateLoader
 		{
 			internal object LoadDataTemplate()
 			{
@@ -46,7 +41,7 @@ namespace ObneLin.Views
 				{
 					Margin = new Thickness(0d, 0d, 0d, 0d),
 					HorizontalTextAlignment = TextAlignment.Start,
-					FontFamily = (string)FindResource("HelveticaNeue"),
+					FontFamily = (OnPlatform<string>)FindResource("HelveticaNeue"),
 					FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
 					TextColor = (Color)FindResource("GrigioChiarissimo")
 				};
@@ -59,7 +54,7 @@ namespace ObneLin.Views
 				{
 					Margin = new Thickness(10d, 0d, 2d, 0d),
 					HorizontalTextAlignment = TextAlignment.Start,
-					FontFamily = (string)FindResource("HelveticaNeue"),
+					FontFamily = (OnPlatform<string>)FindResource("HelveticaNeue"),
 					FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
 					TextColor = (Color)FindResource("GrigioChiarissimo")
 				};

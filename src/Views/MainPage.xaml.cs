@@ -1,15 +1,12 @@
 using System;
 using System.Drawing;
-using System.Drawing.Text;
 using FFImageLoading.Svg.Forms;
 using MonkeyCache;
 using Newtonsoft.Json;
-using Plugin.Badge.Abstractions;
 using Plugin.FirebasePushNotification;
 using Plugin.LocalNotification;
 using Prism.Ioc;
 using Prism.Navigation;
-using Syncfusion.SfRating.XForms;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

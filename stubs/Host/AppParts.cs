@@ -25,7 +25,16 @@ namespace ObneLin.Host
                 StandInNetwork.Use(new Uri(proxy), Environment.GetEnvironmentVariable("OBNELIN_CERT"));
         }
 
-        public static Application CreateApp() => new App();
+        public static Application CreateApp()
+        {
+            ApplyNotificationSetting();
+            return new App();
+        }
+
+        /// <summary>Whether the phone lets the app show notifications, as the Android project tells App at start and on
+        /// resume: on, unless OBNELIN_NOTIFICATIONS=off.</summary>
+        public static void ApplyNotificationSetting() =>
+            App.IsPushNotificationEnabled = Environment.GetEnvironmentVariable("OBNELIN_NOTIFICATIONS") != "off";
 
         /// <summary>A notification arrives (the app sees it only in the foreground), then the user opens it.</summary>
         public static void Push(string title, string body, bool foreground)

@@ -443,6 +443,7 @@ namespace ObneLin.Host
         {
             if (!Screen.Asleep) return;
             Screen.Asleep = false;
+            AppParts.ApplyNotificationSetting();
             App.SendResume();
             Screen.SyncPages();
         }

@@ -315,7 +315,8 @@ namespace ObneLin.Host
                     case Image img:
                         return new Node { Kind = "Image", Text = ImageName(img.Source) };
                     case WebView web:
-                        return new Node { Kind = "WebView", Text = web.Source is UrlWebViewSource u ? u.Url : web.Source is HtmlWebViewSource ? "(html)" : null };
+                        return new Node { Kind = "WebView", Text = web.Source is UrlWebViewSource u ? u.Url
+                            : web.Source is HtmlWebViewSource h ? HtmlText(h.Html) ?? "(html)" : null };
                     case ListView lv:
                         return new Node { Kind = "ListView", Text = "" };
                     case ItemsView iv:
@@ -323,6 +324,10 @@ namespace ObneLin.Host
                 }
                 return Custom(e);
             }
+
+            /// <summary>The text a WebView shows for an HTML page: its tags dropped, spaces collapsed.</summary>
+            static string HtmlText(string html) =>
+                Regex.Replace(Regex.Replace(html ?? "", "<[^>]*>", " "), @"\s+", " ").Trim().NullIfEmpty();
 
             static Node Input(string kind, InputView input, string extra) =>
                 new Node { Kind = kind, Text = Clean(input.Text) ?? "",

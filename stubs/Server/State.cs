@@ -170,6 +170,9 @@ namespace ObneLin.Server.Data
         /// <summary>Text added to the booking reminders.</summary>
         public string TestoNotifica { get; set; }
         public int ID_PostazionePrincipale { get; set; }
+        /// <summary>The salon's notice board and the page of its chat bot (HTML).</summary>
+        public string Bacheca { get; set; } = "";
+        public string ChatBot { get; set; } = "";
     }
 
     /// <summary>Weekly hours as the app's BarbiereOrari: "HH:mm", closed = "".</summary>
