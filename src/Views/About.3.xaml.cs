@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 using ObneLin.ViewModels;
 using ObneLin.Models;
 using ObneLin.Helpers;
-using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using FFImageLoading.Forms;
 using FFImageLoading.Svg.Forms;
 
@@ -12,7 +11,7 @@ namespace ObneLin.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class About : ContentPage
     {
-private sealed partial class o
+private sealed partial class PersonaTemplateLoader
 {
 /// <summary>
 /// Children stack in order: picture, name, then job.
