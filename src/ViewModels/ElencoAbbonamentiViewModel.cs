@@ -1,7 +1,6 @@
 using DebounceMonitoring;
 using ObneLin.Helpers;
 using ObneLin.Models;
-using ObneLin.Services;
 using ObneLin.Views;
 using MonkeyCache.FileStore;
 using Newtonsoft.Json;

@@ -17,11 +17,6 @@ namespace ObneLin.Views
 {
     public partial class ElencoAbbonamenti : ContentPage
     {
-        public ElencoAbbonamenti()
-        {
-            InitializeComponent();
-        }
-
         /// <summary>
         /// Builds the page in code; children added later draw on top, so the waiting animation,
         /// added last across all three rows, covers everything.

@@ -2,11 +2,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using ObneLin.ViewModels;
 using ObneLin.Models;
-using ObneLin.Services;
-using ObneLin.Managers;
 using ObneLin.Helpers;
 using Xamarin.Forms.PlatformConfiguration;
-using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using ObneLin.Converters;
 
 namespace ObneLin.Views
@@ -14,12 +11,10 @@ namespace ObneLin.Views
     public partial class ElencoAbbonamenti : ContentPage
 	{
        
-		public ElencoAbbonamenti()
+		private object LoadDataTemplate()
         {
-			InitializeComponent();
             // This factory runs once for each realized row, so every row gets its own grid, labels
             // and recognizer, and nothing is shared between rows.
-            CollectionViewGiftCard.ItemTemplate = new DataTemplate(() =>
             {
                 // Column 0 is star-sized and takes whatever width the two auto-sized quantity
                 // columns leave. Row 0 holds the column captions, row 1 holds the description and
@@ -61,31 +56,31 @@ namespace ObneLin.Views
 
                 // These resource keys are read through the indexer when each row is built, so any
                 // missing key throws while the list is rendering.
-                Label descrizioneLabel = new Label { Margin = new Thickness(0, 0, 0, 5), VerticalTextAlignment = TextAlignment.End, FontFamily = (string)Application.Current.Resources["HelveticaNeue"], Opacity = 0.8, TextColor = (Color)Application.Current.Resources["ColoreTesto"] };
+                Label descrizioneLabel = new Label { Margin = new Thickness(0, 0, 0, 5), VerticalTextAlignment = TextAlignment.End, FontFamily = (OnPlatform<string>)Application.Current.Resources["HelveticaNeue"], Opacity = 0.8, TextColor = (Color)Application.Current.Resources["ColoreTesto"] };
                 descrizioneLabel.SetBinding(Label.TextProperty, new Binding("DescrizionePrestazione"));
                 grid.Children.Add(descrizioneLabel, 0, 1);
 
-                Label dataLabel = new Label { Margin = new Thickness(0, 0, 0, 5), VerticalTextAlignment = TextAlignment.Start, FontFamily = (string)Application.Current.Resources["HelveticaNeue"], TextColor = (Color)Application.Current.Resources["ColoreTesto"] };
+                Label dataLabel = new Label { Margin = new Thickness(0, 0, 0, 5), VerticalTextAlignment = TextAlignment.Start, FontFamily = (OnPlatform<string>)Application.Current.Resources["HelveticaNeue"], TextColor = (Color)Application.Current.Resources["ColoreTesto"] };
                 // The date is shown day first, for example 03/07/2024, whatever the device culture
                 // is.
                 dataLabel.SetBinding(Label.TextProperty, new Binding("DataOra", stringFormat: "{0:dd/MM/yyyy}"));
                 grid.Children.Add(dataLabel, 0, 2);
 
-                Label totaleLabel = new Label { Margin = new Thickness(0, 10, 10, 0), HorizontalTextAlignment = TextAlignment.Start, FontFamily = (string)Application.Current.Resources["HelveticaNeue"], FontSize = (double)new FontSizeConverter().ConvertFromInvariantString("Micro"), Opacity = 0.8, TextColor = (Color)Application.Current.Resources["PrimaryColor"] };
+                Label totaleLabel = new Label { Margin = new Thickness(0, 10, 10, 0), HorizontalTextAlignment = TextAlignment.Start, FontFamily = (OnPlatform<string>)Application.Current.Resources["HelveticaNeue"], FontSize = (double)new FontSizeConverter().ConvertFromInvariantString("Micro"), Opacity = 0.8, TextColor = (Color)Application.Current.Resources["PrimaryColor"] };
                 // ProvideValue is called with a null service provider and returns a BindingBase,
                 // which is why the label text is set through SetBinding rather than assigned.
                 totaleLabel.SetBinding(Label.TextProperty, ((IMarkupExtension<BindingBase>)new TranslateExtension { Text = "Totale" }).ProvideValue(null));
                 grid.Children.Add(totaleLabel, 1, 0);
 
-                Label quantitaLabel = new Label { Margin = new Thickness(0, 0, 10, 5), HorizontalOptions = LayoutOptions.CenterAndExpand, VerticalTextAlignment = TextAlignment.Center, FontFamily = (string)Application.Current.Resources["HelveticaNeue"], TextColor = (Color)Application.Current.Resources["ColoreTesto"] };
+                Label quantitaLabel = new Label { Margin = new Thickness(0, 0, 10, 5), HorizontalOptions = LayoutOptions.CenterAndExpand, VerticalTextAlignment = TextAlignment.Center, FontFamily = (OnPlatform<string>)Application.Current.Resources["HelveticaNeue"], TextColor = (Color)Application.Current.Resources["ColoreTesto"] };
                 quantitaLabel.SetBinding(Label.TextProperty, new Binding("Quantita"));
                 grid.Children.Add(quantitaLabel, 1, 1);
 
-                Label utilizzatoLabel = new Label { Margin = new Thickness(0, 10, 10, 0), HorizontalTextAlignment = TextAlignment.Start, FontFamily = (string)Application.Current.Resources["HelveticaNeue"], FontSize = (double)new FontSizeConverter().ConvertFromInvariantString("Micro"), Opacity = 0.8, TextColor = (Color)Application.Current.Resources["PrimaryColor"] };
+                Label utilizzatoLabel = new Label { Margin = new Thickness(0, 10, 10, 0), HorizontalTextAlignment = TextAlignment.Start, FontFamily = (OnPlatform<string>)Application.Current.Resources["HelveticaNeue"], FontSize = (double)new FontSizeConverter().ConvertFromInvariantString("Micro"), Opacity = 0.8, TextColor = (Color)Application.Current.Resources["PrimaryColor"] };
                 utilizzatoLabel.SetBinding(Label.TextProperty, ((IMarkupExtension<BindingBase>)new TranslateExtension { Text = "Utilizzato" }).ProvideValue(null));
                 grid.Children.Add(utilizzatoLabel, 2, 0);
 
-                Label quantitaConsumataLabel = new Label { Margin = new Thickness(0, 0, 10, 5), HorizontalOptions = LayoutOptions.CenterAndExpand, VerticalTextAlignment = TextAlignment.Center, FontFamily = (string)Application.Current.Resources["HelveticaNeue"], TextColor = (Color)Application.Current.Resources["ColoreTesto"] };
+                Label quantitaConsumataLabel = new Label { Margin = new Thickness(0, 0, 10, 5), HorizontalOptions = LayoutOptions.CenterAndExpand, VerticalTextAlignment = TextAlignment.Center, FontFamily = (OnPlatform<string>)Application.Current.Resources["HelveticaNeue"], TextColor = (Color)Application.Current.Resources["ColoreTesto"] };
                 quantitaConsumataLabel.SetBinding(Label.TextProperty, new Binding("QuantitaConsumata"));
                 grid.Children.Add(quantitaConsumataLabel, 2, 1);
 
@@ -98,7 +93,7 @@ namespace ObneLin.Views
                 swipe.Content = grid;
 
                 return swipe;
-            });
+            }
         }
 	}
 }

@@ -1,15 +1,8 @@
 using ObneLin.Models;
-using ObneLin.Utils;
-using ObneLin.Utils.Colori;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using ObneLin.Models.UserSession;
-using ObneLin.ModelsView;
-using ObneLin.DrawResources.Fonts;
-using ObneLin.Services;
 using Newtonsoft.Json;
 using static Xamarin.Forms.VisualStateManager;
-using ObneLin.Views.FatturaElettronica;
 
 namespace ObneLin.Views
 {

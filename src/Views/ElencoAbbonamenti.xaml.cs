@@ -2,7 +2,6 @@ using ObneLin.ViewModels;
 using Plugin.DeviceOrientation;
 using System;
 using TheChat.Core;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -228,7 +228,7 @@ namespace ObneLin.Views
                                           null,
                                           new global::System.Tuple<global::System.Func<global::ObneLin.ViewModels.ElencoGiftCardViewModel, object>, string>[]{
                                               new global::System.Tuple<global::System.Func<global::ObneLin.ViewModels.ElencoGiftCardViewModel, object>, string>(
-            (global::ObneLin.ViewModels.ElencoGiftCardViewModel s) => (object)s.BackCommand, "BackCommand"),
+            (global::ObneLin.ViewModels.ElencoGiftCardViewModel s) => s, "BackCommand"),
                                           }
                                       );
             var __bindBase63 = ((global::Xamarin.Forms.Xaml.IMarkupExtension<global::Xamarin.Forms.BindingBase>)__binding7).ProvideValue(null);
@@ -278,7 +278,7 @@ namespace ObneLin.Views
                                            (global::ObneLin.ViewModels.ElencoGiftCardViewModel s, global::System.String value) => s.TestoRicerca = value,
                                            new global::System.Tuple<global::System.Func<global::ObneLin.ViewModels.ElencoGiftCardViewModel, object>, string>[]{
                                                new global::System.Tuple<global::System.Func<global::ObneLin.ViewModels.ElencoGiftCardViewModel, object>, string>(
-            (global::ObneLin.ViewModels.ElencoGiftCardViewModel s) => (object)s.TestoRicerca, "TestoRicerca"),
+            (global::ObneLin.ViewModels.ElencoGiftCardViewModel s) => s, "TestoRicerca"),
                                            }
                                        );
             var __bindBase72 = ((global::Xamarin.Forms.Xaml.IMarkupExtension<global::Xamarin.Forms.BindingBase>)__binding21).ProvideValue(null);
@@ -290,7 +290,7 @@ namespace ObneLin.Views
                                            null,
                                            new global::System.Tuple<global::System.Func<global::ObneLin.ViewModels.ElencoGiftCardViewModel, object>, string>[]{
                                                new global::System.Tuple<global::System.Func<global::ObneLin.ViewModels.ElencoGiftCardViewModel, object>, string>(
-            (global::ObneLin.ViewModels.ElencoGiftCardViewModel s) => (object)s.FiltroCommand, "FiltroCommand"),
+            (global::ObneLin.ViewModels.ElencoGiftCardViewModel s) => s, "FiltroCommand"),
                                            }
                                        );
             var __bindBase73 = ((global::Xamarin.Forms.Xaml.IMarkupExtension<global::Xamarin.Forms.BindingBase>)__binding22).ProvideValue(null);
@@ -304,7 +304,7 @@ namespace ObneLin.Views
                                            (global::ObneLin.ViewModels.ElencoGiftCardViewModel s, global::System.Boolean value) => s.LockIsVisible = value,
                                            new global::System.Tuple<global::System.Func<global::ObneLin.ViewModels.ElencoGiftCardViewModel, object>, string>[]{
                                                new global::System.Tuple<global::System.Func<global::ObneLin.ViewModels.ElencoGiftCardViewModel, object>, string>(
-            (global::ObneLin.ViewModels.ElencoGiftCardViewModel s) => (object)s.LockIsVisible, "LockIsVisible"),
+            (global::ObneLin.ViewModels.ElencoGiftCardViewModel s) => s, "LockIsVisible"),
                                            }
                                        );
             var __bindBase94 = ((global::Xamarin.Forms.Xaml.IMarkupExtension<global::Xamarin.Forms.BindingBase>)__binding25).ProvideValue(null);
@@ -324,7 +324,7 @@ namespace ObneLin.Views
                                            null,
                                            new global::System.Tuple<global::System.Func<global::ObneLin.ViewModels.ElencoGiftCardViewModel, object>, string>[]{
                                                new global::System.Tuple<global::System.Func<global::ObneLin.ViewModels.ElencoGiftCardViewModel, object>, string>(
-            (global::ObneLin.ViewModels.ElencoGiftCardViewModel s) => (object)s.LockCommand, "LockCommand"),
+            (global::ObneLin.ViewModels.ElencoGiftCardViewModel s) => s, "LockCommand"),
                                            }
                                        );
             var __bindBase75 = ((global::Xamarin.Forms.Xaml.IMarkupExtension<global::Xamarin.Forms.BindingBase>)__binding28).ProvideValue(null);
@@ -340,7 +340,7 @@ namespace ObneLin.Views
                                            (global::ObneLin.ViewModels.ElencoGiftCardViewModel s, global::System.Boolean value) => s.LockIsVisible = value,
                                            new global::System.Tuple<global::System.Func<global::ObneLin.ViewModels.ElencoGiftCardViewModel, object>, string>[]{
                                                new global::System.Tuple<global::System.Func<global::ObneLin.ViewModels.ElencoGiftCardViewModel, object>, string>(
-            (global::ObneLin.ViewModels.ElencoGiftCardViewModel s) => (object)s.LockIsVisible, "LockIsVisible"),
+            (global::ObneLin.ViewModels.ElencoGiftCardViewModel s) => s, "LockIsVisible"),
                                            }
                                        );
             var __bindBase76 = ((global::Xamarin.Forms.Xaml.IMarkupExtension<global::Xamarin.Forms.BindingBase>)__binding32).ProvideValue(null);
@@ -357,7 +357,7 @@ namespace ObneLin.Views
                                            null,
                                            new global::System.Tuple<global::System.Func<global::ObneLin.ViewModels.ElencoGiftCardViewModel, object>, string>[]{
                                                new global::System.Tuple<global::System.Func<global::ObneLin.ViewModels.ElencoGiftCardViewModel, object>, string>(
-            (global::ObneLin.ViewModels.ElencoGiftCardViewModel s) => (object)s.LockCommand, "LockCommand"),
+            (global::ObneLin.ViewModels.ElencoGiftCardViewModel s) => s, "LockCommand"),
                                            }
                                        );
             var __bindBase77 = ((global::Xamarin.Forms.Xaml.IMarkupExtension<global::Xamarin.Forms.BindingBase>)__binding33).ProvideValue(null);
@@ -374,7 +374,7 @@ namespace ObneLin.Views
                                            (global::ObneLin.ViewModels.ElencoGiftCardViewModel s, global::System.Boolean value) => s.ListaIsEmpty = value,
                                            new global::System.Tuple<global::System.Func<global::ObneLin.ViewModels.ElencoGiftCardViewModel, object>, string>[]{
                                                new global::System.Tuple<global::System.Func<global::ObneLin.ViewModels.ElencoGiftCardViewModel, object>, string>(
-            (global::ObneLin.ViewModels.ElencoGiftCardViewModel s) => (object)s.ListaIsEmpty, "ListaIsEmpty"),
+            (global::ObneLin.ViewModels.ElencoGiftCardViewModel s) => s, "ListaIsEmpty"),
                                            }
                                        );
             var __bindBase78 = ((global::Xamarin.Forms.Xaml.IMarkupExtension<global::Xamarin.Forms.BindingBase>)__binding38).ProvideValue(null);
@@ -386,7 +386,7 @@ namespace ObneLin.Views
                                            (global::ObneLin.ViewModels.ElencoGiftCardViewModel s, global::System.Boolean value) => s.IsRefreshing = value,
                                            new global::System.Tuple<global::System.Func<global::ObneLin.ViewModels.ElencoGiftCardViewModel, object>, string>[]{
                                                new global::System.Tuple<global::System.Func<global::ObneLin.ViewModels.ElencoGiftCardViewModel, object>, string>(
-            (global::ObneLin.ViewModels.ElencoGiftCardViewModel s) => (object)s.IsRefreshing, "IsRefreshing"),
+            (global::ObneLin.ViewModels.ElencoGiftCardViewModel s) => s, "IsRefreshing"),
                                            }
                                        );
             var __bindBase79 = ((global::Xamarin.Forms.Xaml.IMarkupExtension<global::Xamarin.Forms.BindingBase>)__binding39).ProvideValue(null);
@@ -400,7 +400,7 @@ namespace ObneLin.Views
                                            null,
                                            new global::System.Tuple<global::System.Func<global::ObneLin.ViewModels.ElencoGiftCardViewModel, object>, string>[]{
                                                new global::System.Tuple<global::System.Func<global::ObneLin.ViewModels.ElencoGiftCardViewModel, object>, string>(
-            (global::ObneLin.ViewModels.ElencoGiftCardViewModel s) => (object)s.RefreshCommand, "RefreshCommand"),
+            (global::ObneLin.ViewModels.ElencoGiftCardViewModel s) => s, "RefreshCommand"),
                                            }
                                        );
             var __bindBase81 = ((global::Xamarin.Forms.Xaml.IMarkupExtension<global::Xamarin.Forms.BindingBase>)__binding41).ProvideValue(null);
@@ -412,7 +412,7 @@ namespace ObneLin.Views
                                            (global::ObneLin.ViewModels.ElencoGiftCardViewModel s, global::System.Collections.ObjectModel.ObservableCollection<global::ObneLin.Models.AbbonamentiGiftCardCliente> value) => s.ListaDaVisualizzare = value,
                                            new global::System.Tuple<global::System.Func<global::ObneLin.ViewModels.ElencoGiftCardViewModel, object>, string>[]{
                                                new global::System.Tuple<global::System.Func<global::ObneLin.ViewModels.ElencoGiftCardViewModel, object>, string>(
-            (global::ObneLin.ViewModels.ElencoGiftCardViewModel s) => (object)s.ListaDaVisualizzare, "ListaDaVisualizzare"),
+            (global::ObneLin.ViewModels.ElencoGiftCardViewModel s) => s, "ListaDaVisualizzare"),
                                            }
                                        );
             var __bindBase82 = ((global::Xamarin.Forms.Xaml.IMarkupExtension<global::Xamarin.Forms.BindingBase>)__binding42).ProvideValue(null);
@@ -434,7 +434,7 @@ namespace ObneLin.Views
                                            (global::ObneLin.ViewModels.ElencoGiftCardViewModel s, global::System.Boolean value) => s.ListaIsEmpty = value,
                                            new global::System.Tuple<global::System.Func<global::ObneLin.ViewModels.ElencoGiftCardViewModel, object>, string>[]{
                                                new global::System.Tuple<global::System.Func<global::ObneLin.ViewModels.ElencoGiftCardViewModel, object>, string>(
-            (global::ObneLin.ViewModels.ElencoGiftCardViewModel s) => (object)s.ListaIsEmpty, "ListaIsEmpty"),
+            (global::ObneLin.ViewModels.ElencoGiftCardViewModel s) => s, "ListaIsEmpty"),
                                            }
                                        );
             var __bindBase85 = ((global::Xamarin.Forms.Xaml.IMarkupExtension<global::Xamarin.Forms.BindingBase>)__binding48).ProvideValue(null);
@@ -456,7 +456,7 @@ namespace ObneLin.Views
                                            (global::ObneLin.ViewModels.ElencoGiftCardViewModel s, global::System.String value) => s.TestoListaVuota = value,
                                            new global::System.Tuple<global::System.Func<global::ObneLin.ViewModels.ElencoGiftCardViewModel, object>, string>[]{
                                                new global::System.Tuple<global::System.Func<global::ObneLin.ViewModels.ElencoGiftCardViewModel, object>, string>(
-            (global::ObneLin.ViewModels.ElencoGiftCardViewModel s) => (object)s.TestoListaVuota, "TestoListaVuota"),
+            (global::ObneLin.ViewModels.ElencoGiftCardViewModel s) => s, "TestoListaVuota"),
                                            }
                                        );
             var __bindBase90 = ((global::Xamarin.Forms.Xaml.IMarkupExtension<global::Xamarin.Forms.BindingBase>)__binding51).ProvideValue(null);
@@ -469,7 +469,7 @@ namespace ObneLin.Views
                                            (global::ObneLin.ViewModels.ElencoGiftCardViewModel s, global::System.Boolean value) => s.IsWaiting = value,
                                            new global::System.Tuple<global::System.Func<global::ObneLin.ViewModels.ElencoGiftCardViewModel, object>, string>[]{
                                                new global::System.Tuple<global::System.Func<global::ObneLin.ViewModels.ElencoGiftCardViewModel, object>, string>(
-            (global::ObneLin.ViewModels.ElencoGiftCardViewModel s) => (object)s.IsWaiting, "IsWaiting"),
+            (global::ObneLin.ViewModels.ElencoGiftCardViewModel s) => s, "IsWaiting"),
                                            }
                                        );
             var __bindBase91 = ((global::Xamarin.Forms.Xaml.IMarkupExtension<global::Xamarin.Forms.BindingBase>)__binding53).ProvideValue(null);
@@ -483,7 +483,7 @@ namespace ObneLin.Views
                                            (global::ObneLin.ViewModels.ElencoGiftCardViewModel s, global::System.Boolean value) => s.IsWaiting = value,
                                            new global::System.Tuple<global::System.Func<global::ObneLin.ViewModels.ElencoGiftCardViewModel, object>, string>[]{
                                                new global::System.Tuple<global::System.Func<global::ObneLin.ViewModels.ElencoGiftCardViewModel, object>, string>(
-            (global::ObneLin.ViewModels.ElencoGiftCardViewModel s) => (object)s.IsWaiting, "IsWaiting"),
+            (global::ObneLin.ViewModels.ElencoGiftCardViewModel s) => s, "IsWaiting"),
                                            }
                                        );
             var __bindBase93 = ((global::Xamarin.Forms.Xaml.IMarkupExtension<global::Xamarin.Forms.BindingBase>)__binding55).ProvideValue(null);
@@ -491,6 +491,14 @@ namespace ObneLin.Views
             __g57.Children.Add(__av56);
             __g58.Children.Add(__g57);
             __parentView1.SetValue(global::Xamarin.Forms.ContentPage.ContentProperty, __g58);
+        }
+
+        /// <summary>
+        /// Loads the page from the XAML that the resource loader or XAML file provider supplies.
+        /// </summary>
+        private void __InitComponentRuntime()
+        {
+            global::Xamarin.Forms.Xaml.Extensions.LoadFromXaml(this, typeof(global::ObneLin.Views.ElencoGiftCard));
         }
     }
 }

@@ -9,14 +9,18 @@ namespace ObneLin.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ElencoGiftCard : ContentPage
     {
-        public ElencoGiftCard()
+        /// <summary>
+        /// The row template's loader that InitializeComponent hands to the list: each row is one
+        /// CreaElementoGiftCard of the page.
+        /// </summary>
+        private class ItemTemplateLoader
         {
-            try
+            public object[] parentValues;
+            public ElencoGiftCard root;
+
+            public object LoadDataTemplate()
             {
-                InitializeComponent();
-            }
-            catch (Exception e)
-            {
+                return root.CreaElementoGiftCard();
             }
         }
 
@@ -80,7 +84,7 @@ namespace ObneLin.Views
             {
                 Margin = new Thickness(0, 10, 0, 0),
                 HorizontalTextAlignment = TextAlignment.Center,
-                FontFamily = (string)Risorsa("HelveticaNeue"),
+                FontFamily = (OnPlatform<string>)Risorsa("HelveticaNeue"),
                 FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Label)),
                 Opacity = 0.8,
                 TextColor = (Color)Risorsa("PrimaryColor")
@@ -99,7 +103,7 @@ namespace ObneLin.Views
             {
                 Margin = new Thickness(0, 10, 0, 10),
                 HorizontalTextAlignment = TextAlignment.Center,
-                FontFamily = (string)Risorsa("HelveticaNeue"),
+                FontFamily = (OnPlatform<string>)Risorsa("HelveticaNeue"),
                 TextColor = (Color)Risorsa("ColoreTesto")
             };
             Grid.SetColumn(etichetta, colonna);
