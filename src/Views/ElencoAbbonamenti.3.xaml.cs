@@ -2,11 +2,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using ObneLin.ViewModels;
 using ObneLin.Models;
-using ObneLin.Services;
-using ObneLin.Managers;
 using ObneLin.Helpers;
 using Xamarin.Forms.PlatformConfiguration;
-using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using ObneLin.Converters;
 
 namespace ObneLin.Views
@@ -14,12 +11,10 @@ namespace ObneLin.Views
     public partial class ElencoAbbonamenti : ContentPage
 	{
        
-		public ElencoAbbonamenti()
+		private object LoadDataTemplate()
         {
-			InitializeComponent();
             // This factory runs once for each realized row, so every row gets its own grid, labels
             // and recognizer, and nothing is shared between rows.
-            CollectionViewGiftCard.ItemTemplate = new DataTemplate(() =>
             {
                 // Column 0 is star-sized and takes whatever width the two auto-sized quantity
                 // columns leave. Row 0 holds the column captions, row 1 holds the description and
@@ -98,7 +93,7 @@ namespace ObneLin.Views
                 swipe.Content = grid;
 
                 return swipe;
-            });
+            }
         }
 	}
 }

@@ -9,14 +9,18 @@ namespace ObneLin.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ElencoGiftCard : ContentPage
     {
-        public ElencoGiftCard()
+        /// <summary>
+        /// The row template's loader that InitializeComponent hands to the list: each row is one
+        /// CreaElementoGiftCard of the page.
+        /// </summary>
+        private class ItemTemplateLoader
         {
-            try
+            public object[] parentValues;
+            public ElencoGiftCard root;
+
+            public object LoadDataTemplate()
             {
-                InitializeComponent();
-            }
-            catch (Exception e)
-            {
+                return root.CreaElementoGiftCard();
             }
         }
 
