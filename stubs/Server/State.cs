@@ -72,6 +72,8 @@ namespace ObneLin.Server.Data
         public List<PrestazioneRiga> RighePrestazioni { get; set; } = new List<PrestazioneRiga>();
         public List<Articolo> Articoli { get; set; } = new List<Articolo>();
         public List<Premio> Premi { get; set; } = new List<Premio>();
+        /// <summary>The prizes' rule: points given for each whole euro of a booking done (0 = no points).</summary>
+        public int PuntiPerEuro { get; set; }
     }
 
     /// <summary>The fields of the app's BarbiereImpostazioni, then the salon settings the app reads through its helpers.</summary>
@@ -328,8 +330,6 @@ namespace ObneLin.Server.Data
         public bool Bloccato { get; set; }
         public int Rating { get; set; }
         public string Colore { get; set; }
-        /// <summary>Loyalty points now available.</summary>
-        public int Punti { get; set; }
     }
 
     /// <summary>A slot: a station at a start time; its ID is what the app calls ID_Disponibilita.</summary>
@@ -420,7 +420,7 @@ namespace ObneLin.Server.Data
         public int IvaAssoluta { get; set; }
     }
 
-    /// <summary>A prize given to a customer.</summary>
+    /// <summary>A prize a customer earned (added by the prize functions as the bookings reach it); Consegnato once handed over.</summary>
     public class PremioCliente
     {
         public int ID { get; set; }
