@@ -160,6 +160,10 @@ namespace ObneLin.ViewModels
             int? conta = await Leggi<int?>("ContaProssimePrenotazioni|" + App.ID_Cliente, TimeSpan.FromHours(1),
                 "https://booking-api.example/api/ContaProssimePrenotazioni", DatiCliente());
             NProssimePrenotazioni = conta ?? 0;
+
+            // Un premio guadagnato e non ancora consegnato si annuncia con il suo popup.
+            var premi = await LeggiInformazioniMancanti.LeggiPremiCliente();
+            IsVisiblePopupPremioNonConsegnato = premi?.Any(p => !p.Consegnato) == true;
         }
 
         private async void SelezionaVoceMenu(MenuDrawer voce)

@@ -77,6 +77,16 @@ namespace ObneLin.Tests
                 Attendi(s, "tap I miei premi", "CollectionView: 3 items"));
         }
 
+        [Fact]
+        public void LaHomeAnnunciaIlPremioDaConsegnare()
+        {
+            using var s = Avvia();
+            Assert.DoesNotContain("Hai un premio da ritirare", s.Run("show"));
+            using var server = new ServerProprio();
+            server.Prenota(5m, -1);   // 150 points: a prize earned, not handed over
+            Apri(s, "Hai un premio da ritirare", "/MainPage");
+        }
+
         static Session Avvia()
         {
             var s = new Session();
@@ -86,12 +96,14 @@ namespace ObneLin.Tests
         }
 
         /// <summary>Opens Premi as the home menu does: the app's navigation service pushes it on top. Waits for the text.</summary>
-        static string Apri(Session s, string atteso)
+        static string Apri(Session s, string atteso, string pagina = "Premi")
         {
             var navigazione = (INavigationService)typeof(PrismApplicationBase)
                 .GetProperty("NavigationService", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(s.Phone.App);
-            Device.BeginInvokeOnMainThread(() => navigazione.NavigateAsync("Premi"));
-            return Attendi(s, "show", atteso);
+            Device.BeginInvokeOnMainThread(() => navigazione.NavigateAsync(pagina));
+            var schermo = Attendi(s, "show", atteso);
+            Assert.Contains(atteso, schermo);
+            return schermo;
         }
 
         /// <summary>Runs the command, then shows the page until it holds the text (the tabs read their data as they are made).</summary>
