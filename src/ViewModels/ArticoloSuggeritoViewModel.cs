@@ -292,6 +292,7 @@ namespace ObneLin.ViewModels
             }
             Quantita = q.ToString();
             ListaDaVisualizzare[0].Quantita = q;
+            ListaDaVisualizzare[0].Importo = ListaDaVisualizzare[0].Prezzo * q;
             CalcolaTotaleOrdine();
         }
 
@@ -311,6 +312,7 @@ namespace ObneLin.ViewModels
             }
             Quantita = q.ToString();
             ListaDaVisualizzare[0].Quantita = q;
+            ListaDaVisualizzare[0].Importo = ListaDaVisualizzare[0].Prezzo * q;
             CalcolaTotaleOrdine();
         }
 

@@ -17,7 +17,6 @@ using Polly.Timeout;
 using Prism.Commands;
 using Prism.Mvvm;
 using Prism.Navigation;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
 using PrismApplicationBase = Prism.PrismApplicationBase;
 
@@ -164,7 +163,7 @@ namespace ObneLin.ViewModels
 
                 App.nuovoOrdine.id_barbiere = App.ID_Barbiere;
 
-                await _navigationService.NavigateAsync("ProfiloFE");
+                await _navigationService.NavigateAsync("ProfiloDestinatario");
                                
             }            
         }
@@ -214,6 +213,7 @@ namespace ObneLin.ViewModels
             SpeseTrasporto = App.nuovoOrdine.SpeseTrasporto;
             TotaleArticoli = App.nuovoOrdine.TotaleArticoli;
             TotaleDocumento = App.nuovoOrdine.TotaleDocumento;
+            IsEmptyList = ListaDaVisualizzare.Count == 0;
         }
 
         private async void SceltaEffettuata(RigaCarrello paramData)

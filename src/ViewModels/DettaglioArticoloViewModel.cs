@@ -5,7 +5,6 @@ using ObneLin.Models;
 using Prism.Commands;
 using Prism.Mvvm;
 using Prism.Navigation;
-using SkiaSharp;
 using Xamarin.Forms;
 
 namespace ObneLin.ViewModels

@@ -4,7 +4,6 @@ using ObneLin.Models;
 using ObneLin.Resources;
 using Microsoft.AppCenter.Analytics;
 using Newtonsoft.Json;
-using Plugin.Badge.Abstractions;
 using Polly;
 using Prism.Commands;
 using Prism.Mvvm;

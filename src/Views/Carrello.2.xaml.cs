@@ -7,11 +7,6 @@ namespace ObneLin.Views
     {
         private ContentPage page;
 
-        public Carrello()
-        {
-            InitializeComponent();
-        }
-
         /// <summary>
         /// List and empty notice share row 1; the busy indicator, added last across all rows, draws
         /// above everything.
@@ -64,6 +59,7 @@ namespace ObneLin.Views
             };
             listView.SetBinding(ItemsView.ItemsSourceProperty, nameof(CarrelloViewModel.ListaDaVisualizzare));
             listView.Triggers.Add(HiddenWhenEmpty());
+            listView.ItemTemplate = new DataTemplate(CreaRigaCarrello);
 
             var emptyLabel = new Label
             {

@@ -8,14 +8,8 @@ using Xamarin.Forms.Xaml;
 
 namespace ObneLin.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class Carrello : ContentPage
     {
-        public Carrello()
-        {
-            InitializeComponent();
-        }
-
         /// <summary>
         /// Builds one cart row in code. The item is the row's BindingContext, and the command comes
         /// from the page's view model.

@@ -14,11 +14,6 @@ namespace ObneLin.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ListinoArticoli : ContentPage
     {
-        public ListinoArticoli()
-        {
-            InitializeComponent();
-        }
-
         /// <summary>
         /// Builds the whole page in code; resources are assigned before any FindStaticResource call
         /// so the converters resolve locally.

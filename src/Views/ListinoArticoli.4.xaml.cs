@@ -8,14 +8,8 @@ using Xamarin.Forms.Xaml;
 
 namespace ObneLin.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ListinoArticoli : ContentPage
     {
-        public ListinoArticoli()
-        {
-            InitializeComponent();
-        }
-
         /// <summary>
         /// Looks in the page's own resources first, then in the application's. A key missing from
         /// both makes the application dictionary indexer throw. A value of another type makes the

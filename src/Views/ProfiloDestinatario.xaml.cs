@@ -4,14 +4,8 @@ using Xamarin.Forms.Xaml;
 
 namespace ObneLin.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ProfiloDestinatario : ContentPage
     {
-        public ProfiloDestinatario()
-        {
-            InitializeComponent();
-        }
-
         protected override bool OnBackButtonPressed()
         {
             (BindingContext as ProfiloDestinatarioViewModel).GoBack();

@@ -1,0 +1,17 @@
+namespace ObneLin.Views
+{
+    public partial class ListinoArticoli
+    {
+        /// <summary>
+        /// The loader of the article rows that InitializeComponent hands to the list's
+        /// DataTemplate: each row is the card of CreateArticoloItemView.
+        /// </summary>
+        private sealed class ag
+        {
+            internal object[] parentValues;
+            internal ListinoArticoli root;
+
+            internal object LoadDataTemplate() => root.CreateArticoloItemView();
+        }
+    }
+}
