@@ -19,12 +19,15 @@ namespace ObneLin.Helpers
             }
 
             // The pages read the fonts as strings, as {StaticResource} gives them: each OnPlatform
-            // of the app's own resources becomes this platform's value.
-            foreach (var chiave in risorse.Keys.ToList())
+            // of the app's own resources and of the theme becomes this platform's value.
+            foreach (var dizionario in risorse.MergedDictionaries.Prepend(risorse))
             {
-                if (risorse[chiave] is OnPlatform<string> valore)
+                foreach (var chiave in dizionario.Keys.ToList())
                 {
-                    risorse[chiave] = (string)valore;
+                    if (dizionario[chiave] is OnPlatform<string> valore)
+                    {
+                        dizionario[chiave] = (string)valore;
+                    }
                 }
             }
         }

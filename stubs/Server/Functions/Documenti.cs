@@ -45,9 +45,5 @@ namespace ObneLin.Server.Functions
                 IvaAssoluta = Math.Round(riga.Importo * riga.IvaAssoluta / (100 + riga.IvaAssoluta), 2)
             }).ToList();
         }
-
-        /// <summary>{id_barbiere}: "True" when the salon sells online, else "False".</summary>
-        public static object LeggiEcommerceBarbiere(State s, Richiesta r) =>
-            (s.Salone(r.Int("id_barbiere"))?.Impostazioni.Ecommerce ?? false).ToString();
     }
 }
