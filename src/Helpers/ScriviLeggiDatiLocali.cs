@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 
@@ -53,6 +54,24 @@ namespace ObneLin.Helpers
         public static Task<string> LeggiNCellulare()
         {
             return Task.FromResult(Preferences.Get("NCellulare", ""));
+        }
+
+        /// <summary>
+        /// Saves the identity the backend answers at login or registration under the same keys
+        /// (the ids as numbers, the rest as text; a key not answered keeps its saved value), then
+        /// loads it into App as the start does.
+        /// </summary>
+        public static Task ScriviDatiCliente(IDictionary<string, string> dati)
+        {
+            foreach (var chiave in new[] { "ID_Cliente", "ID_ClienteNeutro", "ID_Barbiere" })
+            {
+                if (dati.TryGetValue(chiave, out var id)) Preferences.Set(chiave, int.Parse(id));
+            }
+            foreach (var chiave in new[] { "GUID_Barbiere", "GUID_ClienteNeutro", "TipoProfessionista", "NCellulare" })
+            {
+                if (dati.TryGetValue(chiave, out var testo)) Preferences.Set(chiave, testo);
+            }
+            return Task.WhenAll(LeggiID_Cliente(), LeggiID_ClienteNeutro(), LeggiID_Barbiere(), LeggiGUID_Barbiere(), LeggiGUID_ClienteNeutro(), LeggiTipoProfessionista());
         }
     }
 }

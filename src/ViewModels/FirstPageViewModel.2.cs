@@ -1,7 +1,6 @@
 using Acr.UserDialogs;
 using ObneLin.Helpers;
 using ObneLin.Resources;
-using ObneLin.Services;
 using ObneLin.Views;
 using Microsoft.AppCenter.Analytics;
 using Newtonsoft.Json;
@@ -19,7 +18,6 @@ using System.Text;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using static ObneLin.Helpers.Enumerations;
 
 namespace ObneLin.ViewModels
 {
@@ -160,7 +158,7 @@ namespace ObneLin.ViewModels
 
                                         if (!emailEsiste)
                                         {
-                                            await Application.Current.MainPage.DisplayAlert(Email1, AppResources.QuestoIndirizzoEmailNonEsiste, AppResources.AlertOK);
+                                            await Application.Current.MainPage.DisplayAlert(email, AppResources.QuestoIndirizzoEmailNonEsiste, AppResources.AlertOK);
                                            isInviaEmail = false;
                                         }
                                         else

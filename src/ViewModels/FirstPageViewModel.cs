@@ -136,7 +136,7 @@ namespace ObneLin.ViewModels
 
         public DelegateCommand LoginCommand => new DelegateCommand(Entra);
 
-        public DelegateCommand RecuperaPasswordCommand => new DelegateCommand(RecuperaPassword);
+        public DelegateCommand RecuperaPasswordCommand => new DelegateCommand(async () => await RecuperoPassword());
 
         public DelegateCommand IDCommand => new DelegateCommand(GoID);
         public DelegateCommand CondizioniGeneraliCommand => new DelegateCommand(GoCondizioniGenerali);

@@ -1,4 +1,3 @@
-using ObneLin.Resx;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -25,6 +25,11 @@ namespace ObneLin.Views
             // together on IsVisibleRegistrazioneConCellulare; the barbers button stays visible.
             entryCognome.SetBinding(IsVisibleProperty, nameof(FirstPageViewModel.IsVisibleRegistrazioneConCellulare));
 
+            var entryNome = new Entry { Placeholder = "Nome" };
+            entryNome.SetBinding(Entry.TextProperty, nameof(FirstPageViewModel.Nome), BindingMode.TwoWay);
+            entryNome.Behaviors.Add(CreateShakeBehavior(nameof(FirstPageViewModel.ShakeCommandNome)));
+            entryNome.SetBinding(IsVisibleProperty, nameof(FirstPageViewModel.IsVisibleRegistrazioneConCellulare));
+
             var labelPrefisso = new Label { VerticalTextAlignment = TextAlignment.Center };
             labelPrefisso.SetBinding(Label.TextProperty, nameof(FirstPageViewModel.PrefissoScelto));
 
@@ -57,6 +62,31 @@ namespace ObneLin.Views
             btnRegistra.SetBinding(IsVisibleProperty, nameof(FirstPageViewModel.IsVisibleRegistrazioneConCellulare));
             btnRegistra.SetBinding(IsEnabledProperty, nameof(FirstPageViewModel.IsEnableBtnRegistra));
 
+            // Login shares the number row: the password, its button and the recovery hide with it.
+            var entryPassword = new Entry { Placeholder = "Password", IsPassword = true };
+            entryPassword.SetBinding(Entry.TextProperty, nameof(FirstPageViewModel.Password), BindingMode.TwoWay);
+            entryPassword.Behaviors.Add(CreateShakeBehavior(nameof(FirstPageViewModel.ShakeCommandP)));
+            entryPassword.SetBinding(IsVisibleProperty, nameof(FirstPageViewModel.IsVisibleRegistrazioneConCellulare));
+
+            var btnEntra = new Button { Text = "Entra" };
+            btnEntra.SetBinding(Button.CommandProperty, nameof(FirstPageViewModel.LoginCommand));
+            btnEntra.SetBinding(IsVisibleProperty, nameof(FirstPageViewModel.IsVisibleRegistrazioneConCellulare));
+
+            var btnRecuperaPassword = new Button { Text = "Recupera password" };
+            btnRecuperaPassword.SetBinding(Button.CommandProperty, nameof(FirstPageViewModel.RecuperaPasswordCommand));
+            btnRecuperaPassword.SetBinding(IsVisibleProperty, nameof(FirstPageViewModel.IsVisibleRegistrazioneConCellulare));
+
+            var btnFacebook = new Button { Text = "Entra con Facebook" };
+            btnFacebook.SetBinding(Button.CommandProperty, nameof(FirstPageViewModel.LoginFacebookCommand));
+
+            var btnGoogle = new Button { Text = "Entra con Google" };
+            btnGoogle.SetBinding(Button.CommandProperty, nameof(FirstPageViewModel.LoginGoogleCommand));
+            btnGoogle.SetBinding(IsVisibleProperty, nameof(FirstPageViewModel.IsVisibleGoogleAuth));
+
+            var btnApple = new Button { Text = "Entra con Apple" };
+            btnApple.SetBinding(Button.CommandProperty, nameof(FirstPageViewModel.LoginAppleCommand));
+            btnApple.SetBinding(IsVisibleProperty, nameof(FirstPageViewModel.IsVisibleAppleLogin));
+
             var btnElencoBarbieri = new Button { Text = "Elenco barbieri" };
             btnElencoBarbieri.SetBinding(Button.CommandProperty, nameof(FirstPageViewModel.ElencoBarbieriCommand));
 
@@ -68,7 +98,8 @@ namespace ObneLin.Views
                     {
                         Padding = new Thickness(20),
                         Spacing = 12,
-                        Children = { entryCognome, rigaCellulare, rigaCondizioni, rigaPrivacy, rigaMarketing, btnRegistra, btnElencoBarbieri }
+                        Children = { entryCognome, entryNome, rigaCellulare, rigaCondizioni, rigaPrivacy, rigaMarketing, btnRegistra,
+                            entryPassword, btnEntra, btnRecuperaPassword, btnFacebook, btnGoogle, btnApple, btnElencoBarbieri }
                     }
                 }
             };

@@ -20,6 +20,16 @@ namespace ObneLin.Host
             DependencyService.RegisterSingleton<ILocalNotificationService>(new LocalNotifications());
             DependencyService.RegisterSingleton<IPassKitWallet>(new Wallet());
             UserDialogs.Instance = new HostUserDialogs();
+            Xamarin.Essentials.WebAuthenticator.AskAccount = url =>
+            {
+                var account = new System.Threading.Tasks.TaskCompletionSource<string>();
+                Dialogs.Open(new Dialog
+                {
+                    Line = $"[sign-in] {url}: e-mail and name of the account",
+                    Answer = text => account.TrySetResult(Dialogs.Is(text, "cancel") ? null : text)
+                });
+                return account.Task;
+            };
             var proxy = Environment.GetEnvironmentVariable("OBNELIN_PROXY");
             if (!string.IsNullOrEmpty(proxy))
                 StandInNetwork.Use(new Uri(proxy), Environment.GetEnvironmentVariable("OBNELIN_CERT"));

@@ -224,8 +224,7 @@ namespace ObneLin.Host
                 return new MemoryStream(await client.GetByteArrayAsync(uri));
         }
 
-        public IIsolatedStorageFile GetUserStoreForApplication() =>
-            throw new NotSupportedException("the Host has no isolated storage");
+        public IIsolatedStorageFile GetUserStoreForApplication() => new HostIsolatedStorage();
 
         public void OpenUriAction(Uri uri) => Console.Out.WriteLine($"[open] {uri}");
 
@@ -245,5 +244,19 @@ namespace ObneLin.Host
             double height = view is Label ? lines * font * 1.3 : Math.Max(40, lines * font * 1.3 + 16);
             return new SizeRequest(new Size(width, height));
         }
+    }
+
+    /// <summary>The app's isolated storage (Forms keeps the cache of images given by URI there): a folder in the temp folder.</summary>
+    sealed class HostIsolatedStorage : IIsolatedStorageFile
+    {
+        readonly string _root = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "obnelin-isolated")).FullName;
+
+        string Full(string path) => Path.Combine(_root, path);
+        public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(Full(path)));
+        public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(Full(path)));
+        public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(Full(path)));
+        public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTime(Full(path))));
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => Task.FromResult<Stream>(File.Open(Full(path), mode, access));
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) => Task.FromResult<Stream>(File.Open(Full(path), mode, access, share));
     }
 }

@@ -304,6 +304,8 @@ namespace ObneLin.Server.Data
         public string Email { get; set; }
         public string Password { get; set; }
         public string CodiceFiscale { get; set; } = "";
+        /// <summary>Consent to marketing messages, given at registration.</summary>
+        public bool Marketing { get; set; }
         /// <summary>Push tokens registered with AddDeviceUser.</summary>
         public List<string> DeviceTokens { get; set; } = new List<string>();
     }

@@ -23,7 +23,7 @@ namespace ObneLin.Tests
         public void SavedCustomerOfAnotherSalonGetsFirstPage()
         {
             using var s = new Session();
-            s.SaveCustomer(77, 1, 1234);
+            s.SaveCustomer(77, 9, 1234);
             s.Start();
             Assert.StartsWith("FirstPage", s.Run("show"));
         }
