@@ -109,7 +109,7 @@ namespace ObneLin.Helpers
         /// Calls a backend function with its values and gives back the text of the answer, or null
         /// when the call fails.
         /// </summary>
-        static async Task<string> ChiamaFunzione(string funzione, Dictionary<string, string> valori)
+        internal static async Task<string> ChiamaFunzione(string funzione, Dictionary<string, string> valori)
         {
             try
             {
