@@ -17,6 +17,15 @@ namespace ObneLin.Helpers
             {
                 risorse.MergedDictionaries.Add(new EstetistaTheme());
             }
+            // As the platform's compiled XAML gives them, and as the pages read them ((string)…),
+            // the OnPlatform texts (fonts) hold the text of the platform the app runs on.
+            foreach (var dizionario in new[] { risorse }.Concat(risorse.MergedDictionaries))
+            {
+                foreach (var voce in dizionario.Where(v => v.Value is OnPlatform<string>).ToList())
+                {
+                    dizionario[voce.Key] = (string)(OnPlatform<string>)voce.Value;
+                }
+            }
         }
     }
 }

@@ -22,7 +22,6 @@ using Plugin.Calendars;
 using Plugin.LocalNotification;
 using ObneLin.Resources;
 using Acr.UserDialogs;
-using ObneLin.DependencyService;
 using System.Drawing;
 using Color = Xamarin.Forms.Color;
 using System.Diagnostics;
@@ -1000,6 +999,7 @@ namespace ObneLin.ViewModels
                     }
                     else
                     {
+                        Hide();
                         Analytics.TrackEvent("PrenotaConferma | Conferma | GiaPresente");
 
                         if (risultato.Contains("GiaPresente"))

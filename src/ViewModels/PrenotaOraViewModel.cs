@@ -393,6 +393,7 @@ namespace ObneLin.ViewModels
                         if (ListaDaVisualizzareCompleta.Count > 15)
                         {
                             IsVisibleFasceGiorno = true;
+                            ListaFasceGiorno.Clear();
                             ListaFasceGiorno.Add(new FasciaGiorno { descrizione = AppResources.Tutte, inizio = 0, fine = 24, ColoreSfera = Color.Transparent, ColorePeriodo = Color.Black, IsActive = false, Opacity = 0.5f });
                             FasciaSelezionata = ListaFasceGiorno[0];
                             FasciaSelezionata.ColoreSfera = (Color)Application.Current.Resources["ColoreVM"];
@@ -763,6 +764,7 @@ namespace ObneLin.ViewModels
                         if (ListaDaVisualizzareCompleta.Count > 15)
                         {
                             IsVisibleFasceGiorno = true;
+                            ListaFasceGiorno.Clear();
                             ListaFasceGiorno.Add(new FasciaGiorno { descrizione = AppResources.Tutte, inizio = 0, fine = 24, ColoreSfera = Color.Transparent, ColorePeriodo = Color.Black, IsActive = false, Opacity = 0.5f });
                             FasciaSelezionata = ListaFasceGiorno[0];
                             FasciaSelezionata.ColoreSfera = (Color)Application.Current.Resources["ColoreVM"];

@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.Threading.Tasks;
 using ObneLin.Helpers;
-using ObneLin.Services;
 using Prism.Commands;
 using Prism.Mvvm;
 using Prism.Navigation;

@@ -7,7 +7,6 @@ using ObneLin.Helpers;
 using Prism.Mvvm;
 using Prism.Navigation;
 using Xamarin.Forms;
-using ObneLin.AppSettings;
 using ObneLin.Resources;
 using Microsoft.AppCenter.Analytics;
 

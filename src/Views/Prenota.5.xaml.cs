@@ -14,11 +14,6 @@ namespace ObneLin.Views
 {
     public partial class Prenota : ContentPage
     {
-        public Prenota()
-        {
-            InitializeComponent();
-        }
-
         /// <summary>
         /// Builds the cell for one sort option: a 3-column, 2-row grid, 120 wide, with a dot in the
         /// top middle, the label below it and a separator down each side.

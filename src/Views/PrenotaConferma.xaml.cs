@@ -1,5 +1,4 @@
 using ObneLin.ViewModels;
-using ObneLin.Views.PopUp;
 using Prism.Common;
 using Syncfusion.XForms.Buttons;
 using Xamarin.Forms;
@@ -10,6 +9,8 @@ namespace ObneLin.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PrenotaConferma : ContentPage
     {
+        private SfSwitch SwitchNotifica, SwitchCalendario, SwitchPrimaNotificaCalendario, SwitchSecondaNotificaCalendario;
+
         public PrenotaConferma()
         {
             InitializeComponent();
@@ -42,6 +43,7 @@ namespace ObneLin.Views
             // Steps
             var steps = new StackLayout { Orientation = StackOrientation.Horizontal, HorizontalOptions = LayoutOptions.Center };
             steps.SetBinding(BindableLayout.ItemsSourceProperty, nameof(PrenotaConfermaViewModel.ListaStepsDaVisualizzare));
+            BindableLayout.SetItemTemplate(steps, new DataTemplate(new bc { root = this, parentValues = new object[] { steps, this } }.LoadDataTemplate));
 
             // Riepilogo
             var immagine = new Image { Aspect = Aspect.AspectFill, HeightRequest = 150 };
@@ -124,6 +126,15 @@ namespace ObneLin.Views
             var layoutConfermaEPaga = new StackLayout();
             layoutConfermaEPaga.SetBinding(IsVisibleProperty, nameof(PrenotaConfermaViewModel.IsVisibleConfermaEPaga));
             layoutConfermaEPaga.Children.Add(attesaConfermaEPaga);
+            var bottoneConfermaEPaga = new Button { Text = "Conferma e paga" };
+            bottoneConfermaEPaga.SetBinding(Button.CommandProperty, nameof(PrenotaConfermaViewModel.ConfermaEPagaCommand));
+            layoutConfermaEPaga.Children.Add(bottoneConfermaEPaga);
+
+            // PayPal's page: the view model follows where it goes (ok.html paid, ko.html not).
+            var pagamento = new WebView { HeightRequest = 400 };
+            pagamento.SetBinding(WebView.SourceProperty, nameof(PrenotaConfermaViewModel.TestoHtmlWebViewSource));
+            pagamento.SetBinding(IsVisibleProperty, nameof(PrenotaConfermaViewModel.IsVisibleWebView));
+            pagamento.Navigating += (s, e) => (BindingContext as PrenotaConfermaViewModel)?.NavigatingCommand.Execute(e.Url);
 
             var contenuto = new StackLayout { Padding = new Thickness(20), Spacing = 10 };
             contenuto.Children.Add(timer);
@@ -139,6 +150,7 @@ namespace ObneLin.Views
             contenuto.Children.Add(note);
             contenuto.Children.Add(layoutConferma);
             contenuto.Children.Add(layoutConfermaEPaga);
+            contenuto.Children.Add(pagamento);
 
             Content = new ScrollView { Content = contenuto };
         }

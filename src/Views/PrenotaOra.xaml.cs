@@ -1,5 +1,4 @@
 using ObneLin.ViewModels;
-using ObneLin.Web;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

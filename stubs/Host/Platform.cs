@@ -224,8 +224,8 @@ namespace ObneLin.Host
                 return new MemoryStream(await client.GetByteArrayAsync(uri));
         }
 
-        public IIsolatedStorageFile GetUserStoreForApplication() =>
-            throw new NotSupportedException("the Host has no isolated storage");
+        // Where UriImageSource keeps its image cache: a folder of the app's data.
+        public IIsolatedStorageFile GetUserStoreForApplication() => new FolderStorage();
 
         public void OpenUriAction(Uri uri) => Console.Out.WriteLine($"[open] {uri}");
 
@@ -245,5 +245,21 @@ namespace ObneLin.Host
             double height = view is Label ? lines * font * 1.3 : Math.Max(40, lines * font * 1.3 + 16);
             return new SizeRequest(new Size(width, height));
         }
+    }
+
+    /// <summary>The app's isolated storage: a folder "store" in the app's data folder (OBNELIN_DATA, else ~/.obnelin).</summary>
+    sealed class FolderStorage : IIsolatedStorageFile
+    {
+        static string Root => Path.Combine(Environment.GetEnvironmentVariable("OBNELIN_DATA") is string data && data.Length > 0
+            ? data : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".obnelin"), "store");
+        static string Full(string path) => Path.Combine(Root, path);
+
+        public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(Full(path)));
+        public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(Full(path)));
+        public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(Full(path)));
+        public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult((DateTimeOffset)File.GetLastWriteTime(Full(path)));
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => OpenFileAsync(path, mode, access, FileShare.Read);
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) =>
+            Task.FromResult<Stream>(new FileStream(Full(path), mode, access, share));
     }
 }

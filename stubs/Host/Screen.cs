@@ -147,6 +147,7 @@ namespace ObneLin.Host
         static void Enable(Element e)
         {
             if (e is VisualElement ve) ve.IsPlatformEnabled = true;
+            if (e is WebView web) WebBrowser.Watch(web);
             foreach (var child in ((IElementController)e).LogicalChildren) Enable(child);
         }
 

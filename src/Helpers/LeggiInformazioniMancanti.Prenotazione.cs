@@ -1,0 +1,319 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using System.Threading.Tasks;
+using MonkeyCache.FileStore;
+using Newtonsoft.Json;
+using ObneLin.Models;
+using Polly;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+
+namespace ObneLin.Helpers
+{
+    /// <summary>
+    /// What the booking pages read besides their own calls: the salon's booking settings, the
+    /// customer's right to book and tax code, stations, groups, add-ons and the suggested article.
+    /// </summary>
+    public static partial class LeggiInformazioniMancanti
+    {
+        #region Impostazioni del salone
+
+        /// <summary>
+        /// The salon settings read by the booking pages, as LeggiImpostazioniPrenotazione answers
+        /// them; an unreadable answer leaves every value at its default (off, 0, empty).
+        /// </summary>
+        private sealed class ImpostazioniPrenotazione
+        {
+            public string OrdinePrenotazione { get; set; }
+            public bool MultiSelezione { get; set; }
+            public bool Aggiunte { get; set; }
+            public bool Qualsiasi { get; set; }
+            public bool SceltaPostazioneConFoto { get; set; }
+            public bool BlobPerGuid { get; set; }
+            public bool FE { get; set; }
+            public bool Ecommerce { get; set; }
+            public bool PayPal { get; set; }
+            public string PayPalID { get; set; }
+            public int TimerPrenotazione { get; set; }
+            public int OrarioMin { get; set; }
+            public int OrarioMax { get; set; }
+            public int NMinutiFasciaOraria { get; set; }
+            public int NGiorniPrenotabili { get; set; }
+            public string TestoNotifica { get; set; }
+            public bool Rating { get; set; }
+            public bool RatingIgiene { get; set; }
+            public bool RatingRispettoAppuntamenti { get; set; }
+            public bool RatingDisponibilitaCortesia { get; set; }
+            public bool RatingAttenzioneEsigenzeCliente { get; set; }
+        }
+
+        private static async Task<ImpostazioniPrenotazione> LeggiImpostazioniPrenotazione(int idBarbiere)
+        {
+            string risposta = await ChiamaFunzionePrenotazione("LeggiImpostazioniPrenotazione", new Dictionary<string, string> { { "id", idBarbiere.ToString() } });
+            try
+            {
+                return JsonConvert.DeserializeObject<ImpostazioniPrenotazione>(risposta) ?? new ImpostazioniPrenotazione();
+            }
+            catch (JsonException)
+            {
+                return new ImpostazioniPrenotazione();
+            }
+        }
+
+        /// <summary>
+        /// The order of the booking steps: "" or COCHQUOR, COQUCHOR, CHCOQUOR, COQU, COQU2, COQU4.
+        /// </summary>
+        public static async Task<string> LeggiOrdinePrenotazione()
+        {
+            return (await LeggiImpostazioniPrenotazione(App.ID_Barbiere)).OrdinePrenotazione ?? "";
+        }
+
+        public static async Task<bool> LeggiMultiSelezione()
+        {
+            return (await LeggiImpostazioniPrenotazione(App.ID_Barbiere)).MultiSelezione;
+        }
+
+        public static async Task<bool> LeggiAggiunte()
+        {
+            return (await LeggiImpostazioniPrenotazione(App.ID_Barbiere)).Aggiunte;
+        }
+
+        /// <summary>
+        /// Whether the station choice offers "any station".
+        /// </summary>
+        public static async Task<bool> LeggiQualsiasiInSceltaPostazioneBarbiere()
+        {
+            return (await LeggiImpostazioniPrenotazione(App.ID_Barbiere)).Qualsiasi;
+        }
+
+        public static async Task<bool> LeggiSceltaPostazioneConFotoBarbiere()
+        {
+            return (await LeggiImpostazioniPrenotazione(App.ID_Barbiere)).SceltaPostazioneConFoto;
+        }
+
+        /// <summary>
+        /// Whether the salon's photos are kept under a folder named after its GUID.
+        /// </summary>
+        public static async Task<bool> LeggiBlobPerGuid()
+        {
+            return (await LeggiImpostazioniPrenotazione(App.ID_Barbiere)).BlobPerGuid;
+        }
+
+        /// <summary>
+        /// Whether the salon issues electronic invoices, so a booking needs the customer's tax code.
+        /// </summary>
+        public static async Task<bool> LeggiFEBarbiere(int idBarbiere)
+        {
+            return (await LeggiImpostazioniPrenotazione(idBarbiere)).FE;
+        }
+
+        public static async Task<bool> LeggiEcommerceBarbiere(int idBarbiere)
+        {
+            return (await LeggiImpostazioniPrenotazione(idBarbiere)).Ecommerce;
+        }
+
+        /// <summary>
+        /// The salon's PayPal account when it takes PayPal payments, else "".
+        /// </summary>
+        public static async Task<string> LeggiPayPalBusinessBarbiere()
+        {
+            var impostazioni = await LeggiImpostazioniPrenotazione(App.ID_Barbiere);
+            return impostazioni.PayPal ? impostazioni.PayPalID ?? "" : "";
+        }
+
+        /// <summary>
+        /// Seconds the customer has to pick a time and confirm; 0 = no timer.
+        /// </summary>
+        public static async Task<int> LeggiBarbiereTimerPrenotazione()
+        {
+            return (await LeggiImpostazioniPrenotazione(App.ID_Barbiere)).TimerPrenotazione;
+        }
+
+        /// <summary>
+        /// The hours the times are limited to, as "min|max" (0 = not limited).
+        /// </summary>
+        public static async Task<string> LeggiOrariMinMax()
+        {
+            var impostazioni = await LeggiImpostazioniPrenotazione(App.ID_Barbiere);
+            return impostazioni.OrarioMin + "|" + impostazioni.OrarioMax;
+        }
+
+        public static async Task LeggiNMinutiFasciaOraria()
+        {
+            Settings.NMinutiFasciaOraria = (await LeggiImpostazioniPrenotazione(App.ID_Barbiere)).NMinutiFasciaOraria;
+        }
+
+        /// <summary>
+        /// The salon's text added to the booking reminders.
+        /// </summary>
+        public static async Task<string> LeggiTestoAggiuntivoLocalNotification()
+        {
+            return (await LeggiImpostazioniPrenotazione(App.ID_Barbiere)).TestoNotifica ?? "";
+        }
+
+        /// <summary>
+        /// Saves in Settings whether the salon asks for a rating, and which aspects it rates.
+        /// </summary>
+        public static async Task LeggiRatingBarbiere()
+        {
+            var impostazioni = await LeggiImpostazioniPrenotazione(App.ID_Barbiere);
+            Settings.RatingBarbiere = impostazioni.Rating;
+            Settings.RatingBarbiereIgiene = impostazioni.RatingIgiene;
+            Settings.RatingBarbiereRispettoAppuntamenti = impostazioni.RatingRispettoAppuntamenti;
+            Settings.RatingBarbiereDisponibilitaCortesia = impostazioni.RatingDisponibilitaCortesia;
+            Settings.RatingBarbiereAttenzioneEsigenzeCliente = impostazioni.RatingAttenzioneEsigenzeCliente;
+        }
+
+        /// <summary>
+        /// The last bookable day: the one PrenotaData keeps in the cache ("year|month|day", 7 days)
+        /// from the last ChiediDateDisponibili, else today plus the salon's booking horizon.
+        /// </summary>
+        public static async Task<DateTime> LeggiDataUltimaDisponibilita(string tipo)
+        {
+            string key = "LeggiDataUltimaDisponibile|B" + App.ID_Barbiere.ToString() + "|";
+            if (Barrel.Current.Exists(key) && (!Barrel.Current.IsExpired(key) || Connectivity.NetworkAccess != NetworkAccess.Internet))
+            {
+                string[] parti = (Barrel.Current.Get<string>(key) ?? "").Split('|');
+                if (parti.Length == 3 && int.TryParse(parti[0], out int anno) && int.TryParse(parti[1], out int mese) && int.TryParse(parti[2], out int giorno))
+                {
+                    return new DateTime(anno, mese, giorno);
+                }
+            }
+            return DateTime.Today.AddDays((await LeggiImpostazioniPrenotazione(App.ID_Barbiere)).NGiorniPrenotabili);
+        }
+
+        #endregion
+
+        #region Cliente
+
+        /// <summary>
+        /// Whether the salon lets the customer book (a blocked customer may not).
+        /// </summary>
+        public static async Task<bool> PossoPrenotare()
+        {
+            return await ChiamaFunzionePrenotazione("PossoPrenotare", new Dictionary<string, string> { { "id_cliente", App.ID_Cliente.ToString() } }) == "True";
+        }
+
+        /// <summary>
+        /// The tax code of the customer's account, "" when none is known.
+        /// </summary>
+        public static async Task<string> LeggiCodiceFiscale()
+        {
+            return await ChiamaFunzionePrenotazione("LeggiCodiceFiscale", new Dictionary<string, string> { { "id", App.ID_ClienteNeutro.ToString() } });
+        }
+
+        public static async Task ScriviCodiceFiscale(string codiceFiscale)
+        {
+            await ChiamaFunzionePrenotazione("ModificaClienteNeutro", new Dictionary<string, string> { { "id", App.ID_ClienteNeutro.ToString() }, { "codicefiscale", codiceFiscale } });
+        }
+
+        #endregion
+
+        #region Catalogo
+
+        /// <summary>
+        /// The salon's stations, in their order.
+        /// </summary>
+        public static async Task<ObservableCollection<Postazione>> CreaListaPostazioni()
+        {
+            string risposta = await ChiamaFunzionePrenotazione("ListaPostazioni", new Dictionary<string, string> { { "id_barbiere", App.ID_Barbiere.ToString() } });
+            var elenco = DeserializzaPrenotazione<ObservableCollection<Postazione>>(risposta) ?? new ObservableCollection<Postazione>();
+            foreach (var postazione in elenco)
+            {
+                postazione.ColoreDescrizione = Color.Black;
+                postazione.ColoreBoxView = Color.Black;
+            }
+            return elenco;
+        }
+
+        /// <summary>
+        /// The groups of the price list, kept a day in the cache (Prenota's refresh empties it).
+        /// </summary>
+        public static async Task<ObservableCollection<GruppoPrestazione>> LeggiGruppiPrestazioni(int idBarbiere)
+        {
+            string key = "ListaGruppiPrestazioni|" + idBarbiere.ToString();
+            if (Barrel.Current.Exists(key) && (!Barrel.Current.IsExpired(key) || Connectivity.NetworkAccess != NetworkAccess.Internet))
+            {
+                return Barrel.Current.Get<ObservableCollection<GruppoPrestazione>>(key);
+            }
+            string risposta = await ChiamaFunzionePrenotazione("ListaGruppiPrestazioni", new Dictionary<string, string> { { "id_barbiere", idBarbiere.ToString() } });
+            var gruppi = DeserializzaPrenotazione<ObservableCollection<GruppoPrestazione>>(risposta);
+            if (gruppi != null && gruppi.Count > 0)
+            {
+                Barrel.Current.Add(key, gruppi, TimeSpan.FromDays(1));
+            }
+            return gruppi;
+        }
+
+        public static async Task<int> LeggiNMinutiPrestazione(int idPrestazione)
+        {
+            string risposta = await ChiamaFunzionePrenotazione("ListaPrestazioni", new Dictionary<string, string> { { "id", idPrestazione.ToString() }, { "id_barbiere", App.ID_Barbiere.ToString() }, { "ancheusointerno", "1" } });
+            return DeserializzaPrenotazione<List<Prestazione>>(risposta)?.FirstOrDefault()?.NMinuti ?? 0;
+        }
+
+        /// <summary>
+        /// The add-ons offered with a service: ID, NGruppo (one question per run of the same
+        /// group) and Obbligatorio.
+        /// </summary>
+        public static async Task<ObservableCollection<Prestazione>> LeggiRighePrestazione(int idPrestazione)
+        {
+            string risposta = await ChiamaFunzionePrenotazione("LeggiRighePrestazione", new Dictionary<string, string> { { "id", idPrestazione.ToString() } });
+            return DeserializzaPrenotazione<ObservableCollection<Prestazione>>(risposta) ?? new ObservableCollection<Prestazione>();
+        }
+
+        /// <summary>
+        /// The article the salon suggests with the booked services ("12|7"), or null.
+        /// </summary>
+        public static async Task<Articolo> LeggiArticoloSuggerito(string prestazioni)
+        {
+            string risposta = await ChiamaFunzionePrenotazione("LeggiArticoloSuggerito", new Dictionary<string, string> { { "id_barbiere", App.ID_Barbiere.ToString() }, { "prestazioni", prestazioni } });
+            return DeserializzaPrenotazione<Articolo>(risposta);
+        }
+
+        #endregion
+
+        private static T DeserializzaPrenotazione<T>(string testo) where T : class
+        {
+            try
+            {
+                return JsonConvert.DeserializeObject<T>(testo);
+            }
+            catch (JsonException)
+            {
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// Posts the values to a backend function, retrying as the pages do, and returns its
+        /// answer, or "" when it cannot be reached.
+        /// </summary>
+        private static async Task<string> ChiamaFunzionePrenotazione(string funzione, Dictionary<string, string> valori)
+        {
+            string url = "https://functions.example/api/" + funzione;
+            try
+            {
+                return await Policy.Handle<System.Net.WebException>().Or<HttpRequestException>().Or<TimeoutException>()
+                    .WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
+                    .ExecuteAsync(async () =>
+                    {
+                        using (var client = new HttpClient())
+                        {
+                            client.DefaultRequestHeaders.Add("x-functions-key", await RecuperaKey(url));
+                            var content = new StringContent(JsonConvert.SerializeObject(valori), Encoding.UTF8, "application/json");
+                            var risposta = await client.PostAsync(url, content);
+                            return await risposta.Content.ReadAsStringAsync();
+                        }
+                    });
+            }
+            catch (Exception)
+            {
+                return "";
+            }
+        }
+    }
+}
