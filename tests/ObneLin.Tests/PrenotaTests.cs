@@ -60,31 +60,36 @@ namespace ObneLin.Tests
 
         public string Mostra() => S.Run("show");
 
-        /// <summary>The number of the first line of `show` with the text (waiting a little for a list still
-        /// loading: the day search goes on after its page opens).</summary>
-        string Numero(string testo, Func<string, bool> adatta)
+        /// <summary>`show` once a line has the text (waiting a little for a list still loading: the day search
+        /// goes on after its page opens).</summary>
+        public string Attendi(string testo, Func<string, bool> adatta = null)
         {
             for (int volta = 0; volta < 30; volta++)
             {
-                var riga = Mostra().Split('\n').FirstOrDefault(r => r.Contains(testo) && adatta(r));
-                if (riga != null)
-                    return riga.Trim().Split(' ')[0];
+                var pagina = Mostra();
+                if (pagina.Split('\n').Any(r => r.Contains(testo) && (adatta == null || adatta(r))))
+                    return pagina;
                 System.Threading.Thread.Sleep(100);
             }
             throw new Xunit.Sdk.XunitException("nothing shows \"" + testo + "\"");
         }
 
-        /// <summary>Whether the page on top is the one named (waiting up to 3 s for it).</summary>
+        /// <summary>Whether the page on top is the one named (waiting a little for it).</summary>
         public bool InPagina(string nome)
         {
-            for (int volta = 0; volta < 30; volta++)
+            try
             {
-                if (Mostra().Split('\n').Any(r => r.TrimEnd() == nome))
-                    return true;
-                System.Threading.Thread.Sleep(100);
+                Attendi(nome, r => r.TrimEnd() == nome);
+                return true;
             }
-            return false;
+            catch (Xunit.Sdk.XunitException)
+            {
+                return false;
+            }
         }
+
+        string Numero(string testo, Func<string, bool> adatta) =>
+            Attendi(testo, adatta).Split('\n').First(r => r.Contains(testo) && adatta(r)).Trim().Split(' ')[0];
 
         /// <summary>Taps the first element showing the text that takes a tap (a button, a chip, a row).</summary>
         public string Tocca(string testo) => S.Run("tap " + Numero(testo, r => r.Contains("[tap]") || r.Contains("Button: ")));
@@ -266,6 +271,29 @@ namespace ObneLin.Tests
             p.Tocca("Scegli un'altra data");
             p.ScegliData(Prova.Giorno(61));
             Assert.Contains("Nessuna disponibilità", p.Mostra());
+        }
+
+        [Fact]
+        public void IGiorniChiusiNonCompaionoQuelliPieniSonoDaAttendere()
+        {
+            using var p = new Prova();
+            var orari = p.Stato.Salone(2706).Orari;
+            void Apri(DateTime giorno, string inizio, string fine)
+            {
+                var nome = new[] { "Dom", "Lun", "Mar", "Mer", "Gio", "Ven", "Sab" }[(int)giorno.DayOfWeek];
+                foreach (var (parte, valore) in new[] { ("MattinaInizio", inizio), ("MattinaFine", fine), ("PomeriggioInizio", ""), ("PomeriggioFine", "") })
+                    typeof(Orari).GetProperty(nome + parte).SetValue(orari, valore);
+            }
+            Apri(DateTime.Today, "", "");
+            Apri(DateTime.Today.AddDays(1), "09:00", "10:00");
+            Apri(DateTime.Today.AddDays(2), "09:00", "10:00");
+            p.Stato.Prenotazioni.Add(new Prenotazione { ID = 9999, ID_Cliente = 89, ID_Postazione = 1, DataOra = DateTime.Today.AddDays(1).AddHours(9), DataOraFine = DateTime.Today.AddDays(1).AddHours(10) });
+            p.Tocca("Rasatura tradizionale");
+            p.Tocca("Avanti");
+            var giorni = p.Attendi("Scegli un'altra data");
+            Assert.DoesNotContain("Oggi", giorni);
+            Assert.Contains("Grid: Domani, se si libera [tap]", giorni);
+            Assert.Contains("Grid: Dopo domani | ★ [tap]", giorni);
         }
     }
 }
