@@ -180,19 +180,9 @@ namespace ObneLin.Tests
         [Fact]
         public void SalonButtonOpensItsPriceList()
         {
-            var errori = new StringWriter();
-            var prima = Console.Error;
-            Console.SetError(errori);
-            try
-            {
-                using var s = Avvia();
-                var pagina = s.Run("tap Elenco barbieri") + s.Run("show");
-                Assert.True(pagina.StartsWith("ListinoPrestazioni") || errori.ToString().Contains("NavigateAsync(\"ListinoPrestazioni\")"), pagina);
-            }
-            finally
-            {
-                Console.SetError(prima);
-            }
+            using var s = Avvia();
+            s.Run("tap Elenco barbieri");
+            Assert.StartsWith("ListinoPrestazioni", s.Run("show"));
         }
 
         [Fact]
