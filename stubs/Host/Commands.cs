@@ -44,6 +44,7 @@ namespace ObneLin.Host
             Dialogs.Clear();
             _main.Invoke(() =>
             {
+                _main.NewApp();
                 App = AppParts.CreateApp();
                 Screen.Watch(App, _main);
                 Screen.Update();

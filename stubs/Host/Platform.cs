@@ -16,15 +16,15 @@ using Xamarin.Forms.Internals;
 
 namespace ObneLin.Host
 {
-    /// <summary>The app's main thread: one thread pumping a queue, with its SynchronizationContext.
+    /// <summary>The app's main thread: one thread pumping a queue, with a SynchronizationContext per App.
     /// It counts what keeps the app busy: queued work, running async void methods, timers about to
     /// fire for the first time.</summary>
-    public sealed class MainThread : SynchronizationContext
+    public sealed class MainThread
     {
         readonly BlockingCollection<(Action Work, bool Counts)> _queue = new BlockingCollection<(Action, bool)>();
         readonly Thread _thread;
         int _pending;     // queued or running work that counts
-        int _asyncVoids;  // async void methods not finished yet
+        AppContext _app;  // the current App's context: its async void methods not finished yet
         readonly List<DateTime> _firstTicks = new List<DateTime>();
         readonly HashSet<Timer> _timers = new HashSet<Timer>();  // keeps running timers alive
 
@@ -36,9 +36,27 @@ namespace ObneLin.Host
 
         public bool IsCurrent => Thread.CurrentThread == _thread;
 
+        /// <summary>The SynchronizationContext of one App: async void methods count for the App that
+        /// started them, so those an earlier App left waiting (on a dialog a test never answered,
+        /// dropped at the next Start) do not keep later Apps busy.</summary>
+        sealed class AppContext : SynchronizationContext
+        {
+            readonly MainThread _main;
+            public int AsyncVoids;
+            public AppContext(MainThread main) { _main = main; }
+            public override void Post(SendOrPostCallback d, object state) => _main.Enqueue(() => d(state));
+            public override void Send(SendOrPostCallback d, object state) => _main.Invoke(() => d(state));
+            public override void OperationStarted() => Interlocked.Increment(ref AsyncVoids);
+            public override void OperationCompleted() => Interlocked.Decrement(ref AsyncVoids);
+            public override SynchronizationContext CreateCopy() => this;
+        }
+
+        /// <summary>On the main thread, before a new App is created.</summary>
+        public void NewApp() => SynchronizationContext.SetSynchronizationContext(_app = new AppContext(this));
+
         void Loop()
         {
-            SetSynchronizationContext(this);
+            NewApp();
             foreach (var (work, counts) in _queue.GetConsumingEnumerable())
             {
                 try { work(); }
@@ -82,12 +100,6 @@ namespace ObneLin.Host
 
         public void Invoke(Action work) => Invoke(() => { work(); return 0; });
 
-        public override void Post(SendOrPostCallback d, object state) => Enqueue(() => d(state));
-        public override void Send(SendOrPostCallback d, object state) => Invoke(() => d(state));
-        public override void OperationStarted() => Interlocked.Increment(ref _asyncVoids);
-        public override void OperationCompleted() => Interlocked.Decrement(ref _asyncVoids);
-        public override SynchronizationContext CreateCopy() => this;
-
         /// <summary>Device.StartTimer: the callback runs on the main thread until it returns false.
         /// Until its first tick a timer counts as work about to happen (if due within 2 s); after that
         /// it is a periodic timer and its ticks do not keep the app busy.</summary>
@@ -121,7 +133,8 @@ namespace ObneLin.Host
         public string BusyWith(bool dialogOpen)
         {
             if (Volatile.Read(ref _pending) > 0) return "work queued on the main thread";
-            if (Volatile.Read(ref _asyncVoids) > 0 && !dialogOpen) return $"{_asyncVoids} async void method(s) running";
+            int asyncVoids = Volatile.Read(ref _app.AsyncVoids);
+            if (asyncVoids > 0 && !dialogOpen) return $"{asyncVoids} async void method(s) running";
             if (HttpWatch.InFlight > 0) return $"{HttpWatch.InFlight} HTTP request(s) in flight";
             var soon = DateTime.UtcNow.AddSeconds(2);
             lock (_firstTicks) return _firstTicks.Any(d => d <= soon) ? "a timer about to fire" : null;
