@@ -38,6 +38,7 @@ namespace ObneLin.Host
         public static Application CreateApp()
         {
             ApplyNotificationSetting();
+            ((FirebasePushNotificationManager)CrossFirebasePushNotification.Current).Reset();
             return new App();
         }
 

@@ -53,6 +53,14 @@ namespace Plugin.FirebasePushNotification
         public event EventHandler<FirebasePushNotificationDataEventArgs> OnNotificationReceived;
         public event EventHandler<FirebasePushNotificationDataEventArgs> OnNotificationOpened;
 
+        // Host hook: a new App starts in the same process; the earlier Apps' handlers go with them.
+        public void Reset()
+        {
+            tokenRefresh = null;
+            OnNotificationReceived = null;
+            OnNotificationOpened = null;
+        }
+
         // Host hook: a notification arrives while the app is in the foreground.
         public void Receive(IDictionary<string, object> data) =>
             OnNotificationReceived?.Invoke(this, new FirebasePushNotificationDataEventArgs(data));
