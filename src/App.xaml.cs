@@ -8,6 +8,7 @@ using MonkeyCache.FileStore;
 using Newtonsoft.Json;
 using Plugin.DeviceOrientation;
 using Plugin.FirebasePushNotification;
+using Plugin.LocalNotification;
 using Polly;
 using Prism;
 using Prism.Ioc;
@@ -371,6 +372,22 @@ namespace ObneLin
                     PrismApplicationBase.Current.MainPage.DisplayAlert(titolo, p.Data["message"].ToString(), "OK");
                 }
             };
+
+            // Once per App, also when the start reruns on resume.
+            LocalNotificationCenter.Current.NotificationActionTapped -= NotificaLocaleAperta;
+            LocalNotificationCenter.Current.NotificationActionTapped += NotificaLocaleAperta;
+        }
+
+        /// <summary>
+        /// The local notification that asks to rate a service (its id is the booking's, negated)
+        /// opens the rating page; the reminder before a booking opens nothing.
+        /// </summary>
+        void NotificaLocaleAperta(NotificationActionEventArgs e)
+        {
+            if (e.Request.NotificationId < 0)
+            {
+                NavigationService.NavigateAsync("RatingPrenotazione");
+            }
         }
 
         #endregion Costruttori

@@ -20,7 +20,6 @@ using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
 using ObneLin.Views;
 using Plugin.LocalNotification;
-using ObneLin.DependencyService;
 using ObneLin.Helpers;
 using ObneLin.Resources;
 

@@ -24,7 +24,6 @@ using Device = Xamarin.Forms.Device;
 using Application = Xamarin.Forms.Application;
 using TimeoutException = System.TimeoutException;
 using Microsoft.AppCenter.Analytics;
-using Xamarin.Essentials.Interfaces;
 
 
 namespace ObneLin.ViewModels

@@ -1,7 +1,4 @@
 using System.Windows.Input;
-using ObneLin.Classi;
-using ObneLin.Extensions;
-using ObneLin.Helpers.Notifiche;
 using ObneLin.Resources;
 using ObneLin.ViewModels;
 using Prism.Commands;
@@ -15,6 +12,13 @@ namespace ObneLin.Views
 {
     public partial class DettaglioPrenotazione : ContentPage
     {
+        private SfSwitch SwitchNotifica, SwitchCalendario, SwitchPrimaNotificaCalendario, SwitchSecondaNotificaCalendario;
+
+        public DettaglioPrenotazione()
+        {
+            InitializeComponent();
+        }
+
         /// <summary>
         /// Builds the page in code; every binding resolves against the view model, and the busy
         /// indicator overlays the scrolling content.

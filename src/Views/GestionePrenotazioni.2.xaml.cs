@@ -17,10 +17,7 @@ namespace ObneLin.Views
 {
     public partial class GestionePrenotazioni : ContentPage
     {
-        public GestionePrenotazioni()
-        {
-            InitializeComponent();
-        }
+        private SvgCachedImage NuovaPrenotazioneDaGestionePrenotazioni;
 
         /// <summary>
         /// Named so the generated XAML partial is not needed; the constructor calls it once.
@@ -127,7 +124,7 @@ namespace ObneLin.Views
                 Orientation = StackOrientation.Horizontal
             };
             ordinamenti.SetBinding(BindableLayout.ItemsSourceProperty, "ListaOrdinamenti");
-            BindableLayout.SetItemTemplate(ordinamenti, new DataTemplate(CreaElementoOrdinamento));
+            BindableLayout.SetItemTemplate(ordinamenti, new DataTemplate(LoadDataTemplate));
             scorrimentoOrdinamenti.Content = ordinamenti;
             contenuto.Children.Add(scorrimentoOrdinamenti);
 
@@ -160,7 +157,7 @@ namespace ObneLin.Views
                 SelectionMode = SelectionMode.None
             };
             elencoPrenotazioni.SetBinding(ItemsView.ItemsSourceProperty, "ListaDaVisualizzare");
-            elencoPrenotazioni.ItemTemplate = new DataTemplate(CreaElementoPrenotazione);
+            elencoPrenotazioni.ItemTemplate = new DataTemplate(CreaRigaPrenotazione);
             aggiornamento.Content = elencoPrenotazioni;
             pannelloElenco.Children.Add(aggiornamento);
             contenuto.Children.Add(pannelloElenco);
@@ -250,7 +247,7 @@ namespace ObneLin.Views
 
             var nameScope = new NameScope();
             NameScope.SetNameScope(this, nameScope);
-            nameScope.RegisterName("NuovaPrenotazioneDaGestionePrenotazioni", NuovaPrenotazioneDaGestionePrenotazioni);
+            ((INameScope)nameScope).RegisterName("NuovaPrenotazioneDaGestionePrenotazioni", NuovaPrenotazioneDaGestionePrenotazioni);
 
             Content = radice;
         }

@@ -7,13 +7,8 @@ using Xamarin.Forms.Xaml;
 
 namespace ObneLin.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class GestionePrenotazioni : ContentPage
     {
-        public GestionePrenotazioni()
-        {
-            InitializeComponent();
-        }
 
         /// <summary>
         /// Builds one booking row in code. Columns are 1, 2 and 2.5 star for the icon, the date and

@@ -1,5 +1,4 @@
 using ObneLin.ViewModels;
-using ObneLin.Views.Popup;
 using System;
 using Xamarin.Essentials;
 using Xamarin.Forms.Xaml;

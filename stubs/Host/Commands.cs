@@ -123,7 +123,7 @@ namespace ObneLin.Host
             string verb = (space < 0 ? command : command.Substring(0, space)).ToLowerInvariant();
             string rest = space < 0 ? "" : command.Substring(space + 1).Trim();
             bool asleep = Screen.Asleep;
-            if (asleep && (verb == "push" || verb == "link")) Resume();
+            if (asleep && (verb == "push" || verb == "notification" || verb == "link")) Resume();
             else if (asleep && verb != "resume" && verb != "sleep" && verb != "quit")
             {
                 Console.Out.WriteLine("[error] the app is in the background: resume first");
@@ -144,6 +144,10 @@ namespace ObneLin.Host
                     var parts = rest.Split(new[] { '|' }, 2);
                     AppParts.Push(parts[0].Trim(), parts.Length > 1 ? parts[1].Trim() : "", foreground: !asleep);
                     break;
+                case "notification":
+                    if (!int.TryParse(rest, out int id) || !((Plugin.LocalNotification.NotificationService)Plugin.LocalNotification.LocalNotificationCenter.Current).Open(id))
+                        Console.Out.WriteLine($"[error] no notification #{rest}");
+                    break;
                 case "link":
                     if (Uri.TryCreate(rest, UriKind.Absolute, out var uri)) App.SendOnAppLinkRequestReceived(uri);
                     else Console.Out.WriteLine($"[error] not a URI: {rest}");
@@ -153,7 +157,7 @@ namespace ObneLin.Host
                 case "quit": Ended = true; break;
                 default:
                     Console.Out.WriteLine($"[error] unknown command: {verb} (show | tap N | tap TEXT | type N TEXT | toggle N | pick N VALUE"
-                        + " | swipe N left|right | refresh | back | answer TEXT | push TITLE|BODY | link URI | sleep | resume | quit)");
+                        + " | swipe N left|right | refresh | back | answer TEXT | push TITLE|BODY | notification N | link URI | sleep | resume | quit)");
                     break;
             }
         }

@@ -1,4 +1,5 @@
-// Stand-in for the Plugin.LocalNotification package: scheduled notifications are kept in memory and printed.
+// Stand-in for the Plugin.LocalNotification package: scheduled notifications are kept in memory and printed; the Host
+// opens one as the user taps it.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -20,8 +21,16 @@ namespace Plugin.LocalNotification
         public DateTime? NotifyTime { get; set; }
     }
 
+    public class NotificationActionEventArgs
+    {
+        public NotificationRequest Request { get; set; }
+    }
+
+    public delegate void NotificationActionTappedEventHandler(NotificationActionEventArgs e);
+
     public interface INotificationService
     {
+        event NotificationActionTappedEventHandler NotificationActionTapped;
         Task<bool> Show(NotificationRequest request);
         bool Cancel(params int[] notificationIdList);
     }
@@ -31,9 +40,26 @@ namespace Plugin.LocalNotification
         public static INotificationService Current { get; } = new NotificationService();
     }
 
-    class NotificationService : INotificationService
+    public class NotificationService : INotificationService
     {
         readonly Dictionary<int, NotificationRequest> pending = new Dictionary<int, NotificationRequest>();
+
+        public event NotificationActionTappedEventHandler NotificationActionTapped;
+
+        /// <summary>The user taps notification #id (its time need not have come): it leaves the list and the app hears of it.</summary>
+        public bool Open(int id)
+        {
+            NotificationRequest request;
+            lock (pending)
+            {
+                if (!pending.TryGetValue(id, out request))
+                    return false;
+                pending.Remove(id);
+            }
+            Console.Out.WriteLine($"[notification opened] #{id}: {request.Title}");
+            NotificationActionTapped?.Invoke(new NotificationActionEventArgs { Request = request });
+            return true;
+        }
 
         public Task<bool> Show(NotificationRequest request)
         {

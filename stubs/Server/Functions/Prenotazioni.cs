@@ -1,0 +1,141 @@
+// Stand-in for the backend's functions: the customer's bookings (list, cancel, rate) and the salon settings their pages read.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using ObneLin.Server.Data;
+
+namespace ObneLin.Server.Functions
+{
+    public static class Prenotazioni
+    {
+        #region Barbiere
+
+        /// <summary>{id}: "True" when the salon's customers may see their past bookings.</summary>
+        public static object LeggiBarbiereClienteVedeStorico(State s, Richiesta r) =>
+            s.Salone(r.Int("id")) is Salone salone ? salone.Impostazioni.ClienteVedeStorico.ToString() : "KO";
+
+        /// <summary>{id}: the order of the booking steps.</summary>
+        public static object LeggiBarbiereOrdinePrenotazione(State s, Richiesta r) =>
+            s.Salone(r.Int("id")) is Salone salone ? salone.Impostazioni.OrdinePrenotazione ?? "" : "KO";
+
+        /// <summary>{id}: "True" when the station is chosen by photo.</summary>
+        public static object LeggiBarbiereSceltaPostazioneConFoto(State s, Richiesta r) =>
+            s.Salone(r.Int("id")) is Salone salone ? salone.Impostazioni.SceltaPostazioneConFoto.ToString() : "KO";
+
+        /// <summary>{id}: the salon's settings (the app's BarbiereImpostazioni).</summary>
+        public static object LeggiBarbiereImpostazioni(State s, Richiesta r) =>
+            s.Salone(r.Int("id")) is Salone salone ? salone.Impostazioni : (object)"KO";
+
+        /// <summary>{id_barbiere}: the salon's stations, in their order.</summary>
+        public static object ListaPostazioni(State s, Richiesta r) =>
+            s.Salone(r.Int("id_barbiere")) is Salone salone ? salone.Postazioni.OrderBy(p => p.NProg).ToList() : (object)"KO";
+
+        #endregion
+
+        #region Cliente
+
+        /// <summary>{id_cliente}: "True" unless the customer is unknown or blocked by the salon.</summary>
+        public static object PossoPrenotare(State s, Richiesta r) =>
+            (s.Cliente(r.Int("id_cliente")) is Cliente c && !c.Bloccato).ToString();
+
+        /// <summary>{id_cliente, iniziogiorno/mese/anno, finegiorno/mese/anno}: the customer's active
+        /// bookings whose day is in the range, by time.</summary>
+        public static object ListaPrenotazioni(State s, Richiesta r)
+        {
+            var inizio = Giorno(r, "inizio");
+            var fine = Giorno(r, "fine");
+            if (inizio == null || fine == null)
+                return "KO";
+            return s.Prenotazioni
+                .Where(p => p.ID_Cliente == r.Int("id_cliente") && p.Stato == "A" && p.DataOra.Date >= inizio && p.DataOra.Date <= fine)
+                .OrderBy(p => p.DataOra)
+                .Select(p => InChiaro(s, p, DateTime.Now)).ToList();
+        }
+
+        /// <summary>{id, tipo}: cancels a booking the customer may still cancel → "OK", else "KO".</summary>
+        public static object CancellaPrenotazione(State s, Richiesta r)
+        {
+            var p = s.Prenotazioni.FirstOrDefault(x => x.ID == r.Int("id") && x.Stato == "A");
+            return Cancella(s, p == null ? new List<Prenotazione>() : new List<Prenotazione> { p }, r["tipo"] ?? "C");
+        }
+
+        /// <summary>{id}: cancels every active booking of the package → "OK", else "KO".</summary>
+        public static object CancellaPrenotazioniInPacchetto(State s, Richiesta r)
+        {
+            int pacchetto = r.Int("id");
+            return Cancella(s, s.Prenotazioni.Where(x => pacchetto > 0 && x.ID_PrenotazionePacchetto == pacchetto && x.Stato == "A").ToList(), "C");
+        }
+
+        /// <summary>{id_cliente, giorno, mese, anno, ora, minuti, [senzarating]}: with senzarating the
+        /// customer's finished bookings not rated yet, newest first; without it the coming ones, by time.</summary>
+        public static object ProssimaPrenotazioneCliente(State s, Richiesta r)
+        {
+            if (Giorno(r, "") is not DateTime giorno)
+                return "KO";
+            var adesso = giorno.AddHours(r.Int("ora")).AddMinutes(r.Int("minuti"));
+            var attive = s.Prenotazioni.Where(p => p.ID_Cliente == r.Int("id_cliente") && p.Stato == "A");
+            var scelte = r.Ha("senzarating")
+                ? attive.Where(p => p.DataOraFine <= adesso && p.RatingIgiene == null).OrderByDescending(p => p.DataOra)
+                : attive.Where(p => p.DataOra >= adesso).OrderBy(p => p.DataOra);
+            return scelte.Select(p => InChiaro(s, p, adesso)).ToList();
+        }
+
+        /// <summary>{id, ratingbarbiere…×4}: stores the four ratings of the booking (-1 = declined) → "OK".</summary>
+        public static object ScriviRating(State s, Richiesta r)
+        {
+            var p = s.Prenotazioni.FirstOrDefault(x => x.ID == r.Int("id") && x.Stato == "A");
+            if (p == null)
+                return "Prenotazione non trovata";
+            p.RatingIgiene = r.Int("ratingbarbiereigiene");
+            p.RatingRispettoAppuntamenti = r.Int("ratingbarbiererispettoappuntamenti");
+            p.RatingDisponibilitaCortesia = r.Int("ratingbarbieredisponibilitacortesia");
+            p.RatingAttenzioneEsigenzeCliente = r.Int("ratingbarbiereattenzioneesigenzecliente");
+            return "OK";
+        }
+
+        #endregion
+
+        /// <summary>Cancels all the bookings, or none when one is missing or locked.</summary>
+        static string Cancella(State s, List<Prenotazione> prenotazioni, string cancellataDa)
+        {
+            if (prenotazioni.Count == 0 || prenotazioni.Any(p => Bloccata(s, p, DateTime.Now)))
+                return "KO";
+            foreach (var p in prenotazioni)
+            {
+                p.Stato = "C";
+                p.CancellataDa = cancellataDa;
+            }
+            return "OK";
+        }
+
+        /// <summary>A booking is locked once it starts within the salon's notice time (or has started).</summary>
+        static bool Bloccata(State s, Prenotazione p, DateTime adesso) =>
+            p.DataOra < adesso.AddMinutes(s.SaloneDelCliente(p.ID_Cliente)?.Impostazioni.NMinutiPreavviso ?? 0);
+
+        /// <summary>The booking as the app's PrenotazioneInChiaro.</summary>
+        static object InChiaro(State s, Prenotazione p, DateTime adesso)
+        {
+            var salone = s.SaloneDelCliente(p.ID_Cliente);
+            var prestazioni = p.Prestazioni.Select(id => salone?.Prestazioni.FirstOrDefault(x => x.ID == id)).Where(x => x != null).ToList();
+            return new
+            {
+                p.ID,
+                ID_Pacchetto = p.ID_PrenotazionePacchetto,
+                p.DataOra,
+                p.DataOraFine,
+                Prestazione = string.Join(", ", prestazioni.Select(x => x.Descrizione)),
+                Postazione = salone?.Postazioni.FirstOrDefault(x => x.ID == p.ID_Postazione)?.Descrizione ?? "",
+                p.Note,
+                Immagine = prestazioni.FirstOrDefault()?.Immagine ?? "",
+                Locked = Bloccata(s, p, adesso)
+            };
+        }
+
+        /// <summary>The day sent as &lt;prefix&gt;giorno, &lt;prefix&gt;mese, &lt;prefix&gt;anno; null when it is not a date.</summary>
+        static DateTime? Giorno(Richiesta r, string prefisso)
+        {
+            try { return new DateTime(r.Int(prefisso + "anno"), r.Int(prefisso + "mese"), r.Int(prefisso + "giorno")); }
+            catch (ArgumentOutOfRangeException) { return null; }
+        }
+    }
+}
