@@ -473,6 +473,9 @@ namespace ObneLin.ViewModels
             if (parameters.ContainsKey("Scheda"))
             {
                 _prenotazione = (PrenotazioneInChiaro)parameters["Scheda"];
+                _id_Prenotazione = _prenotazione.ID;
+                IsVisibleNotifica = true;
+                IsVisibleCalendario = true;
                 // Calendars are read before the switches are set, so the calendar choice is known
                 // when the page shows its defaults.
                 await LeggiCalendari();

@@ -202,13 +202,14 @@ namespace ObneLin.Views
         /// <summary>
         /// Looks the key up in the page's own resources first, then in the application's resources.
         /// The application lookup uses the indexer, so a key missing from both throws instead of
-        /// returning null.
+        /// returning null. A per-platform font name (OnPlatform) gives its value on the running platform.
         /// </summary>
         private object Risorsa(string chiave)
         {
             if (Resources != null && Resources.TryGetValue(chiave, out var valore))
                 return valore;
-            return Application.Current.Resources[chiave];
+            valore = Application.Current.Resources[chiave];
+            return valore is OnPlatform<string> perPiattaforma ? (string)perPiattaforma : valore;
         }
     }
 }

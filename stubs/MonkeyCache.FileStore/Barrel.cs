@@ -90,7 +90,8 @@ namespace MonkeyCache.FileStore
             lock (gate)
             {
                 foreach (var k in key)
-                    File.Delete(PathOf(k));
+                    if (File.Exists(PathOf(k)))
+                        File.Delete(PathOf(k));
             }
         }
 

@@ -1,0 +1,58 @@
+using System;
+using System.IO;
+using System.Linq;
+using Plugin.LocalNotification;
+using Xunit;
+
+namespace ObneLin.Tests
+{
+    /// <summary>Issue 8: rating a finished booking (RatingPrenotazione), opened from its notification.</summary>
+    public class RatingPrenotazioneTests
+    {
+        /// <summary>The notice a booking schedules to ask for a rating (its id is the booking's, negated).</summary>
+        static string ApriNotifica(ClienteConPrenotazioni c, int idPrenotazione)
+        {
+            LocalNotificationCenter.Current.Show(new NotificationRequest { NotificationId = -idPrenotazione, Title = "Valuta la prestazione" });
+            return c.Run("notification -" + idPrenotazione) + c.Run("show");
+        }
+
+        [Fact]
+        public void RatesTheLastFinishedBooking()
+        {
+            using var c = new ClienteConPrenotazioni();
+            c.Aggiungi(DateTime.Today.AddDays(-9).AddHours(9));
+            var ultima = c.Aggiungi(DateTime.Today.AddDays(-2).AddHours(9));
+            var pagina = ApriNotifica(c, ultima.ID);
+            Assert.StartsWith("RatingPrenotazione", pagina.Split('\n').First(r => r.StartsWith("Rating")));
+            Assert.Contains("Label: Colore", pagina);
+            Assert.Contains(ultima.DataOra.ToString("dd/MM/yyyy") + " 09:00", pagina);
+
+            c.Run("pick 7 4");
+            c.Run("pick 9 5");
+            c.Run("pick 13 2");
+            Assert.Contains("POST ScriviRating", c.Run("tap Conferma"));
+            Assert.Equal(new int?[] { 4, 5, 0, 2 }, new[] { ultima.RatingIgiene, ultima.RatingRispettoAppuntamenti, ultima.RatingDisponibilitaCortesia, ultima.RatingAttenzioneEsigenzeCliente });
+        }
+
+        [Fact]
+        public void DecliningSendsMinusOnesAndThenNothingIsLeftToRate()
+        {
+            using var c = new ClienteConPrenotazioni();
+            var p = c.Aggiungi(DateTime.Today.AddDays(-1).AddHours(9));
+            ApriNotifica(c, p.ID);
+            c.Run("tap Annulla");
+            Assert.Equal(-1, p.RatingIgiene);
+            Assert.Equal(-1, p.RatingAttenzioneEsigenzeCliente);
+
+            // Nothing left to rate: the page leaves for MainPage (until issue 4 brings it, the
+            // stand-in navigation reports the attempt) and sends no rating.
+            var errori = new StringWriter();
+            var prima = Console.Error;
+            Console.SetError(errori);
+            string dopo;
+            try { dopo = ApriNotifica(c, p.ID); } finally { Console.SetError(prima); }
+            Assert.DoesNotContain("ScriviRating", dopo);
+            Assert.True(dopo.StartsWith("MainPage") || errori.ToString().Contains("NavigateAsync(\"/MainPage\")"), dopo);
+        }
+    }
+}
