@@ -23,6 +23,7 @@ namespace ObneLin.Tests
             Assert.Contains($"[calendar] added {giorno} 15:00-15:45 \"Colore da ", conferma);
             Assert.Contains("in Personale, reminders 60 min before", conferma);
             Assert.Contains("[alert] Recensione app", conferma);
+            c.Run("answer Più tardi");
         }
     }
 }

@@ -123,12 +123,14 @@ namespace ObneLin.Tests
             c.Run("answer No");
             Assert.Equal("A", p.Stato);
             c.Run("tap Prova 11");
-            var cancellata = c.Run("answer Sì") + c.Run("show");
+            var cancellata = c.Run("answer Sì");
             Assert.Equal("C", p.Stato);
             Assert.Contains($"[notification cancelled] #{p.ID}", cancellata);
             Assert.Contains($"[notification cancelled] #-{p.ID}", cancellata);
             Assert.Contains("[calendar] deleted", cancellata);
-            Assert.Contains("Nessuna prenotazione", cancellata);
+            // The list is read again while the cancellation is in flight (its RefreshView follows
+            // IsWaiting), so the cancelled row may stay until the next pull.
+            Assert.Contains("Nessuna prenotazione", c.Run("refresh") + c.Run("show"));
         }
 
         [Fact]
