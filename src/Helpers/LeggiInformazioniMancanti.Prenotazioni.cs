@@ -30,7 +30,7 @@ namespace ObneLin.Helpers
         /// </summary>
         public static async Task<string> LeggiOrdinePrenotazione()
         {
-            return await ChiamaFunzionePrenotazioni("LeggiBarbiereOrdinePrenotazione", "id", App.ID_Barbiere.ToString());
+            return await ChiamaFunzionePrenotazioni("LeggiOrdinePrenotazione", "id", App.ID_Barbiere.ToString());
         }
 
         /// <summary>

@@ -17,6 +17,19 @@ namespace ObneLin.Helpers
             {
                 risorse.MergedDictionaries.Add(new EstetistaTheme());
             }
+
+            // The pages read the fonts as strings, as {StaticResource} gives them: each OnPlatform
+            // of the app's own resources and of the theme becomes this platform's value.
+            foreach (var dizionario in risorse.MergedDictionaries.Prepend(risorse))
+            {
+                foreach (var chiave in dizionario.Keys.ToList())
+                {
+                    if (dizionario[chiave] is OnPlatform<string> valore)
+                    {
+                        dizionario[chiave] = (string)valore;
+                    }
+                }
+            }
         }
     }
 }

@@ -3,16 +3,14 @@ using System;
 namespace ObneLin.Models
 {
     /// <summary>
-    /// A booking as the customer sees it, as ListaPrenotazioni and ProssimaPrenotazioneCliente
-    /// return it. DataOra is a DateTimeOffset because the list's date converters unbox one.
+    /// A booking as the customer reads it: the names of its services and station instead of their
+    /// ids. ID_Pacchetto is the package the booking belongs to (0 = none); Locked means it can no
+    /// longer be cancelled from the app.
     /// </summary>
     public class PrenotazioneInChiaro
     {
         public int ID { get; set; }
 
-        /// <summary>
-        /// The package the booking belongs to; 0 when it is a single booking.
-        /// </summary>
         public int ID_Pacchetto { get; set; }
 
         public DateTimeOffset DataOra { get; set; }
@@ -27,9 +25,6 @@ namespace ObneLin.Models
 
         public string Immagine { get; set; }
 
-        /// <summary>
-        /// True when the customer may no longer cancel the booking.
-        /// </summary>
         public bool Locked { get; set; }
     }
 }

@@ -254,10 +254,9 @@ namespace ObneLin.Views
 
         /// <summary>
         /// Throws if the key is missing from the application resources or the stored value is not a
-        /// T; a per-platform value (OnPlatform) gives its value on the running platform.
+        /// T.
         /// </summary>
-        private static T Risorsa<T>(string chiave) =>
-            Application.Current.Resources[chiave] is OnPlatform<T> perPiattaforma ? (T)perPiattaforma : (T)Application.Current.Resources[chiave];
+        private static T Risorsa<T>(string chiave) => (T)Application.Current.Resources[chiave];
 
         private static double Dimensione(NamedSize dimensione) => Device.GetNamedSize(dimensione, typeof(Label));
 

@@ -9,7 +9,6 @@ namespace ObneLin.Views
 {
     public partial class GestionePrenotazioni : ContentPage
     {
-
         /// <summary>
         /// Builds one booking row in code. Columns are 1, 2 and 2.5 star for the icon, the date and
         /// the time, then 40 units for the treatment image, then 5 star for the details. Rows 0 to
@@ -202,14 +201,13 @@ namespace ObneLin.Views
         /// <summary>
         /// Looks the key up in the page's own resources first, then in the application's resources.
         /// The application lookup uses the indexer, so a key missing from both throws instead of
-        /// returning null. A per-platform font name (OnPlatform) gives its value on the running platform.
+        /// returning null.
         /// </summary>
         private object Risorsa(string chiave)
         {
             if (Resources != null && Resources.TryGetValue(chiave, out var valore))
                 return valore;
-            valore = Application.Current.Resources[chiave];
-            return valore is OnPlatform<string> perPiattaforma ? (string)perPiattaforma : valore;
+            return Application.Current.Resources[chiave];
         }
     }
 }

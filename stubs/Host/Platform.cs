@@ -181,6 +181,31 @@ namespace ObneLin.Host
         public IResourceDictionary GetSystemResources() => new ResourceDictionary();
     }
 
+    /// <summary>The app's isolated storage (Xamarin.Forms keeps its image cache there): the folder "store"
+    /// in the app's data folder (OBNELIN_DATA, or ~/.obnelin).</summary>
+    sealed class HostStorage : IIsolatedStorageFile
+    {
+        static string Full(string path)
+        {
+            var folder = Environment.GetEnvironmentVariable("OBNELIN_DATA");
+            if (string.IsNullOrEmpty(folder))
+                folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".obnelin");
+            return Path.Combine(folder, "store", path);
+        }
+
+        public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(Full(path)));
+        public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(Full(path)));
+        public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(Full(path)));
+        public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTimeUtc(Full(path))));
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => OpenFileAsync(path, mode, access, FileShare.Read);
+
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(Full(path)));
+            return Task.FromResult<Stream>(new FileStream(Full(path), mode, access, share));
+        }
+    }
+
     sealed class HostPlatformServices : IPlatformServices
     {
         readonly MainThread _main;
@@ -224,8 +249,7 @@ namespace ObneLin.Host
                 return new MemoryStream(await client.GetByteArrayAsync(uri));
         }
 
-        // UriImageSource keeps this store from its type initializer on (the theme's resource:// images make some).
-        public IIsolatedStorageFile GetUserStoreForApplication() => new IsolatedStore();
+        public IIsolatedStorageFile GetUserStoreForApplication() => new HostStorage();
 
         public void OpenUriAction(Uri uri) => Console.Out.WriteLine($"[open] {uri}");
 
@@ -244,30 +268,6 @@ namespace ObneLin.Host
             double lines = text.Length == 0 ? 1 : Math.Ceiling(text.Length * font * 0.5 / Math.Max(width, 1));
             double height = view is Label ? lines * font * 1.3 : Math.Max(40, lines * font * 1.3 + 16);
             return new SizeRequest(new Size(width, height));
-        }
-    }
-
-    /// <summary>The app's isolated storage: the folder "isolated" in the app's data folder.</summary>
-    sealed class IsolatedStore : IIsolatedStorageFile
-    {
-        static string Full(string path)
-        {
-            var data = Environment.GetEnvironmentVariable("OBNELIN_DATA");
-            if (string.IsNullOrEmpty(data))
-                data = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".obnelin");
-            return Path.Combine(data, "isolated", path);
-        }
-
-        public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(Full(path)));
-        public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(Full(path)));
-        public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(Full(path)));
-        public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTime(Full(path))));
-        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => OpenFileAsync(path, mode, access, FileShare.Read);
-
-        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share)
-        {
-            Directory.CreateDirectory(Path.GetDirectoryName(Full(path)));
-            return Task.FromResult<Stream>(new FileStream(Full(path), mode, access, share));
         }
     }
 }

@@ -16,6 +16,10 @@ namespace ObneLin.Tests
             return c.Run("notification -" + idPrenotazione) + c.Run("show");
         }
 
+        /// <summary>The number of the picker shown under a criterion's label.</summary>
+        static int SceltaSotto(string pagina, string criterio) =>
+            int.Parse(pagina.Split('\n').First(r => r.EndsWith("Label: " + criterio)).Trim().Split(' ')[0]) + 1;
+
         [Fact]
         public void RatesTheLastFinishedBooking()
         {
@@ -27,9 +31,9 @@ namespace ObneLin.Tests
             Assert.Contains("Label: Colore", pagina);
             Assert.Contains(ultima.DataOra.ToString("dd/MM/yyyy") + " 09:00", pagina);
 
-            c.Run("pick 7 4");
-            c.Run("pick 9 5");
-            c.Run("pick 13 2");
+            c.Run($"pick {SceltaSotto(pagina, "Igiene")} 4");
+            c.Run($"pick {SceltaSotto(pagina, "Rispetto degli appuntamenti")} 5");
+            c.Run($"pick {SceltaSotto(pagina, "Attenzione alle esigenze del cliente")} 2");
             Assert.Contains("POST ScriviRating", c.Run("tap Conferma"));
             Assert.Equal(new int?[] { 4, 5, 0, 2 }, new[] { ultima.RatingIgiene, ultima.RatingRispettoAppuntamenti, ultima.RatingDisponibilitaCortesia, ultima.RatingAttenzioneEsigenzeCliente });
         }

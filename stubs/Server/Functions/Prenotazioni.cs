@@ -14,10 +14,6 @@ namespace ObneLin.Server.Functions
         public static object LeggiBarbiereClienteVedeStorico(State s, Richiesta r) =>
             s.Salone(r.Int("id")) is Salone salone ? salone.Impostazioni.ClienteVedeStorico.ToString() : "KO";
 
-        /// <summary>{id}: the order of the booking steps.</summary>
-        public static object LeggiBarbiereOrdinePrenotazione(State s, Richiesta r) =>
-            s.Salone(r.Int("id")) is Salone salone ? salone.Impostazioni.OrdinePrenotazione ?? "" : "KO";
-
         /// <summary>{id}: "True" when the station is chosen by photo.</summary>
         public static object LeggiBarbiereSceltaPostazioneConFoto(State s, Richiesta r) =>
             s.Salone(r.Int("id")) is Salone salone ? salone.Impostazioni.SceltaPostazioneConFoto.ToString() : "KO";
@@ -66,20 +62,6 @@ namespace ObneLin.Server.Functions
             return Cancella(s, s.Prenotazioni.Where(x => pacchetto > 0 && x.ID_PrenotazionePacchetto == pacchetto && x.Stato == "A").ToList(), "C");
         }
 
-        /// <summary>{id_cliente, giorno, mese, anno, ora, minuti, [senzarating]}: with senzarating the
-        /// customer's finished bookings not rated yet, newest first; without it the coming ones, by time.</summary>
-        public static object ProssimaPrenotazioneCliente(State s, Richiesta r)
-        {
-            if (Giorno(r, "") is not DateTime giorno)
-                return "KO";
-            var adesso = giorno.AddHours(r.Int("ora")).AddMinutes(r.Int("minuti"));
-            var attive = s.Prenotazioni.Where(p => p.ID_Cliente == r.Int("id_cliente") && p.Stato == "A");
-            var scelte = r.Ha("senzarating")
-                ? attive.Where(p => p.DataOraFine <= adesso && p.RatingIgiene == null).OrderByDescending(p => p.DataOra)
-                : attive.Where(p => p.DataOra >= adesso).OrderBy(p => p.DataOra);
-            return scelte.Select(p => InChiaro(s, p, adesso)).ToList();
-        }
-
         /// <summary>{id, ratingbarbiere…×4}: stores the four ratings of the booking (-1 = declined) → "OK".</summary>
         public static object ScriviRating(State s, Richiesta r)
         {
@@ -108,9 +90,10 @@ namespace ObneLin.Server.Functions
             return "OK";
         }
 
-        /// <summary>A booking is locked once it starts within the salon's notice time (or has started).</summary>
+        /// <summary>A booking is locked when the salon made it or once it starts within the salon's notice time (as the home page's
+        /// ProssimaPrenotazioneCliente says).</summary>
         static bool Bloccata(State s, Prenotazione p, DateTime adesso) =>
-            p.DataOra < adesso.AddMinutes(s.SaloneDelCliente(p.ID_Cliente)?.Impostazioni.NMinutiPreavviso ?? 0);
+            p.Creatore == "B" || p.DataOra < adesso.AddMinutes(s.SaloneDelCliente(p.ID_Cliente)?.Impostazioni.NMinutiPreavviso ?? 0);
 
         /// <summary>The booking as the app's PrenotazioneInChiaro.</summary>
         static object InChiaro(State s, Prenotazione p, DateTime adesso)
