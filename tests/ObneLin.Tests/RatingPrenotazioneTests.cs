@@ -56,7 +56,7 @@ namespace ObneLin.Tests
             string dopo;
             try { dopo = ApriNotifica(c, p.ID); } finally { Console.SetError(prima); }
             Assert.DoesNotContain("ScriviRating", dopo);
-            Assert.True(dopo.StartsWith("MainPage") || errori.ToString().Contains("NavigateAsync(\"/MainPage\")"), dopo);
+            Assert.True(dopo.Contains("\nMainPage") || errori.ToString().Contains("NavigateAsync(\"/MainPage\")"), dopo);
         }
     }
 }
