@@ -1,4 +1,4 @@
-// Stand-in for the backend's functions: the customer's bookings (list, cancel, rate) and the salon settings their pages read.
+// Stand-in for the backend's functions: the customer's bookings (list, cancel, rate).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -6,33 +6,9 @@ using ObneLin.Server.Data;
 
 namespace ObneLin.Server.Functions
 {
-    public static class Prenotazioni
+    public static class MiePrenotazioni
     {
-        #region Barbiere
-
-        /// <summary>{id}: "True" when the salon's customers may see their past bookings.</summary>
-        public static object LeggiBarbiereClienteVedeStorico(State s, Richiesta r) =>
-            s.Salone(r.Int("id")) is Salone salone ? salone.Impostazioni.ClienteVedeStorico.ToString() : "KO";
-
-        /// <summary>{id}: "True" when the station is chosen by photo.</summary>
-        public static object LeggiBarbiereSceltaPostazioneConFoto(State s, Richiesta r) =>
-            s.Salone(r.Int("id")) is Salone salone ? salone.Impostazioni.SceltaPostazioneConFoto.ToString() : "KO";
-
-        /// <summary>{id}: the salon's settings (the app's BarbiereImpostazioni).</summary>
-        public static object LeggiBarbiereImpostazioni(State s, Richiesta r) =>
-            s.Salone(r.Int("id")) is Salone salone ? salone.Impostazioni : (object)"KO";
-
-        /// <summary>{id_barbiere}: the salon's stations, in their order.</summary>
-        public static object ListaPostazioni(State s, Richiesta r) =>
-            s.Salone(r.Int("id_barbiere")) is Salone salone ? salone.Postazioni.OrderBy(p => p.NProg).ToList() : (object)"KO";
-
-        #endregion
-
         #region Cliente
-
-        /// <summary>{id_cliente}: "True" unless the customer is unknown or blocked by the salon.</summary>
-        public static object PossoPrenotare(State s, Richiesta r) =>
-            (s.Cliente(r.Int("id_cliente")) is Cliente c && !c.Bloccato).ToString();
 
         /// <summary>{id_cliente, iniziogiorno/mese/anno, finegiorno/mese/anno}: the customer's active
         /// bookings whose day is in the range, by time.</summary>
