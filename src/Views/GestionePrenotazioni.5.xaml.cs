@@ -7,14 +7,8 @@ using Xamarin.Forms.Xaml;
 
 namespace ObneLin.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class GestionePrenotazioni : ContentPage
     {
-        public GestionePrenotazioni()
-        {
-            InitializeComponent();
-        }
-
         /// <summary>
         /// Builds one booking row in code. Columns are 1, 2 and 2.5 star for the icon, the date and
         /// the time, then 40 units for the treatment image, then 5 star for the details. Rows 0 to
