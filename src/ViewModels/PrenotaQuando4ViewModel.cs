@@ -23,7 +23,6 @@ using System.Threading.Tasks;
 using TheChat.Core.Services;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using static ObneLin.Models.Condivise;
 
 namespace ObneLin.ViewModels
 {
@@ -352,12 +351,11 @@ namespace ObneLin.ViewModels
         }
         
         /// <summary>
-        /// The picked slot is always tied to the first loaded day, elencoDate[0], whichever day row
-        /// it came from.
+        /// The picked slot is tied to the day of the row it came from.
         /// </summary>
         public void Chips(FasciaConNPostazioni paramData)
         {
-            DoChips(paramData, elencoDate[0]);
+            DoChips(paramData, Elenco.FirstOrDefault(x => x.DataListaDisponibili?.Contains(paramData) == true)?.Data ?? elencoDate[0]);
         }
         /// <summary>
         /// Moves on to confirmation. It stops the countdown and live updates, then drops every

@@ -48,6 +48,7 @@ namespace ObneLin.ViewModels
         private string _Nome_ClienteCheStaPrenotando;
         private string _prestazioneScelta;
         private bool _periodica;
+        private System.DateTime? _data;
         private bool _sceltaPostazioneConFoto;
         private ObservableCollection<Step> _listaStepsDaVisualizzare;
         private ObservableCollection<Prestazione> ElencoPrestazioni = new ObservableCollection<Prestazione>();
@@ -131,6 +132,8 @@ namespace ObneLin.ViewModels
                 {"elencoPP", ListaDaVisualizzare },
                 { "SceltaPostazioneConFoto", SceltaPostazioneConFoto }
             };
+            // In COQUCHOR the day was chosen before the station: it goes on to the time.
+            if (_data != null) navigationParams.Add("Data", _data.Value);
             if (_periodica)
             {
                 navigationParams.Add("Periodica", true);
@@ -234,6 +237,7 @@ namespace ObneLin.ViewModels
         /// </summary>
         public async Task InitializeAsync(INavigationParameters parameters)
         {           
+            if (parameters.ContainsKey("Data")) _data = (System.DateTime)parameters["Data"];
             if (parameters.ContainsKey("elencoPP"))
             {
                 ListaDaVisualizzare = (ObservableCollection<Postazione>)parameters["elencoPP"];

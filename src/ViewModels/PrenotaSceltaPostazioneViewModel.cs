@@ -27,6 +27,7 @@ namespace ObneLin.ViewModels
         private bool _periodica;
         private bool _sceltaPostazioneConFoto;
         private bool _sceltaPostazione;
+        private System.DateTime? _data;
         private Prestazione _prestazioneDaPrenotazione;
         private int _ID_ClienteCheStaPrenotando;
 
@@ -113,6 +114,8 @@ namespace ObneLin.ViewModels
             parameters.Add("Nome_ClienteCheStaPrenotando", _Nome_ClienteCheStaPrenotando);
             parameters.Add("step", ListaStepsDaVisualizzare);
             parameters.Add("elencoPP", ListaDaVisualizzare);
+            // In COQUCHOR the day was chosen before the station: it goes on to the time.
+            if (_data != null) parameters.Add("Data", _data.Value);
             // Only an ID above zero counts as a specific workstation and is passed on as
             // "Postazione". Zero or a negative ID means any workstation, recorded in App.Qualunque
             // with no "Postazione" parameter.
@@ -199,6 +202,7 @@ namespace ObneLin.ViewModels
         public async Task InitializeAsync(INavigationParameters parameters)
         {
             if (parameters.ContainsKey("SceltaPostazione")) _sceltaPostazione = (bool)parameters["SceltaPostazione"];
+            if (parameters.ContainsKey("Data")) _data = (System.DateTime)parameters["Data"];
 
             if (parameters.ContainsKey("elencoPP"))
                 ListaDaVisualizzare = (ObservableCollection<Postazione>)parameters["elencoPP"]; // elenco in memoria delle postazioni nel caso venisse richiamata la foto

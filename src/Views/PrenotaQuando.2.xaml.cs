@@ -16,11 +16,6 @@ namespace ObneLin.Views
 {
     public partial class PrenotaQuando : ContentPage
     {
-        public PrenotaQuando()
-        {
-            InitializeComponent();
-        }
-
         /// <summary>
         /// Builds the whole page in code; every binding resolves against the view model that Prism
         /// autowires as BindingContext.
@@ -148,7 +143,7 @@ namespace ObneLin.Views
             noTrattamentiTab.SetValue(Grid.RowProperty, 1);
             noTrattamentiTab.SetValue(Grid.ColumnSpanProperty, 5);
             noTrattamentiTab.SetValue(VisualElement.HeightRequestProperty, 2.0);
-            noTrattamentiTab.SetValue(Layout.MarginProperty, new Thickness(10, 30, 10, 0));
+            noTrattamentiTab.SetValue(View.MarginProperty, new Thickness(10, 30, 10, 0));
             noTrattamentiTab.SetValue(View.HorizontalOptionsProperty, LayoutOptions.CenterAndExpand);
 
             noTrattamentiTab.SetBinding(BindableLayout.ItemsSourceProperty, new Binding(nameof(PrenotaQuandoViewModel.ListaStepsDaVisualizzare)));
@@ -174,7 +169,7 @@ namespace ObneLin.Views
             ScrollView scrollView = new ScrollView();
             scrollView.SetValue(Grid.RowProperty, 2);
             scrollView.SetValue(Grid.ColumnSpanProperty, 5);
-            scrollView.SetValue(Layout.MarginProperty, new Thickness(5, 0, 5, 0));
+            scrollView.SetValue(View.MarginProperty, new Thickness(5, 0, 5, 0));
 
             StackLayout waitingStack = new StackLayout()
             {

@@ -1,6 +1,5 @@
 using System.Net.WebSockets;
 using ObneLin.Models;
-using ObneLin.Models.DettaglioPrenotazione;
 using ObneLin.ViewModels;
 using Plugin.Calendars.Abstractions;
 using Prism.Commands;

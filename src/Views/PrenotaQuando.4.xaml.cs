@@ -7,7 +7,6 @@ using Xamarin.Forms.Xaml;
 
 namespace ObneLin.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PrenotaQuando : ContentPage
     {
         private DataTemplate CreaStepTemplate()

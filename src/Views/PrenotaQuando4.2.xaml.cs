@@ -2,18 +2,10 @@ using ObneLin.Models;
 using ObneLin.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Xamarin.CommunityToolkit.Extensions;
-using ObneLin.Servizi;
-using ObneLin.Persistenza;
 using Microsoft.AppCenter.Crashes;
-using ObneLin.Model;
-using ObneLin.Persistenza.LocalStorage.ServizioPerRitrovare;
-using ObneLin.Persistenza.LocalStorage.ProfessionistaDaRitrovare;
-using ObneLin.Models.DTO;
 
 namespace ObneLin.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PrenotaQuando4 : ContentPage
     {
         /// <summary>

@@ -190,7 +190,7 @@ namespace ObneLin.Views
             Grid.SetRow(steps, 1);
             Grid.SetColumnSpan(steps, 5);
             steps.SetBinding(BindableLayout.ItemsSourceProperty, new Binding("ListaStepsDaVisualizzare"));
-            BindableLayout.SetItemTemplate(steps, new DataTemplate(CreaTemplateStep));
+            BindableLayout.SetItemTemplate(steps, CreaTemplateStep());
             corpo.Children.Add(steps);
 
             //// elenco delle date, caricate man mano

@@ -353,7 +353,7 @@ namespace ObneLin.Host
         }
 
         /// <summary>`swipe N left|right|up|down` on element N (or its nearest ancestor that takes
-        /// the swipe); `swipe left|right|up|down` on the page.</summary>
+        /// the swipe; left or up on a list that loads more scrolls it to its end); `swipe left|right|up|down` on the page.</summary>
         void Swipe(string rest)
         {
             var words = rest.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
@@ -382,6 +382,12 @@ namespace ObneLin.Host
                 var item = items?.OfType<ISwipeItem>().FirstOrDefault();
                 if (item == null) return false;
                 item.OnInvoked();
+                return true;
+            }
+            // A swipe toward a list's end scrolls it there: the list asks for more items, as on a phone.
+            if (e is ItemsView list && list.RemainingItemsThreshold >= 0 && (direction == SwipeDirection.Left || direction == SwipeDirection.Up))
+            {
+                list.SendRemainingItemsThresholdReached();
                 return true;
             }
             if (!(e is View view)) return false;

@@ -18,6 +18,8 @@ namespace Prism.Commands
         public bool CanExecute(object parameter) => true;
 
         public void Execute(object parameter) => _executeMethod();
+
+        public void Execute() => _executeMethod();
     }
 
     public class DelegateCommand<T> : ICommand

@@ -36,11 +36,13 @@ namespace ObneLin.Server
 
         WebApplication app;
         ConnectProxy proxy;
+        readonly Canali canali = new Canali();
 
         StandInServer(string seedPath)
         {
             SeedPath = Path.GetFullPath(seedPath);
             State = State.Load(SeedPath);
+            State.InviaAlCanale = canali.Invia;
         }
 
         /// <summary>Loads the seed (argument, else env OBNELIN_SEED, else seed.json beside the assembly) and starts listening; port 0 = any free port.</summary>
@@ -54,6 +56,7 @@ namespace ObneLin.Server
             var certificate = X509Certificate2.CreateFromPemFile(CertificatePath);
             builder.WebHost.ConfigureKestrel(k => k.Listen(IPAddress.Loopback, port, l => l.UseHttps(certificate)));
             server.app = builder.Build();
+            server.app.UseWebSockets();
             server.app.Run(server.Handle);
             await server.app.StartAsync();
             server.HttpsPort = new Uri(server.app.Urls.First()).Port;
@@ -64,6 +67,8 @@ namespace ObneLin.Server
         Task Handle(HttpContext ctx)
         {
             var path = ctx.Request.Path.Value ?? "";
+            if (ctx.WebSockets.IsWebSocketRequest && path.Equals("/api/chat", StringComparison.OrdinalIgnoreCase))
+                return canali.Servi(ctx);
             if (HttpMethods.IsPost(ctx.Request.Method) && path.StartsWith("/api/", StringComparison.OrdinalIgnoreCase))
                 return CallFunction(ctx, path.Substring(5));
             if (HttpMethods.IsGet(ctx.Request.Method) || HttpMethods.IsHead(ctx.Request.Method))

@@ -249,6 +249,7 @@ namespace ObneLin.Server.Functions
                 && s.Prenotazioni.Count(p => p.ID_AbbonamentoGiftCard == a.ID && p.Stato == "A") < a.Quantita);
             prenotazione.ID_AbbonamentoGiftCard = carta?.ID ?? 0;
             s.Prenotazioni.Add(prenotazione);
+            s.AvvisaCanale(salone, prenotazione, "NP");
             return "OK|" + prenotazione.ID;
         }
 

@@ -1,0 +1,48 @@
+// Stand-in for the backend's functions: the waiting list ("if a slot frees up") and the cancellation that frees slots.
+using System;
+using System.Linq;
+using ObneLin.Server.Data;
+
+namespace ObneLin.Server.Functions
+{
+    public static class ListaAttesa
+    {
+        /// <summary>{id_cliente, id_prestazione, id_disponibilita "a|b"}: records the customer's wish to be told when one
+        /// of those slots frees up → "OK|id"; unknown customer, service or slots → "KO".</summary>
+        public static object RegistraSeSiLibera(State s, Richiesta r)
+        {
+            var cliente = s.Cliente(r.Int("id_cliente"));
+            var salone = cliente == null ? null : s.Salone(cliente.ID_Barbiere);
+            var slot = (r["id_disponibilita"] ?? "").Split('|').Select(t => int.TryParse(t, out var n) ? n : 0)
+                .Where(id => s.Disponibilita.Any(d => d.ID == id)).Distinct().ToList();
+            if (salone == null || slot.Count == 0 || salone.Prestazioni.All(p => p.ID != r.Int("id_prestazione")))
+                return "KO";
+            var richiesta = new RichiestaSeSiLibera
+            {
+                ID = State.NuovoId(s.RichiesteSeSiLibera, x => x.ID),
+                ID_Cliente = cliente.ID,
+                ID_Prestazione = r.Int("id_prestazione"),
+                ID_Disponibilita = slot,
+                CreataIl = DateTime.Now
+            };
+            s.RichiesteSeSiLibera.Add(richiesta);
+            return "OK|" + richiesta.ID;
+        }
+
+        /// <summary>{id, tipo}: cancels an active booking that has not started → "OK"; the waiting requests it frees are
+        /// marked and the day's channel is told ("CP"); else "KO".</summary>
+        public static object CancellaPrenotazione(State s, Richiesta r)
+        {
+            var prenotazione = s.Prenotazioni.FirstOrDefault(p => p.ID == r.Int("id"));
+            var cliente = prenotazione == null ? null : s.Cliente(prenotazione.ID_Cliente);
+            var salone = cliente == null ? null : s.Salone(cliente.ID_Barbiere);
+            if (salone == null || prenotazione.Stato != "A" || prenotazione.DataOra <= DateTime.Now)
+                return "KO";
+            prenotazione.Stato = "C";
+            prenotazione.CancellataDa = r["tipo"] ?? "C";
+            s.SegnaLiberate(salone, prenotazione);
+            s.AvvisaCanale(salone, prenotazione, "CP");
+            return "OK";
+        }
+    }
+}
