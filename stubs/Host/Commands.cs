@@ -88,6 +88,8 @@ namespace ObneLin.Host
 
         public void Dispose()
         {
+            // The app ends: its live channel connections close.
+            TheChat.Core.Services.ChatService.CloseAll();
             if (_out != null) Console.SetOut(_oldOut);
             _out = null;
         }

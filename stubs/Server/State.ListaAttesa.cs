@@ -38,6 +38,7 @@ namespace ObneLin.Server.Data
                     continue;
                 richiesta.DataOraLiberata = DateTime.Now;
                 richiesta.ID_DisponibilitaLiberata = liberato.ID;
+                ObneLin.Server.StandInServer.Log($"waiting request {richiesta.ID} of customer {richiesta.ID_Cliente}: slot {liberato.ID} freed");
             }
         }
     }

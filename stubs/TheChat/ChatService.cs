@@ -75,6 +75,26 @@ namespace TheChat.Core.Services
         readonly SemaphoreSlim sending = new SemaphoreSlim(1, 1);
         ClientWebSocket socket;
         ConnectionState state = ConnectionState.DI;
+        bool closed;
+
+        // Every client of this app; when the app ends (CloseAll) they close and never connect again.
+        static readonly System.Collections.Generic.List<ChatService> clients = new System.Collections.Generic.List<ChatService>();
+
+        public static void CloseAll()
+        {
+            ChatService[] all;
+            lock (clients)
+            {
+                all = clients.ToArray();
+                clients.Clear();
+            }
+            foreach (var client in all)
+            {
+                lock (client.gate)
+                    client.closed = true;
+                _ = client.DisconnectAsync();
+            }
+        }
 
         // Raised on the main thread.
         public event EventHandler<MessageEventArgs> OnReceivedMessage;
@@ -90,10 +110,13 @@ namespace TheChat.Core.Services
         {
             lock (gate)
             {
-                if (state != ConnectionState.DI)
+                if (state != ConnectionState.DI || closed)
                     return;
                 state = ConnectionState.CN;
             }
+            lock (clients)
+                if (!clients.Contains(this))
+                    clients.Add(this);
             var ws = new ClientWebSocket();
             try
             {
