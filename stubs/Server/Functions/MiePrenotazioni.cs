@@ -53,7 +53,8 @@ namespace ObneLin.Server.Functions
 
         #endregion
 
-        /// <summary>Cancels all the bookings, or none when one is missing or locked.</summary>
+        /// <summary>Cancels all the bookings, or none when one is missing or locked; the waiting requests they free are marked
+        /// and the day's channel is told ("CP").</summary>
         static string Cancella(State s, List<Prenotazione> prenotazioni, string cancellataDa)
         {
             if (prenotazioni.Count == 0 || prenotazioni.Any(p => Bloccata(s, p, DateTime.Now)))
@@ -62,6 +63,9 @@ namespace ObneLin.Server.Functions
             {
                 p.Stato = "C";
                 p.CancellataDa = cancellataDa;
+                var salone = s.SaloneDelCliente(p.ID_Cliente);
+                s.SegnaLiberate(salone, p);
+                s.AvvisaCanale(salone, p, "CP");
             }
             return "OK";
         }
