@@ -1,7 +1,6 @@
 using ObneLin.Helpers;
 using ObneLin.Models;
 using ObneLin.Resources;
-using ObneLin.Services;
 using Microsoft.AppCenter.Analytics;
 using Prism.Commands;
 using Prism.Mvvm;

@@ -20,7 +20,6 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
 using System.Threading.Tasks;
-using ObneLin.DependencyService;
 using ObneLin.Helpers;
 using ObneLin.Resources;
 using Microsoft.AppCenter.Analytics;
