@@ -181,10 +181,9 @@ namespace ObneLin.ViewModels
         /// </summary>
         public async void DoAction()
         {
-            // SelectedRange is read without a null check, so a range must be selected before the
-            // command fires.
-            DataInizio = SelectedRange.StartDate;
-            DataFine = SelectedRange.EndDate;
+            // With no range selected the dates stay unset, and the first check refuses them.
+            DataInizio = SelectedRange?.StartDate ?? default;
+            DataFine = SelectedRange?.EndDate ?? default;
             Analytics.TrackEvent("DateRange | DoAction");
             // MinData is set with DateTime.Now in OnNavigatedTo and keeps its time of day unless a
             // MinData is passed. A start on today's date can then compare below it and be
