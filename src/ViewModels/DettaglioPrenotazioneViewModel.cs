@@ -166,9 +166,20 @@ namespace ObneLin.ViewModels
             _navigationService.GoBackAsync();
         }
 
+        /// <summary>
+        /// Apre la scelta del calendario, che riapre questa pagina con il calendario scelto
+        /// </summary>
         public void GoCalendario()
         {
-
+            if (ElencoNomiCalendari?.Count > 0)
+            {
+                _navigationService.NavigateAsync("PopUpCalendari", new NavigationParameters
+                {
+                    { "elenco", _elencoCalendari },
+                    { "VaiA", "../../DettaglioPrenotazione" },
+                    { "Scheda", _prenotazione }
+                });
+            }
         }
 
         /// <summary>
@@ -479,6 +490,10 @@ namespace ObneLin.ViewModels
                 // Calendars are read before the switches are set, so the calendar choice is known
                 // when the page shows its defaults.
                 await LeggiCalendari();
+                if (parameters.ContainsKey("Calendario") && parameters["Calendario"].ToString() != "")
+                {
+                    NomeCalendarioScelto = parameters["Calendario"].ToString();
+                }
                 // All switches start on, and each lead time starts from the value saved on the
                 // previous confirmation.
                 AttivaNotifica = true;

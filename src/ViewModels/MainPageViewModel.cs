@@ -34,6 +34,8 @@ namespace ObneLin.ViewModels
 
         public DelegateCommand<MenuDrawer> SelectVoceMenuCommand => new DelegateCommand<MenuDrawer>(SelezionaVoceMenu);
         public DelegateCommand NuovaPrenotazioneCommand => new DelegateCommand(async () => await Apri("Prenota"));
+        public DelegateCommand DettaglioPrenotazioneCommand => new DelegateCommand(async () =>
+            await _navigationService.NavigateAsync("DettaglioPrenotazione", new NavigationParameters { { "Scheda", ProssimaPrenotazione } }));
         public DelegateCommand Command1 => new DelegateCommand(async () => await ApriPosizione(1));
         public DelegateCommand Command2 => new DelegateCommand(async () => await ApriPosizione(2));
         public DelegateCommand Command3 => new DelegateCommand(async () => await ApriPosizione(3));

@@ -61,6 +61,7 @@ namespace ObneLin.ViewModels
         FasciaConNPostazioni _fascia;
         DateTime _UltimaDataDisponibilita;
         Postazione postazioneScelta;
+        PrenotazioneInChiaro _scheda;
 
 
         //EVOLUTIVA COQU
@@ -105,6 +106,7 @@ namespace ObneLin.ViewModels
                 {"Frequenza",frequenza }
             };
             if (postazioneScelta != null) { navigationParameters.Add("Postazione", postazioneScelta); }
+            if (_scheda != null) { navigationParameters.Add("Scheda", _scheda); }
             _navigationService.NavigateAsync(VaiA, navigationParameters);
         }
 
@@ -190,6 +192,10 @@ namespace ObneLin.ViewModels
             {
                 _UltimaDataDisponibilita = (DateTime)parameters["MaxData"];
             }
+            if (parameters.ContainsKey("Scheda"))
+            {
+                _scheda = (PrenotazioneInChiaro)parameters["Scheda"];
+            }
             if (parameters.ContainsKey("Frequenza"))
             {
                 frequenza = (int)parameters["Frequenza"];
@@ -223,6 +229,7 @@ namespace ObneLin.ViewModels
                 {"Frequenza",frequenza }
             };
             if (postazioneScelta != null) { navigationParameters.Add("Postazione", postazioneScelta); }
+            if (_scheda != null) { navigationParameters.Add("Scheda", _scheda); }
 
             _navigationService.NavigateAsync(VaiA, navigationParameters);
         }
