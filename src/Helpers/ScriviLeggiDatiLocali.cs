@@ -67,7 +67,7 @@ namespace ObneLin.Helpers
             {
                 if (dati.TryGetValue(chiave, out var id)) Preferences.Set(chiave, int.Parse(id));
             }
-            foreach (var chiave in new[] { "GUID_Barbiere", "GUID_ClienteNeutro", "TipoProfessionista", "NCellulare" })
+            foreach (var chiave in new[] { "GUID_Barbiere", "GUID_ClienteNeutro", "TipoProfessionista", "NCellulare", "NomeBarbiere" })
             {
                 if (dati.TryGetValue(chiave, out var testo)) Preferences.Set(chiave, testo);
             }
