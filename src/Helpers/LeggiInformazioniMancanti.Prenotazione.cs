@@ -2,13 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using System.Net.Http;
-using System.Text;
 using System.Threading.Tasks;
 using MonkeyCache.FileStore;
 using Newtonsoft.Json;
 using ObneLin.Models;
-using Polly;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 
@@ -53,15 +50,8 @@ namespace ObneLin.Helpers
 
         private static async Task<ImpostazioniPrenotazione> LeggiImpostazioniPrenotazione(int idBarbiere)
         {
-            string risposta = await ChiamaFunzionePrenotazione("LeggiImpostazioniPrenotazione", new Dictionary<string, string> { { "id", idBarbiere.ToString() } });
-            try
-            {
-                return JsonConvert.DeserializeObject<ImpostazioniPrenotazione>(risposta) ?? new ImpostazioniPrenotazione();
-            }
-            catch (JsonException)
-            {
-                return new ImpostazioniPrenotazione();
-            }
+            string risposta = await ChiamaFunzione("LeggiImpostazioniPrenotazione", new Dictionary<string, string> { { "id", idBarbiere.ToString() } });
+            return DeserializzaPrenotazione<ImpostazioniPrenotazione>(risposta) ?? new ImpostazioniPrenotazione();
         }
 
         /// <summary>
@@ -182,7 +172,7 @@ namespace ObneLin.Helpers
         /// </summary>
         public static async Task<bool> PossoPrenotare()
         {
-            return await ChiamaFunzionePrenotazione("PossoPrenotare", new Dictionary<string, string> { { "id_cliente", App.ID_Cliente.ToString() } }) == "True";
+            return await ChiamaFunzione("PossoPrenotare", new Dictionary<string, string> { { "id_cliente", App.ID_Cliente.ToString() } }) == "True";
         }
 
         /// <summary>
@@ -190,12 +180,12 @@ namespace ObneLin.Helpers
         /// </summary>
         public static async Task<string> LeggiCodiceFiscale()
         {
-            return await ChiamaFunzionePrenotazione("LeggiCodiceFiscale", new Dictionary<string, string> { { "id", App.ID_ClienteNeutro.ToString() } });
+            return await ChiamaFunzione("LeggiCodiceFiscale", new Dictionary<string, string> { { "id", App.ID_ClienteNeutro.ToString() } }) ?? "";
         }
 
         public static async Task ScriviCodiceFiscale(string codiceFiscale)
         {
-            await ChiamaFunzionePrenotazione("ModificaClienteNeutro", new Dictionary<string, string> { { "id", App.ID_ClienteNeutro.ToString() }, { "codicefiscale", codiceFiscale } });
+            await ChiamaFunzione("ModificaClienteNeutro", new Dictionary<string, string> { { "id", App.ID_ClienteNeutro.ToString() }, { "codicefiscale", codiceFiscale } });
         }
 
         #endregion
@@ -207,7 +197,7 @@ namespace ObneLin.Helpers
         /// </summary>
         public static async Task<ObservableCollection<Postazione>> CreaListaPostazioni()
         {
-            string risposta = await ChiamaFunzionePrenotazione("ListaPostazioni", new Dictionary<string, string> { { "id_barbiere", App.ID_Barbiere.ToString() } });
+            string risposta = await ChiamaFunzione("ListaPostazioni", new Dictionary<string, string> { { "id_barbiere", App.ID_Barbiere.ToString() } });
             var elenco = DeserializzaPrenotazione<ObservableCollection<Postazione>>(risposta) ?? new ObservableCollection<Postazione>();
             foreach (var postazione in elenco)
             {
@@ -219,7 +209,7 @@ namespace ObneLin.Helpers
 
         public static async Task<int> LeggiNMinutiPrestazione(int idPrestazione)
         {
-            string risposta = await ChiamaFunzionePrenotazione("ListaPrestazioni", new Dictionary<string, string> { { "id", idPrestazione.ToString() }, { "id_barbiere", App.ID_Barbiere.ToString() }, { "ancheusointerno", "1" } });
+            string risposta = await ChiamaFunzione("ListaPrestazioni", new Dictionary<string, string> { { "id", idPrestazione.ToString() }, { "id_barbiere", App.ID_Barbiere.ToString() }, { "ancheusointerno", "1" } });
             return DeserializzaPrenotazione<List<Prestazione>>(risposta)?.FirstOrDefault()?.NMinuti ?? 0;
         }
 
@@ -229,7 +219,7 @@ namespace ObneLin.Helpers
         /// </summary>
         public static async Task<ObservableCollection<Prestazione>> LeggiRighePrestazione(int idPrestazione)
         {
-            string risposta = await ChiamaFunzionePrenotazione("LeggiRighePrestazione", new Dictionary<string, string> { { "id", idPrestazione.ToString() } });
+            string risposta = await ChiamaFunzione("LeggiRighePrestazione", new Dictionary<string, string> { { "id", idPrestazione.ToString() } });
             return DeserializzaPrenotazione<ObservableCollection<Prestazione>>(risposta) ?? new ObservableCollection<Prestazione>();
         }
 
@@ -238,7 +228,7 @@ namespace ObneLin.Helpers
         /// </summary>
         public static async Task<Articolo> LeggiArticoloSuggerito(string prestazioni)
         {
-            string risposta = await ChiamaFunzionePrenotazione("LeggiArticoloSuggerito", new Dictionary<string, string> { { "id_barbiere", App.ID_Barbiere.ToString() }, { "prestazioni", prestazioni } });
+            string risposta = await ChiamaFunzione("LeggiArticoloSuggerito", new Dictionary<string, string> { { "id_barbiere", App.ID_Barbiere.ToString() }, { "prestazioni", prestazioni } });
             return DeserializzaPrenotazione<Articolo>(risposta);
         }
 
@@ -248,39 +238,11 @@ namespace ObneLin.Helpers
         {
             try
             {
-                return JsonConvert.DeserializeObject<T>(testo);
+                return JsonConvert.DeserializeObject<T>(testo ?? "");
             }
             catch (JsonException)
             {
                 return null;
-            }
-        }
-
-        /// <summary>
-        /// Posts the values to a backend function, retrying as the pages do, and returns its
-        /// answer, or "" when it cannot be reached.
-        /// </summary>
-        private static async Task<string> ChiamaFunzionePrenotazione(string funzione, Dictionary<string, string> valori)
-        {
-            string url = "https://functions.example/api/" + funzione;
-            try
-            {
-                return await Policy.Handle<System.Net.WebException>().Or<HttpRequestException>().Or<TimeoutException>()
-                    .WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
-                    .ExecuteAsync(async () =>
-                    {
-                        using (var client = new HttpClient())
-                        {
-                            client.DefaultRequestHeaders.Add("x-functions-key", await RecuperaKey(url));
-                            var content = new StringContent(JsonConvert.SerializeObject(valori), Encoding.UTF8, "application/json");
-                            var risposta = await client.PostAsync(url, content);
-                            return await risposta.Content.ReadAsStringAsync();
-                        }
-                    });
-            }
-            catch (Exception)
-            {
-                return "";
             }
         }
     }

@@ -1,10 +1,6 @@
-using System;
 using System.Collections.Generic;
-using System.Net.Http;
-using System.Text;
 using System.Threading.Tasks;
 using Microsoft.AppCenter.Analytics;
-using Newtonsoft.Json;
 using ObneLin.Helpers;
 using Prism.Commands;
 using Prism.Mvvm;
@@ -59,23 +55,8 @@ namespace ObneLin.ViewModels
         private async Task<string> LeggiBacheca()
         {
             Analytics.TrackEvent("Bacheca | LeggiBacheca");
-            try
-            {
-                using (var client = new HttpClient())
-                {
-                    var url = "https://functions.example/api/LeggiBarbiereBacheca";
-                    client.DefaultRequestHeaders.Add("x-functions-key", await LeggiInformazioniMancanti.RecuperaKey(url));
-                    var dati = new Dictionary<string, string> { { "id", App.ID_Barbiere.ToString() } };
-                    var content = new StringContent(JsonConvert.SerializeObject(dati), Encoding.UTF8, "application/json");
-                    var response = await client.PostAsync(url, content);
-                    return await response.Content.ReadAsStringAsync();
-                }
-            }
-            catch (Exception)
-            {
-                Analytics.TrackEvent("Bacheca | LeggiBacheca | KO");
-                return "";
-            }
+            var dati = new Dictionary<string, string> { { "id", App.ID_Barbiere.ToString() } };
+            return await LeggiInformazioniMancanti.ChiamaFunzione("LeggiBarbiereBacheca", dati) ?? "";
         }
     }
 }

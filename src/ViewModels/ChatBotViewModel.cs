@@ -1,10 +1,6 @@
-using System;
 using System.Collections.Generic;
-using System.Net.Http;
-using System.Text;
 using System.Threading.Tasks;
 using Microsoft.AppCenter.Analytics;
-using Newtonsoft.Json;
 using ObneLin.Helpers;
 using Prism.Commands;
 using Prism.Mvvm;
@@ -50,23 +46,8 @@ namespace ObneLin.ViewModels
         private async Task<string> LeggiChatBot()
         {
             Analytics.TrackEvent("ChatBot | LeggiChatBot");
-            try
-            {
-                using (var client = new HttpClient())
-                {
-                    var url = "https://functions.example/api/LeggiBarbiereChatBot";
-                    client.DefaultRequestHeaders.Add("x-functions-key", await LeggiInformazioniMancanti.RecuperaKey(url));
-                    var dati = new Dictionary<string, string> { { "id", App.ID_Barbiere.ToString() } };
-                    var content = new StringContent(JsonConvert.SerializeObject(dati), Encoding.UTF8, "application/json");
-                    var response = await client.PostAsync(url, content);
-                    return await response.Content.ReadAsStringAsync();
-                }
-            }
-            catch (Exception)
-            {
-                Analytics.TrackEvent("ChatBot | LeggiChatBot | KO");
-                return "";
-            }
+            var dati = new Dictionary<string, string> { { "id", App.ID_Barbiere.ToString() } };
+            return await LeggiInformazioniMancanti.ChiamaFunzione("LeggiBarbiereChatBot", dati) ?? "";
         }
     }
 }
