@@ -44,7 +44,7 @@ namespace ObneLin.Tests
             }
         }
 
-        /// <summary>Opens a page as the home page's entries do (the hub comes with issue 4).</summary>
+        /// <summary>Opens a page by name, as the app's own navigation does.</summary>
         public string Apri(string pagina, NavigationParameters parametri = null)
         {
             var navigazione = (INavigationService)typeof(Prism.PrismApplicationBase)

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using Plugin.LocalNotification;
 using Xunit;
@@ -48,15 +47,10 @@ namespace ObneLin.Tests
             Assert.Equal(-1, p.RatingIgiene);
             Assert.Equal(-1, p.RatingAttenzioneEsigenzeCliente);
 
-            // Nothing left to rate: the page leaves for MainPage (until issue 4 brings it, the
-            // stand-in navigation reports the attempt) and sends no rating.
-            var errori = new StringWriter();
-            var prima = Console.Error;
-            Console.SetError(errori);
-            string dopo;
-            try { dopo = ApriNotifica(c, p.ID); } finally { Console.SetError(prima); }
+            // Nothing left to rate: the page leaves for MainPage and sends no rating.
+            var dopo = ApriNotifica(c, p.ID);
             Assert.DoesNotContain("ScriviRating", dopo);
-            Assert.True(dopo.Contains("\nMainPage") || errori.ToString().Contains("NavigateAsync(\"/MainPage\")"), dopo);
+            Assert.Contains("\nMainPage\n", "\n" + dopo);
         }
     }
 }
