@@ -1,13 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.Net.Http;
-using System.Text;
 using System.Threading.Tasks;
 using Microsoft.AppCenter.Analytics;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using ObneLin.Models;
-using Polly;
 
 namespace ObneLin.Helpers
 {
@@ -58,24 +54,7 @@ namespace ObneLin.Helpers
 
             try
             {
-                string risultato = await Policy
-                    .Handle<System.Net.WebException>()
-                    .Or<HttpRequestException>()
-                    .Or<TimeoutException>()
-                    .WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
-                    .ExecuteAsync(async () =>
-                    {
-                        using (var client = new HttpClient())
-                        {
-                            var url = "https://functions.example/api/LeggiDatiEcommerceBarbiere";
-                            client.DefaultRequestHeaders.Add("x-functions-key", await RecuperaKey(url));
-
-                            var items = new Dictionary<string, string> { { "id_barbiere", idBarbiere.ToString() } };
-                            var content = new StringContent(JsonConvert.SerializeObject(items), Encoding.UTF8, "application/json");
-                            return await (await client.PostAsync(url, content)).Content.ReadAsStringAsync();
-                        }
-                    });
-
+                string risultato = await ChiamaFunzione("LeggiDatiEcommerceBarbiere", new Dictionary<string, string> { { "id_barbiere", idBarbiere.ToString() } }, riprova: true);
                 return JObject.Parse(risultato);
             }
             catch (Exception)

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Net.Http;
-using System.Text;
 using System.Threading.Tasks;
 using Microsoft.AppCenter.Analytics;
 using MonkeyCache.FileStore;
@@ -103,30 +101,6 @@ namespace ObneLin.Helpers
             }
             Barrel.Current.Add(chiave, risultato, TimeSpan.FromDays(1));
             return risultato;
-        }
-
-        /// <summary>
-        /// Calls a backend function with its values and gives back the text of the answer, or null
-        /// when the call fails.
-        /// </summary>
-        internal static async Task<string> ChiamaFunzione(string funzione, Dictionary<string, string> valori)
-        {
-            try
-            {
-                using (HttpClient client = new HttpClient())
-                {
-                    var url = "https://functions.example/api/" + funzione;
-                    client.DefaultRequestHeaders.Add("x-functions-key", await RecuperaKey(url));
-                    var contenuto = new StringContent(JsonConvert.SerializeObject(valori), Encoding.UTF8, "application/json");
-                    var risposta = await client.PostAsync(url, contenuto);
-                    return await risposta.Content.ReadAsStringAsync();
-                }
-            }
-            catch (Exception)
-            {
-                Analytics.TrackEvent(funzione + " | KO");
-                return null;
-            }
         }
 
         #endregion

@@ -46,11 +46,12 @@ namespace ObneLin.Helpers
             public bool RatingRispettoAppuntamenti { get; set; }
             public bool RatingDisponibilitaCortesia { get; set; }
             public bool RatingAttenzioneEsigenzeCliente { get; set; }
+            public bool ClienteVedeStorico { get; set; }
         }
 
         private static async Task<ImpostazioniPrenotazione> LeggiImpostazioniPrenotazione(int idBarbiere)
         {
-            string risposta = await ChiamaFunzione("LeggiImpostazioniPrenotazione", new Dictionary<string, string> { { "id", idBarbiere.ToString() } });
+            string risposta = await ChiamaFunzione("LeggiImpostazioniPrenotazione", new Dictionary<string, string> { { "id", idBarbiere.ToString() } }, riprova: true);
             return DeserializzaPrenotazione<ImpostazioniPrenotazione>(risposta) ?? new ImpostazioniPrenotazione();
         }
 
@@ -78,6 +79,14 @@ namespace ObneLin.Helpers
         public static async Task<bool> LeggiQualsiasiInSceltaPostazioneBarbiere()
         {
             return (await LeggiImpostazioniPrenotazione(App.ID_Barbiere)).Qualsiasi;
+        }
+
+        /// <summary>
+        /// True when the salon lets its customers see their past bookings; false when it cannot be read.
+        /// </summary>
+        public static async Task<bool> LeggiClienteVedeStorico()
+        {
+            return (await LeggiImpostazioniPrenotazione(App.ID_Barbiere)).ClienteVedeStorico;
         }
 
         public static async Task<bool> LeggiSceltaPostazioneConFotoBarbiere()
@@ -172,7 +181,7 @@ namespace ObneLin.Helpers
         /// </summary>
         public static async Task<bool> PossoPrenotare()
         {
-            return await ChiamaFunzione("PossoPrenotare", new Dictionary<string, string> { { "id_cliente", App.ID_Cliente.ToString() } }) == "True";
+            return await ChiamaFunzione("PossoPrenotare", new Dictionary<string, string> { { "id_cliente", App.ID_Cliente.ToString() } }, riprova: true) == "True";
         }
 
         /// <summary>
@@ -180,12 +189,12 @@ namespace ObneLin.Helpers
         /// </summary>
         public static async Task<string> LeggiCodiceFiscale()
         {
-            return await ChiamaFunzione("LeggiCodiceFiscale", new Dictionary<string, string> { { "id", App.ID_ClienteNeutro.ToString() } }) ?? "";
+            return await ChiamaFunzione("LeggiCodiceFiscale", new Dictionary<string, string> { { "id", App.ID_ClienteNeutro.ToString() } }, riprova: true) ?? "";
         }
 
         public static async Task ScriviCodiceFiscale(string codiceFiscale)
         {
-            await ChiamaFunzione("ModificaClienteNeutro", new Dictionary<string, string> { { "id", App.ID_ClienteNeutro.ToString() }, { "codicefiscale", codiceFiscale } });
+            await ChiamaFunzione("ModificaClienteNeutro", new Dictionary<string, string> { { "id", App.ID_ClienteNeutro.ToString() }, { "codicefiscale", codiceFiscale } }, riprova: true);
         }
 
         #endregion
@@ -197,7 +206,7 @@ namespace ObneLin.Helpers
         /// </summary>
         public static async Task<ObservableCollection<Postazione>> CreaListaPostazioni()
         {
-            string risposta = await ChiamaFunzione("ListaPostazioni", new Dictionary<string, string> { { "id_barbiere", App.ID_Barbiere.ToString() } });
+            string risposta = await ChiamaFunzione("ListaPostazioni", new Dictionary<string, string> { { "id_barbiere", App.ID_Barbiere.ToString() } }, riprova: true);
             var elenco = DeserializzaPrenotazione<ObservableCollection<Postazione>>(risposta) ?? new ObservableCollection<Postazione>();
             foreach (var postazione in elenco)
             {
@@ -209,7 +218,7 @@ namespace ObneLin.Helpers
 
         public static async Task<int> LeggiNMinutiPrestazione(int idPrestazione)
         {
-            string risposta = await ChiamaFunzione("ListaPrestazioni", new Dictionary<string, string> { { "id", idPrestazione.ToString() }, { "id_barbiere", App.ID_Barbiere.ToString() }, { "ancheusointerno", "1" } });
+            string risposta = await ChiamaFunzione("ListaPrestazioni", new Dictionary<string, string> { { "id", idPrestazione.ToString() }, { "id_barbiere", App.ID_Barbiere.ToString() }, { "ancheusointerno", "1" } }, riprova: true);
             return DeserializzaPrenotazione<List<Prestazione>>(risposta)?.FirstOrDefault()?.NMinuti ?? 0;
         }
 
@@ -219,7 +228,7 @@ namespace ObneLin.Helpers
         /// </summary>
         public static async Task<ObservableCollection<Prestazione>> LeggiRighePrestazione(int idPrestazione)
         {
-            string risposta = await ChiamaFunzione("LeggiRighePrestazione", new Dictionary<string, string> { { "id", idPrestazione.ToString() } });
+            string risposta = await ChiamaFunzione("LeggiRighePrestazione", new Dictionary<string, string> { { "id", idPrestazione.ToString() } }, riprova: true);
             return DeserializzaPrenotazione<ObservableCollection<Prestazione>>(risposta) ?? new ObservableCollection<Prestazione>();
         }
 
@@ -228,7 +237,7 @@ namespace ObneLin.Helpers
         /// </summary>
         public static async Task<Articolo> LeggiArticoloSuggerito(string prestazioni)
         {
-            string risposta = await ChiamaFunzione("LeggiArticoloSuggerito", new Dictionary<string, string> { { "id_barbiere", App.ID_Barbiere.ToString() }, { "prestazioni", prestazioni } });
+            string risposta = await ChiamaFunzione("LeggiArticoloSuggerito", new Dictionary<string, string> { { "id_barbiere", App.ID_Barbiere.ToString() }, { "prestazioni", prestazioni } }, riprova: true);
             return DeserializzaPrenotazione<Articolo>(risposta);
         }
 
