@@ -29,7 +29,7 @@ namespace ObneLin.Server.Functions
             var scelte = r["senzarating"] == "X"
                 ? attive.Where(p => p.DataOraFine <= ora && p.RatingIgiene == null).OrderByDescending(p => p.DataOra)
                 : attive.Where(p => p.DataOra >= ora).OrderBy(p => p.DataOra);
-            return scelte.Select(p => InChiaro(salone, p, ora)).ToList();
+            return scelte.Select(p => MiePrenotazioni.InChiaro(s, p, ora)).ToList();
         }
 
         /// <summary>{id_cliente, giorno, mese, anno, ora, minuti}: how many active bookings the customer has from that moment on.</summary>
@@ -51,25 +51,6 @@ namespace ObneLin.Server.Functions
             {
                 return DateTime.Now;
             }
-        }
-
-        /// <summary>A booking as the app's PrenotazioneInChiaro: names instead of ids; locked when the salon made it or its
-        /// notice period has begun.</summary>
-        static object InChiaro(Salone salone, Prenotazione p, DateTime ora)
-        {
-            var prestazioni = p.Prestazioni.Select(id => salone.Prestazioni.FirstOrDefault(x => x.ID == id)).Where(x => x != null).ToList();
-            return new
-            {
-                p.ID,
-                ID_Pacchetto = p.ID_PrenotazionePacchetto,
-                p.DataOra,
-                p.DataOraFine,
-                Prestazione = string.Join(", ", prestazioni.Select(x => x.Descrizione)),
-                Postazione = salone.Postazioni.FirstOrDefault(x => x.ID == p.ID_Postazione)?.Descrizione,
-                p.Note,
-                prestazioni.FirstOrDefault()?.Immagine,
-                Locked = p.Creatore == "B" || p.DataOra - ora < TimeSpan.FromMinutes(salone.Impostazioni.NMinutiPreavviso)
-            };
         }
     }
 }

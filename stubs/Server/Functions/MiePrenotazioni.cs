@@ -76,7 +76,7 @@ namespace ObneLin.Server.Functions
             p.Creatore == "B" || p.DataOra < adesso.AddMinutes(s.SaloneDelCliente(p.ID_Cliente)?.Impostazioni.NMinutiPreavviso ?? 0);
 
         /// <summary>The booking as the app's PrenotazioneInChiaro.</summary>
-        static object InChiaro(State s, Prenotazione p, DateTime adesso)
+        internal static object InChiaro(State s, Prenotazione p, DateTime adesso)
         {
             var salone = s.SaloneDelCliente(p.ID_Cliente);
             var prestazioni = p.Prestazioni.Select(id => salone?.Prestazioni.FirstOrDefault(x => x.ID == id)).Where(x => x != null).ToList();
