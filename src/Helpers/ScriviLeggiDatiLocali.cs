@@ -33,9 +33,14 @@ namespace ObneLin.Helpers
             return Task.CompletedTask;
         }
 
+        /// <summary>
+        /// The salon's address is saved with the salon (login and the salon refresh), so it is
+        /// loaded here as well, for the place of the calendar events.
+        /// </summary>
         public static Task LeggiGUID_Barbiere()
         {
             App.GUID_Barbiere = Preferences.Get("GUID_Barbiere", null);
+            App.BarbiereIndirizzo = Preferences.Get("BarbiereIndirizzo", null);
             return Task.CompletedTask;
         }
 
@@ -67,7 +72,7 @@ namespace ObneLin.Helpers
             {
                 if (dati.TryGetValue(chiave, out var id)) Preferences.Set(chiave, int.Parse(id));
             }
-            foreach (var chiave in new[] { "GUID_Barbiere", "GUID_ClienteNeutro", "TipoProfessionista", "NCellulare", "NomeBarbiere" })
+            foreach (var chiave in new[] { "GUID_Barbiere", "GUID_ClienteNeutro", "TipoProfessionista", "NCellulare", "NomeBarbiere", "BarbiereIndirizzo" })
             {
                 if (dati.TryGetValue(chiave, out var testo)) Preferences.Set(chiave, testo);
             }

@@ -81,7 +81,8 @@ namespace ObneLin.ViewModels
                     { "ID_Cliente", barbiere.ID_Cliente.ToString() },
                     { "ID_Barbiere", barbiere.ID.ToString() },
                     { "GUID_Barbiere", barbiere.GUID },
-                    { "NomeBarbiere", barbiere.Descrizione }
+                    { "NomeBarbiere", barbiere.Descrizione },
+                    { "BarbiereIndirizzo", barbiere.Indirizzo }
                 });
             }
         }

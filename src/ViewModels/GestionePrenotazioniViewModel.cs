@@ -32,7 +32,7 @@ namespace ObneLin.ViewModels
                 _selOrdinamentoCommand ?? (_selOrdinamentoCommand = new DelegateCommand<Ordinamento>(SceltaOrdinamentoEffettuata));
         public DelegateCommand BackCommand => new DelegateCommand(GoBack);
         public DelegateCommand RefreshCommand => new DelegateCommand(Refresh);
-        public DelegateCommand AddCommand => new DelegateCommand(DoAdd);
+        public DelegateCommand AddCommand => new DelegateCommand(() => DoAdd());
         public DelegateCommand CancellaTutteLePrenotazioniCommand => (new DelegateCommand(async () => await CancellaTutteLePrenotazioni()));
         private DelegateCommand<PrenotazioneInChiaro> _selItemCommand;
         public DelegateCommand<PrenotazioneInChiaro> SelectItemCommand => _selItemCommand ?? (_selItemCommand = new DelegateCommand<PrenotazioneInChiaro>(SceltaEffettuata));
@@ -165,9 +165,12 @@ namespace ObneLin.ViewModels
             Key = "LeggiProssimoR|" + App.ID_Cliente.ToString();
             Barrel.Current.Empty(Key);
 
+            Key = "ContaProssimePrenotazioni|" + App.ID_Cliente.ToString();
+            Barrel.Current.Empty(Key);
+
             CreateList();
         }
-        public async void DoAdd()
+        public async void DoAdd(bool periodica = false)
         {
             Microsoft.AppCenter.Analytics.Analytics.TrackEvent("GestionePrenotazioni | DoAdd");
 
@@ -196,7 +199,7 @@ namespace ObneLin.ViewModels
                 NavigationParameters parameters = new NavigationParameters();
                 parameters.Add("ID_ClienteCheStaPrenotando", App.ID_Cliente);//così so da chi arriva la prenotazione
                 parameters.Add("Nome_ClienteCheStaPrenotando", App.NomeCliente);
-                parameters.Add("Periodica", false);
+                parameters.Add("Periodica", periodica);
 
                 // The booking order is read once and kept in App.OrdinePrenotazione. Later calls
                 // reuse it until it is empty again.

@@ -195,11 +195,9 @@ namespace ObneLin.ViewModels
             {
                 case "Prenota":
                 case "PrenotaPeriodica":
-                    pagina = "Prenota";
-                    parametri.Add("ID_ClienteCheStaPrenotando", App.ID_Cliente);
-                    parametri.Add("Nome_ClienteCheStaPrenotando", App.NomeCliente);
-                    parametri.Add("Periodica", azione == "PrenotaPeriodica");
-                    break;
+                    // La stessa strada del "+" di Le mie prenotazioni: PossoPrenotare, l'ordine, la postazione.
+                    new GestionePrenotazioniViewModel(_navigationService).DoAdd(azione == "PrenotaPeriodica");
+                    return;
                 case "GestionePrenotazioni":
                     parametri.Add("IsVisiblePrenota", true);
                     break;

@@ -297,8 +297,8 @@ namespace ObneLin.ViewModels
             FasciaConNPostazioni t = new FasciaConNPostazioni() { Descrizione = AppResources.Tutte };//questo è solo per creare la lista delle OCCUPATE in caso voglia selezionare una singola postazione
             List<int> idDisponibilita = new List<int>();
             // The extra "All" entry collects every busy availability ID, so the next screen can
-            // offer waiting for any of them at once. It is appended to the same list that is
-            // passed along.
+            // offer waiting for any of them at once. It is appended to a copy of the list, so a
+            // later visit does not find it there.
             foreach (FasciaConNPostazioni f in _listaOccupate)
             {
                 foreach (int r in f.ID_Disponibilita)
@@ -307,8 +307,8 @@ namespace ObneLin.ViewModels
                 }
             }
             t.ID_Disponibilita = idDisponibilita;
-            _listaOccupate.Add(t);
-            _navigationService.NavigateAsync("PopUpSeSiLibera", new NavigationParameters { { "elenco", _listaOccupate }, { "Prestazione", ElencoPrestazioni[0] }, { "ID_ClienteCheStaPrenotando", _ID_ClienteCheStaPrenotando } });
+            var elenco = new ObservableCollection<FasciaConNPostazioni>(_listaOccupate) { t };
+            _navigationService.NavigateAsync("PopUpSeSiLibera", new NavigationParameters { { "elenco", elenco }, { "Prestazione", ElencoPrestazioni[0] }, { "ID_ClienteCheStaPrenotando", _ID_ClienteCheStaPrenotando } });
         }
 
         public async void GoBack()

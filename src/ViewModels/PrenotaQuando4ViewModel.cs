@@ -348,6 +348,36 @@ namespace ObneLin.ViewModels
 
         private async void DoRileggi()
         {
+            await LeggiElenco();
+        }
+
+        /// <summary>
+        /// Reads the slots of every loaded day for every workstation.
+        /// </summary>
+        private async Task LeggiElenco()
+        {
+            List<Task<DataPostazioneUnica>> elencoDataPPTask = new();
+
+            if (ElencoPrestazioni[0].ID_PostazionePerRiga <= 0)
+            {
+                #region LEGGI FASCE DISPONIBILI
+
+                foreach (DateTime singolagiorno in elencoDate)
+                {
+                    foreach (var singolaPostazione in elencoPP)
+                    {
+                        elencoDataPPTask.Add(ChiediFasceDisponibili(singolagiorno, singolaPostazione));
+                    }
+                }
+
+                #endregion
+            }
+
+            DataPostazioneUnica[] elencoDataPP = await Task.WhenAll(elencoDataPPTask);
+
+            // Replaces the whole collection in one assignment, so the view is refreshed once
+            // rather than once per item.
+            Elenco = new ObservableCollection<DataPostazioneUnica>(elencoDataPP);
         }
         
         /// <summary>
@@ -1177,28 +1207,7 @@ namespace ObneLin.ViewModels
                 elencoDate.Add(DateTime.Today.AddDays(i));
             }
 
-            List<Task<DataPostazioneUnica>> elencoDataPPTask = new();
-
-            if (ElencoPrestazioni[0].ID_PostazionePerRiga <= 0)
-            {
-                #region LEGGI FASCE DISPONIBILI
-
-                foreach (DateTime singolagiorno in elencoDate)
-                {
-                    foreach (var singolaPostazione in elencoPP)
-                    {
-                        elencoDataPPTask.Add(ChiediFasceDisponibili(singolagiorno, singolaPostazione));
-                    }
-                }
-
-                #endregion
-            }
-
-            DataPostazioneUnica[] elencoDataPP = await Task.WhenAll(elencoDataPPTask);
-
-            // Replaces the whole collection in one assignment, so the view is refreshed once
-            // rather than once per item.
-            Elenco = new ObservableCollection<DataPostazioneUnica>(elencoDataPP);
+            await LeggiElenco();
 
             // Live updates start only after the first slots are shown. There is one channel per
             // loaded day, named the same way as in LeggiStatoConnessione.

@@ -243,7 +243,7 @@ namespace ObneLin.ViewModels
                 nav.Add("Fascia", _fascia);
                 nav.Add("Nome_ClienteCheStaPrenotando", _Nome_ClienteCheStaPrenotando);
                 nav.Add("elenco", _elencoCalendari);
-                nav.Add("VaiA", "PrenotaConferma");
+                nav.Add("VaiA", "../../PrenotazionePeriodicaConferma");
                 nav.Add("step", ListaStepsDaVisualizzare);
                 nav.Add("Giorno", Giorno);
                 nav.Add("inizio", _inizio);
@@ -317,6 +317,9 @@ namespace ObneLin.ViewModels
 
                     if (App.ID_Cliente == _ID_ClienteCheStaPrenotando)
                     {
+                        // Ricarico la prossima prenotazione, la lista e il conteggio
+                        MonkeyCache.FileStore.Barrel.Current.Empty("LeggiProssima|" + App.ID_Cliente.ToString(),
+                            "ListaPrenotazioni|" + App.ID_Cliente.ToString(), "ContaProssimePrenotazioni|" + App.ID_Cliente.ToString());
                         foreach (var p in _prenotazioniCreate)
                         {
                             // Seconds are dropped so that the notification and calendar times fall
@@ -1054,6 +1057,10 @@ namespace ObneLin.ViewModels
                 IsVisibleCalendario = true;
                 IsVisibleNotifica = true;
                 await LeggiCalendari();
+                if (parameters.ContainsKey("Calendario"))
+                {
+                    NomeCalendarioScelto = parameters["Calendario"].ToString();
+                }
                 AttivaNotifica = true;
                 NMinutiNotifica = Settings.NMinutiAvviso;
                 AttivaCalendario = true;

@@ -109,7 +109,7 @@ namespace ObneLin.ViewModels
 
             ListaGiorniDaVisualizzare = new ObservableCollection<Giorno>();
             // The four choices are repeat intervals of 7, 14, 21 and 28 days, one to four weeks.
-            // The first starts selected, with the same colors DoFrequenza applies.
+            // The first starts selected, with the same colors and days DoFrequenza applies.
             ListaFrequenze = new ObservableCollection<Frequenza>
             {
                 new Frequenza{descrizione="7",ColoreSfera=Xamarin.Forms.Color.Transparent,ColorePeriodo=Xamarin.Forms.Color.Black,IsActive=false,Opacity=0.5F},
@@ -121,6 +121,7 @@ namespace ObneLin.ViewModels
             FrequenzaSelezionata.ColoreSfera = Xamarin.Forms.Color.FromHex("7BAE79");
             FrequenzaSelezionata.ColorePeriodo = Xamarin.Forms.Color.FromHex("7BAE79");
             FrequenzaSelezionata.IsActive = true;
+            int.TryParse(FrequenzaSelezionata.descrizione, out frequenza);
 
            
         }
@@ -202,9 +203,8 @@ namespace ObneLin.ViewModels
             Analytics.TrackEvent("PrenotazionePeriodicaGiorno | GoNext");
 
             String freq = "";
-            // Case 0 covers a frequency never chosen on this screen, so the default segment (the
-            // first entry, 7 days) gets its label. A value outside 0, 7, 14, 21 and 28 leaves the
-            // label empty.
+            // Case 0 covers a description that does not parse, which gets the 7-day label. A
+            // value outside 0, 7, 14, 21 and 28 leaves the label empty.
             switch (frequenza)
             {
                 case 0:

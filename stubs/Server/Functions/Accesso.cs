@@ -117,7 +117,8 @@ namespace ObneLin.Server.Functions
             return new
             {
                 ID_Cliente = cliente.ID, ID_ClienteNeutro = account.ID, ID_Barbiere = salone.ID, GUID_Barbiere = salone.GUID,
-                GUID_ClienteNeutro = account.GUID, TipoProfessionista = salone.Impostazioni.Tipo, cliente.NCellulare, NomeBarbiere = salone.Impostazioni.Descrizione
+                GUID_ClienteNeutro = account.GUID, TipoProfessionista = salone.Impostazioni.Tipo, cliente.NCellulare, NomeBarbiere = salone.Impostazioni.Descrizione,
+                BarbiereIndirizzo = salone.Impostazioni.Indirizzo + " " + salone.Impostazioni.Comune
             };
         }
     }

@@ -60,9 +60,9 @@ namespace ObneLin.Server.Functions
         }
 
         /// <summary>The series a request describes: from the first `giorno` (LUN … DOM) on or after the start, every
-        /// `frequenza` days (0 = 7) up to the end, at ora:minuti; only the days that can be booked (from now plus the
+        /// `frequenza` days up to the end, at ora:minuti; only the days that can be booked (from now plus the
         /// salon's notice to its horizon) and on which that time and the services' length fall inside the opening
-        /// hours. Null when the salon, the services or the dates are wrong.</summary>
+        /// hours. Null when the salon, the services, the dates or the frequency are wrong.</summary>
         static (Salone Salone, List<Prestazione> Prestazioni, List<Postazione> Postazioni, int Durata, List<DateTime> Inizi)? Serie(State s, Richiesta r)
         {
             var salone = s.Salone(r.Int("id_barbiere"));
@@ -72,9 +72,9 @@ namespace ObneLin.Server.Functions
             int giorno = Array.IndexOf(new[] { "DOM", "LUN", "MAR", "MER", "GIO", "VEN", "SAB" }, r["giorno"]);
             var inizio = Data(r["inizioanno"], r["iniziomese"], r["iniziogiorno"]);
             var fine = Data(r["fineanno"], r["finemese"], r["finegiorno"]);
-            if (salone == null || prestazioni.Count == 0 || prestazioni.Count != ids.Count || giorno < 0 || inizio == null || fine == null)
+            int frequenza = r.Int("frequenza");
+            if (salone == null || prestazioni.Count == 0 || prestazioni.Count != ids.Count || giorno < 0 || inizio == null || fine == null || frequenza <= 0)
                 return null;
-            int frequenza = r.Int("frequenza") > 0 ? r.Int("frequenza") : 7;
             var ora = new TimeSpan(r.Int("ora"), r.Int("minuti"), 0);
             int durata = State.Durata(salone, prestazioni);
             var postazioni = State.Capaci(salone, ids).Where(p => r.Int("id_postazione") <= 0 || p.ID == r.Int("id_postazione")).ToList();
