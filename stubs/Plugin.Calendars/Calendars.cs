@@ -78,7 +78,7 @@ namespace Plugin.Calendars
             var reminders = calendarEvent.Reminders == null || calendarEvent.Reminders.Count == 0
                 ? ""
                 : ", reminders " + string.Join("/", calendarEvent.Reminders.Select(r => r.TimeBefore.TotalMinutes)) + " min before";
-            Console.Out.WriteLine($"[calendar] added {Describe(calendarEvent)} in {calendar.Name}{reminders}");
+            Console.Out.WriteLine($"[calendar] added {Describe(calendarEvent)} at {calendarEvent.Location} in {calendar.Name}{reminders}");
             return Task.CompletedTask;
         }
 
