@@ -235,7 +235,11 @@ namespace ObneLin
             {
             }            
 
-            CrossFirebasePushNotification.Current.OnTokenRefresh += (s, p) =>
+            // The push handlers, as the local one below, are added once per App, also when the
+            // start reruns on resume.
+            CrossFirebasePushNotification.Current.OnTokenRefresh -= TokenAggiornato;
+            CrossFirebasePushNotification.Current.OnTokenRefresh += TokenAggiornato;
+            void TokenAggiornato(object s, FirebasePushNotificationTokenEventArgs p)
             {
                 //Controllo su ID_ClienteNeutro solo perchè se non ne esiste uno significa che non ha mai fatto login, entrando nell AddDeviceUser
                 //va automaticamente in errore in quanto non esiste un ID e finisce in un ciclo di errore infinito
@@ -261,7 +265,7 @@ namespace ObneLin
                     TokenFCM = p.Token;
                     Preferences.Set("TokenFCM", TokenFCM);
                 }
-            };
+            }
 
 
             // A saved customer opens MainPage only with a matching barber, or with any barber
@@ -334,7 +338,9 @@ namespace ObneLin
 
             // A notification received in the foreground shows as a 1-second toast. "body" wins
             // over "message", and with neither key nothing is shown.
-            CrossFirebasePushNotification.Current.OnNotificationReceived += (s, p) =>
+            CrossFirebasePushNotification.Current.OnNotificationReceived -= NotificaRicevuta;
+            CrossFirebasePushNotification.Current.OnNotificationReceived += NotificaRicevuta;
+            void NotificaRicevuta(object s, FirebasePushNotificationDataEventArgs p)
             {
                 if (p.Data.ContainsKey("body"))
                 {
@@ -344,11 +350,13 @@ namespace ObneLin
                 {
                     Toast(p.Data["message"].ToString());
                 }
-            };
+            }
 
             // An opened notification shows an alert. The title falls back to "Notifica", and
             // "body" again wins over "message".
-            CrossFirebasePushNotification.Current.OnNotificationOpened += (s, p) =>
+            CrossFirebasePushNotification.Current.OnNotificationOpened -= NotificaAperta;
+            CrossFirebasePushNotification.Current.OnNotificationOpened += NotificaAperta;
+            void NotificaAperta(object s, FirebasePushNotificationDataEventArgs p)
             {
                 if (p.Data.ContainsKey("body"))
                 {
@@ -371,7 +379,7 @@ namespace ObneLin
                     }
                     PrismApplicationBase.Current.MainPage.DisplayAlert(titolo, p.Data["message"].ToString(), "OK");
                 }
-            };
+            }
 
             // Once per App, also when the start reruns on resume.
             LocalNotificationCenter.Current.NotificationActionTapped -= NotificaLocaleAperta;
