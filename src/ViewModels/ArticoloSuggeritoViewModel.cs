@@ -210,6 +210,10 @@ namespace ObneLin.ViewModels
                 return;
             }
 
+            // The typed quantity is the one ordered, not only what −/+ left in the row.
+            ListaDaVisualizzare[0].Quantita = q;
+            ListaDaVisualizzare[0].Importo = ListaDaVisualizzare[0].Prezzo * q;
+            CalcolaTotaleOrdine();
             Compra();
         }
 
