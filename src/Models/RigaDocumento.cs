@@ -1,8 +1,8 @@
 namespace ObneLin.Models
 {
     /// <summary>
-    /// A row of an order as LeggiRigheDocumento returns it. IvaAssoluta is the row's VAT as an
-    /// amount, shown as currency.
+    /// A row of an order as LeggiRigheDocumento returns it. IvaAssoluta is the row's price, VAT
+    /// included, shown as currency after "Prezzo:".
     /// </summary>
     public class RigaDocumento
     {

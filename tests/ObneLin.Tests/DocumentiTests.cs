@@ -71,7 +71,7 @@ namespace ObneLin.Tests
             Assert.StartsWith("DettaglioDocumento", dettaglio);
             Assert.Contains("Label: " + data, dettaglio);
             Assert.Contains("item: CER01 | Cera opaca | 2", dettaglio);
-            Assert.Contains("Label: 4,51 €", dettaglio);
+            Assert.Contains("Label: 12,50 €", dettaglio);
         }
 
         [Fact]

@@ -30,7 +30,7 @@ namespace ObneLin.Server.Functions
         }
 
         /// <summary>{id}: the rows of a document (whole quantities, as the app's document models hold them); IvaAssoluta is
-        /// the VAT inside the row's amount, from its rate.</summary>
+        /// the row's price, VAT included, which the page shows after "Prezzo:".</summary>
         public static object LeggiRigheDocumento(State s, Richiesta r)
         {
             var documento = s.Documenti.FirstOrDefault(d => d.ID == r.Int("id"));
@@ -42,7 +42,7 @@ namespace ObneLin.Server.Functions
                 riga.Prezzo,
                 riga.Sconto,
                 riga.Importo,
-                IvaAssoluta = Math.Round(riga.Importo * riga.IvaAssoluta / (100 + riga.IvaAssoluta), 2)
+                IvaAssoluta = riga.Prezzo
             }).ToList();
         }
     }
