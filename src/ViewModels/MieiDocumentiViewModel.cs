@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using Azure.Storage.Blobs;
 using Azure.Storage.Blobs.Models;
 using Microsoft.AppCenter.Analytics;
+using ObneLin.Helpers;
 using ObneLin.Models;
 using ObneLin.Resources;
 using Prism.Commands;
@@ -91,7 +92,9 @@ namespace ObneLin.ViewModels
             var elenco = new ObservableCollection<ElementoBlob>();
             try
             {
-                var container = new BlobContainerClient(new Uri(Contenitore));
+                // As the other pages that read the store: first its signature, in App.StorageConnection.
+                await LeggiInformazioniMancanti.ChiediSAS("R");
+                var container = new BlobContainerClient(new Uri(App.StorageConnection), null);
                 await foreach (BlobHierarchyItem item in container.GetBlobsByHierarchyAsync(BlobTraits.None, BlobStates.None, "/", cartella, default))
                 {
                     var nomeCompleto = item.IsPrefix ? item.Prefix : item.Blob.Name;
