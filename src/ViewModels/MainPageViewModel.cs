@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using System.Net.Http;
-using System.Text;
 using System.Threading.Tasks;
 using Microsoft.AppCenter.Analytics;
 using MonkeyCache.FileStore;
@@ -147,7 +145,7 @@ namespace ObneLin.ViewModels
             }
 
             Cliente cliente = await Leggi<Cliente>("LeggiDatiCliente|" + App.ID_Cliente, TimeSpan.FromDays(1),
-                "https://functions.example/api/LeggiDatiCliente", new Dictionary<string, string> { { "id", App.ID_Cliente.ToString() } });
+                "LeggiDatiCliente", new Dictionary<string, string> { { "id", App.ID_Cliente.ToString() } });
             if (cliente != null)
             {
                 App.NomeCliente = cliente.Descrizione;
@@ -155,12 +153,12 @@ namespace ObneLin.ViewModels
             }
 
             List<PrenotazioneInChiaro> prossime = await Leggi<List<PrenotazioneInChiaro>>("LeggiProssima|" + App.ID_Cliente, TimeSpan.FromHours(1),
-                "https://booking-api.example/api/ProssimaPrenotazioneCliente", DatiCliente());
+                "ProssimaPrenotazioneCliente", DatiCliente());
             ProssimaPrenotazione = prossime?.FirstOrDefault();
             IsVisibleProssimaPrenotazione = ProssimaPrenotazione != null;
 
             int? conta = await Leggi<int?>("ContaProssimePrenotazioni|" + App.ID_Cliente, TimeSpan.FromHours(1),
-                "https://booking-api.example/api/ContaProssimePrenotazioni", DatiCliente());
+                "ContaProssimePrenotazioni", DatiCliente());
             NProssimePrenotazioni = conta ?? 0;
 
             // Un premio guadagnato e non ancora consegnato si annuncia con il suo popup.
@@ -268,10 +266,10 @@ namespace ObneLin.ViewModels
 
         /// <summary>
         /// Senza rete restituisce quanto è in cache anche se scaduto; con la rete la cache valida,
-        /// altrimenti chiede al backend e tiene in cache per la durata data una risposta non vuota.
-        /// Un errore restituisce il valore predefinito.
+        /// altrimenti chiede la funzione al backend e tiene in cache per la durata data una risposta
+        /// non vuota. Un errore restituisce il valore predefinito.
         /// </summary>
-        private static async Task<T> Leggi<T>(string chiave, TimeSpan durata, string url, Dictionary<string, string> dati)
+        private static async Task<T> Leggi<T>(string chiave, TimeSpan durata, string funzione, Dictionary<string, string> dati)
         {
             if (Barrel.Current.Exists(chiave) && (!NetworkCheck.IsInternet() || !Barrel.Current.IsExpired(chiave)))
             {
@@ -281,17 +279,11 @@ namespace ObneLin.ViewModels
             T risultato;
             try
             {
-                using (var client = new HttpClient())
-                {
-                    client.DefaultRequestHeaders.Add("x-functions-key", await LeggiInformazioniMancanti.RecuperaKey(url));
-                    var content = new StringContent(JsonConvert.SerializeObject(dati), Encoding.UTF8, "application/json");
-                    var response = await client.PostAsync(url, content);
-                    risultato = JsonConvert.DeserializeObject<T>(await response.Content.ReadAsStringAsync());
-                }
+                risultato = JsonConvert.DeserializeObject<T>(await LeggiInformazioniMancanti.ChiamaFunzione(funzione, dati));
             }
             catch (Exception)
             {
-                Analytics.TrackEvent("MainPage | Leggi | KO", new Dictionary<string, string> { { "url", url } });
+                Analytics.TrackEvent("MainPage | Leggi | KO", new Dictionary<string, string> { { "funzione", funzione } });
                 return default(T);
             }
 
