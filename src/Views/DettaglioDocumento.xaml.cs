@@ -4,7 +4,8 @@ using Xamarin.Forms.Xaml;
 
 namespace ObneLin.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
+    // Loaded, not compiled: XamlC reads a margin only in the comma form, and the page's "0 3 0 0" is in the spaced one.
+    [XamlCompilation(XamlCompilationOptions.Skip)]
     public partial class DettaglioDocumento : ContentPage
     {
         public DettaglioDocumento()
