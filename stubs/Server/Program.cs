@@ -20,7 +20,7 @@ namespace ObneLin.Server
                     case "--port" when int.TryParse(value, out port): i++; break;
                     case "--proxy-port" when int.TryParse(value, out proxyPort): i++; break;
                     default:
-                        Console.Error.WriteLine("usage: Server [--seed FILE] [--port N] [--proxy-port N]  (seed also from env OBNELIN_SEED)");
+                        Console.Error.WriteLine("usage: Server [--seed FILE] [--port N] [--proxy-port N]");
                         return 2;
                 }
             }

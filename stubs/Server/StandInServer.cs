@@ -45,10 +45,9 @@ namespace ObneLin.Server
             State.InviaAlCanale = canali.Invia;
         }
 
-        /// <summary>Loads the seed (argument, else env OBNELIN_SEED, else seed.json beside the assembly) and starts listening; port 0 = any free port.</summary>
+        /// <summary>Loads the seed (argument, else seed.json beside the assembly) and starts listening; port 0 = any free port.</summary>
         public static async Task<StandInServer> StartAsync(string seedPath = null, int port = 0, int proxyPort = 0)
         {
-            seedPath ??= Environment.GetEnvironmentVariable("OBNELIN_SEED");
             var server = new StandInServer(string.IsNullOrEmpty(seedPath) ? DefaultSeedPath : seedPath);
             var builder = WebApplication.CreateBuilder(new WebApplicationOptions { ContentRootPath = AppContext.BaseDirectory });
             builder.Logging.ClearProviders();

@@ -22,9 +22,6 @@ namespace Syncfusion.SfCarousel.XForms
             BindableProperty.Create(nameof(SelectedIndex), typeof(int), typeof(SfCarousel), 0,
                 propertyChanged: OnSelectedIndexChanged);
 
-        public static readonly BindableProperty CanContinuousScrollProperty =
-            BindableProperty.Create(nameof(CanContinuousScroll), typeof(bool), typeof(SfCarousel), false);
-
         readonly StackLayout itemViews = new StackLayout { Orientation = StackOrientation.Horizontal };
         readonly List<object> items = new List<object>();
 
@@ -59,12 +56,6 @@ namespace Syncfusion.SfCarousel.XForms
             set => SetValue(SelectedIndexProperty, value);
         }
 
-        public bool CanContinuousScroll
-        {
-            get => (bool)GetValue(CanContinuousScrollProperty);
-            set => SetValue(CanContinuousScrollProperty, value);
-        }
-
         static void OnItemsSourceChanged(BindableObject bindable, object oldValue, object newValue)
         {
             var carousel = (SfCarousel)bindable;
@@ -85,14 +76,12 @@ namespace Syncfusion.SfCarousel.XForms
 
         void OnItemsChanged(object sender, NotifyCollectionChangedEventArgs e) => Refresh();
 
-        // Next (+1) or previous (-1) item; at either end it stops, or wraps round with CanContinuousScroll.
+        // Next (+1) or previous (-1) item; at either end it stops.
         void Move(int step)
         {
             int index = SelectedIndex + step;
             if (items.Count == 0)
                 return;
-            if (CanContinuousScroll)
-                index = (index + items.Count) % items.Count;
             if (index >= 0 && index < items.Count)
                 SelectedIndex = index;
         }
