@@ -11,14 +11,13 @@ namespace ObneLin.Server.Data
         /// holds a card for uses the oldest such card, bought by the booking's date, that has uses left.</summary>
         public Dictionary<int, List<Prenotazione>> UsiDelleCarte(int idCliente)
         {
-            var carte = AbbonamentiGiftCard.Where(c => c.ID_Cliente == idCliente).OrderBy(c => c.DataOra).ThenBy(c => c.ID).ToList();
-            var usi = carte.ToDictionary(c => c.ID, c => new List<Prenotazione>());
+            var usi = AbbonamentiGiftCard.Where(c => c.ID_Cliente == idCliente).ToDictionary(c => c.ID, c => new List<Prenotazione>());
             var attive = Prenotazioni.Where(p => p.ID_Cliente == idCliente && p.Stato != "C").OrderBy(p => p.DataOra).ThenBy(p => p.ID).ToList();
             foreach (var p in attive.Where(p => usi.ContainsKey(p.ID_AbbonamentoGiftCard)))
                 usi[p.ID_AbbonamentoGiftCard].Add(p);
             foreach (var p in attive.Where(p => p.ID_AbbonamentoGiftCard == 0))
             {
-                var carta = carte.FirstOrDefault(c => p.Prestazioni.Contains(c.ID_Prestazione) && c.DataOra <= p.DataOra && usi[c.ID].Count < c.Quantita);
+                var carta = CartaCheLaPaga(p, usi);
                 if (carta != null)
                     usi[carta.ID].Add(p);
             }
@@ -26,5 +25,11 @@ namespace ObneLin.Server.Data
                 lista.Sort((a, b) => a.DataOra.CompareTo(b.DataOra));
             return usi;
         }
+
+        /// <summary>The card that pays a booking not linked to one: the customer's oldest card for one of its services, bought
+        /// by the booking's date, with uses left beside those counted in usi (UsiDelleCarte).</summary>
+        public AbbonamentoGiftCard CartaCheLaPaga(Prenotazione p, Dictionary<int, List<Prenotazione>> usi) =>
+            AbbonamentiGiftCard.Where(c => c.ID_Cliente == p.ID_Cliente).OrderBy(c => c.DataOra).ThenBy(c => c.ID)
+                .FirstOrDefault(c => p.Prestazioni.Contains(c.ID_Prestazione) && c.DataOra <= p.DataOra && usi[c.ID].Count < c.Quantita);
     }
 }

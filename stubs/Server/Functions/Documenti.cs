@@ -11,8 +11,8 @@ namespace ObneLin.Server.Functions
         /// from the start to the end day (midnight), newest first, one row per document with its total.</summary>
         public static object ListaDocumenti(State s, Richiesta r)
         {
-            var inizio = new DateTime(r.Int("inizioanno"), r.Int("iniziomese"), r.Int("iniziogiorno"));
-            var fine = new DateTime(r.Int("fineanno"), r.Int("finemese"), r.Int("finegiorno"));
+            var inizio = Richiesta.Data(r["inizioanno"], r["iniziomese"], r["iniziogiorno"]).Value;
+            var fine = Richiesta.Data(r["fineanno"], r["finemese"], r["finegiorno"]).Value;
             var cliente = s.Cliente(r.Int("id_cliente"));
             return s.Documenti
                 .Where(d => d.ID_Cliente == r.Int("id_cliente") && d.ID_TipoDocumento == r.Int("id_tipodocumento") && d.Data >= inizio && d.Data <= fine)

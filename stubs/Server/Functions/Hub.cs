@@ -41,16 +41,6 @@ namespace ObneLin.Server.Functions
         }
 
         /// <summary>The moment the app sends (giorno, mese, anno, ora, minuti), else the server's clock.</summary>
-        static DateTime Momento(Richiesta r)
-        {
-            try
-            {
-                return new DateTime(r.Int("anno"), r.Int("mese"), r.Int("giorno"), r.Int("ora"), r.Int("minuti"), 0);
-            }
-            catch (ArgumentOutOfRangeException)
-            {
-                return DateTime.Now;
-            }
-        }
+        static DateTime Momento(Richiesta r) => Richiesta.Data(r["anno"], r["mese"], r["giorno"], r["ora"], r["minuti"]) ?? DateTime.Now;
     }
 }

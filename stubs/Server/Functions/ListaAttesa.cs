@@ -13,8 +13,7 @@ namespace ObneLin.Server.Functions
         {
             var cliente = s.Cliente(r.Int("id_cliente"));
             var salone = cliente == null ? null : s.Salone(cliente.ID_Barbiere);
-            var slot = (r["id_disponibilita"] ?? "").Split('|').Select(t => int.TryParse(t, out var n) ? n : 0)
-                .Where(id => s.Disponibilita.Any(d => d.ID == id)).Distinct().ToList();
+            var slot = Richiesta.Ids(r["id_disponibilita"]).Where(id => s.Disponibilita.Any(d => d.ID == id)).Distinct().ToList();
             if (salone == null || slot.Count == 0 || salone.Prestazioni.All(p => p.ID != r.Int("id_prestazione")))
                 return "KO";
             var richiesta = new RichiestaSeSiLibera

@@ -14,8 +14,8 @@ namespace ObneLin.Server.Functions
         /// bookings whose day is in the range, by time.</summary>
         public static object ListaPrenotazioni(State s, Richiesta r)
         {
-            var inizio = Giorno(r, "inizio");
-            var fine = Giorno(r, "fine");
+            var inizio = Richiesta.Data(r["inizioanno"], r["iniziomese"], r["iniziogiorno"]);
+            var fine = Richiesta.Data(r["fineanno"], r["finemese"], r["finegiorno"]);
             if (inizio == null || fine == null)
                 return "KO";
             return s.Prenotazioni
@@ -92,13 +92,6 @@ namespace ObneLin.Server.Functions
                 Immagine = prestazioni.FirstOrDefault()?.Immagine ?? "",
                 Locked = Bloccata(s, p, adesso)
             };
-        }
-
-        /// <summary>The day sent as &lt;prefix&gt;giorno, &lt;prefix&gt;mese, &lt;prefix&gt;anno; null when it is not a date.</summary>
-        static DateTime? Giorno(Richiesta r, string prefisso)
-        {
-            try { return new DateTime(r.Int(prefisso + "anno"), r.Int(prefisso + "mese"), r.Int(prefisso + "giorno")); }
-            catch (ArgumentOutOfRangeException) { return null; }
         }
     }
 }

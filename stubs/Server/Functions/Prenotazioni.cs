@@ -76,7 +76,7 @@ namespace ObneLin.Server.Functions
         /// <summary>{id_prestazione | prestazioni}: every station of the salon, Attivo when it can do all the services.</summary>
         public static object ListaPostazioniPerPrestazione(State s, Richiesta r)
         {
-            var ids = Ids(r["prestazioni"] ?? r["id_prestazione"]);
+            var ids = Richiesta.Ids(r["prestazioni"] ?? r["id_prestazione"]);
             var salone = ids.Select(s.SaloneDellaPrestazione).FirstOrDefault(x => x != null);
             if (salone == null)
                 return new object[0];
@@ -91,7 +91,7 @@ namespace ObneLin.Server.Functions
         /// <summary>{id_barbiere, prestazioni}: an article on sale that the salon suggests with one of the services, or null.</summary>
         public static object LeggiArticoloSuggerito(State s, Richiesta r)
         {
-            var ids = Ids(r["prestazioni"]);
+            var ids = Richiesta.Ids(r["prestazioni"]);
             var a = s.Salone(r.Int("id_barbiere"))?.Articoli.FirstOrDefault(x => x.Ecommerce && x.Stock > 0 && ids.Contains(x.ID_PrestazioneSuggerita));
             if (a == null)
                 return null;
@@ -113,12 +113,12 @@ namespace ObneLin.Server.Functions
             bool occupate = r["occupate"] == "X", perRiga = r.Ha("id_prestazione");
             var cliente = s.Cliente(r.Int("id_cliente"));
             var salone = cliente == null ? null : s.Salone(cliente.ID_Barbiere);
-            var ids = Ids(perRiga ? r["id_prestazione"] : r["prestazioni"]);
+            var ids = Richiesta.Ids(perRiga ? r["id_prestazione"] : r["prestazioni"]);
             var prestazioni = salone?.Prestazioni.Where(p => ids.Contains(p.ID)).ToList();
-            var giorno = Data(r["annoscelto"], r["mesescelto"], r["giornoscelto"]);
+            var giorno = Richiesta.Data(r["annoscelto"], r["mesescelto"], r["giornoscelto"]);
             if (salone == null || cliente.Bloccato || giorno == null || prestazioni.Count == 0)
                 return occupate ? new object[0] : Nessuno();
-            var adesso = Data(r["annoattuale"], r["meseattuale"], r["giornoattuale"], r["oreattuale"], r["minutiattuale"]) ?? DateTime.Now;
+            var adesso = Richiesta.Data(r["annoattuale"], r["meseattuale"], r["giornoattuale"], r["oreattuale"], r["minutiattuale"]) ?? DateTime.Now;
             int durata = r["mostratutto"] == "True" ? State.Granulo(salone) : State.Durata(salone, prestazioni);
             var postazioni = Postazioni(salone, ids, r.Int("id_postazione"));
             if (occupate)
@@ -155,12 +155,12 @@ namespace ObneLin.Server.Functions
         {
             var cliente = s.Cliente(r.Int("id_cliente"));
             var salone = cliente == null ? null : s.Salone(cliente.ID_Barbiere);
-            var ids = Ids(r["prestazioni"]);
+            var ids = Richiesta.Ids(r["prestazioni"]);
             var prestazioni = salone?.Prestazioni.Where(p => ids.Contains(p.ID)).ToList();
             if (salone == null || prestazioni.Count == 0)
                 return "Ci sono stati dei problemi";
             var m = (r["momentoattuale"] ?? "").Split('|');
-            var adesso = m.Length == 5 ? Data(m[0], m[1], m[2], m[3], m[4]) ?? DateTime.Now : DateTime.Now;
+            var adesso = m.Length == 5 ? Richiesta.Data(m[0], m[1], m[2], m[3], m[4]) ?? DateTime.Now : DateTime.Now;
             int durata = r["mostratutto"] == "True" ? State.Granulo(salone) : State.Durata(salone, prestazioni);
             var postazioni = Postazioni(salone, ids, r.Int("id_postazione"));
             int Libere(DateTime giorno) => cliente.Bloccato ? 0 : s.FasceLibere(salone, postazioni, giorno, durata, adesso).Count;
@@ -193,7 +193,7 @@ namespace ObneLin.Server.Functions
         public static object ContaDisponibilita(State s, Richiesta r)
         {
             var salone = s.Salone(r.Int("id"));
-            var giorno = Data(r["inizioanno"], r["iniziomese"], r["iniziogiorno"]);
+            var giorno = Richiesta.Data(r["inizioanno"], r["iniziomese"], r["iniziogiorno"]);
             if (salone == null || giorno == null)
                 return "0";
             var postazioni = salone.Postazioni.Where(p => r.Int("id_postazione") <= 0 || p.ID == r.Int("id_postazione")).ToList();
@@ -215,13 +215,13 @@ namespace ObneLin.Server.Functions
         {
             var cliente = s.Cliente(r.Int("id_cliente"));
             var salone = cliente == null ? null : s.Salone(cliente.ID_Barbiere);
-            var ids = Ids(r["prestazioni"] ?? r["id_prestazione"]);
+            var ids = Richiesta.Ids(r["prestazioni"] ?? r["id_prestazione"]);
             var prestazioni = salone?.Prestazioni.Where(p => ids.Contains(p.ID)).ToList();
             if (salone == null || cliente.Bloccato || prestazioni.Count == 0 || prestazioni.Count != ids.Distinct().Count())
                 return "KO";
             int durata = State.Durata(salone, prestazioni);
             var capaci = State.Capaci(salone, ids).Select(p => p.ID).ToList();
-            var slot = Ids(r["id_disponibilita"]).Select(id => s.Disponibilita.FirstOrDefault(d => d.ID == id))
+            var slot = Richiesta.Ids(r["id_disponibilita"]).Select(id => s.Disponibilita.FirstOrDefault(d => d.ID == id))
                 .FirstOrDefault(d => d != null && capaci.Contains(d.ID_Postazione) && d.DataOra >= DateTime.Now
                     && s.Libera(salone, d.ID_Postazione, d.DataOra, d.DataOra.AddMinutes(durata)));
             if (slot == null)
@@ -245,9 +245,7 @@ namespace ObneLin.Server.Functions
                 CreataIl = DateTime.Now
             };
             // A subscription or gift card of the customer for one of the services, not used up, pays for it.
-            var carta = s.AbbonamentiGiftCard.FirstOrDefault(a => a.ID_Cliente == cliente.ID && ids.Contains(a.ID_Prestazione)
-                && s.Prenotazioni.Count(p => p.ID_AbbonamentoGiftCard == a.ID && p.Stato == "A") < a.Quantita);
-            prenotazione.ID_AbbonamentoGiftCard = carta?.ID ?? 0;
+            prenotazione.ID_AbbonamentoGiftCard = s.CartaCheLaPaga(prenotazione, s.UsiDelleCarte(cliente.ID))?.ID ?? 0;
             s.Prenotazioni.Add(prenotazione);
             s.AvvisaCanale(salone, prenotazione, "NP");
             return "OK|" + prenotazione.ID;
@@ -278,22 +276,5 @@ namespace ObneLin.Server.Functions
         }
 
         #endregion
-
-        /// <summary>The positive numbers of a "12|7" list.</summary>
-        static List<int> Ids(string testo) => (testo ?? "").Split('|')
-            .Select(x => int.TryParse(x, NumberStyles.Integer, CultureInfo.InvariantCulture, out var n) ? n : 0).Where(n => n > 0).ToList();
-
-        static DateTime? Data(string anno, string mese, string giorno, string ore = "0", string minuti = "0")
-        {
-            try
-            {
-                return new DateTime(int.Parse(anno, CultureInfo.InvariantCulture), int.Parse(mese, CultureInfo.InvariantCulture), int.Parse(giorno, CultureInfo.InvariantCulture),
-                    int.Parse(ore ?? "0", CultureInfo.InvariantCulture), int.Parse(minuti ?? "0", CultureInfo.InvariantCulture), 0);
-            }
-            catch (Exception e) when (e is FormatException || e is ArgumentException || e is OverflowException)
-            {
-                return null;
-            }
-        }
     }
 }

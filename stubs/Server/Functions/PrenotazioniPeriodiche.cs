@@ -66,12 +66,11 @@ namespace ObneLin.Server.Functions
         static (Salone Salone, List<Prestazione> Prestazioni, List<Postazione> Postazioni, int Durata, List<DateTime> Inizi)? Serie(State s, Richiesta r)
         {
             var salone = s.Salone(r.Int("id_barbiere"));
-            var ids = (r["prestazioni"] ?? r["id_prestazione"] ?? "").Split('|')
-                .Select(x => int.TryParse(x, NumberStyles.Integer, CultureInfo.InvariantCulture, out var n) ? n : 0).Where(n => n > 0).Distinct().ToList();
+            var ids = Richiesta.Ids(r["prestazioni"] ?? r["id_prestazione"]).Distinct().ToList();
             var prestazioni = salone?.Prestazioni.Where(p => ids.Contains(p.ID)).ToList();
             int giorno = Array.IndexOf(new[] { "DOM", "LUN", "MAR", "MER", "GIO", "VEN", "SAB" }, r["giorno"]);
-            var inizio = Data(r["inizioanno"], r["iniziomese"], r["iniziogiorno"]);
-            var fine = Data(r["fineanno"], r["finemese"], r["finegiorno"]);
+            var inizio = Richiesta.Data(r["inizioanno"], r["iniziomese"], r["iniziogiorno"]);
+            var fine = Richiesta.Data(r["fineanno"], r["finemese"], r["finegiorno"]);
             if (salone == null || prestazioni.Count == 0 || prestazioni.Count != ids.Count || giorno < 0 || inizio == null || fine == null)
                 return null;
             int frequenza = r.Int("frequenza") > 0 ? r.Int("frequenza") : 7;
@@ -89,8 +88,5 @@ namespace ObneLin.Server.Functions
             }
             return (salone, prestazioni, postazioni, durata, inizi);
         }
-
-        static DateTime? Data(string anno, string mese, string giorno) =>
-            DateTime.TryParseExact($"{anno}-{mese}-{giorno}", "yyyy-M-d", CultureInfo.InvariantCulture, DateTimeStyles.None, out var d) ? d : (DateTime?)null;
     }
 }
