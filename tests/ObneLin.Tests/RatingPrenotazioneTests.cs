@@ -8,11 +8,14 @@ namespace ObneLin.Tests
     /// <summary>Issue 8: rating a finished booking (RatingPrenotazione), opened from its notification.</summary>
     public class RatingPrenotazioneTests
     {
-        /// <summary>The notice a booking schedules to ask for a rating (its id is the booking's, negated).</summary>
+        /// <summary>
+        /// Opens on the phone the notice a booking scheduled to ask for a rating (its id is the booking's,
+        /// negated): the notice is put on the phone here, as the booking's confirmation left it.
+        /// </summary>
         static string ApriNotifica(ClienteConPrenotazioni c, int idPrenotazione)
         {
             LocalNotificationCenter.Current.Show(new NotificationRequest { NotificationId = -idPrenotazione, Title = "Valuta la prestazione" });
-            return c.Run("notification -" + idPrenotazione) + c.Run("show");
+            return c.S.Run("notification -" + idPrenotazione) + c.S.Run("show");
         }
 
         /// <summary>The number of the picker shown under a criterion's label.</summary>
@@ -23,17 +26,19 @@ namespace ObneLin.Tests
         public void RatesTheLastFinishedBooking()
         {
             using var c = new ClienteConPrenotazioni();
+            var S = c.S;
             c.Aggiungi(DateTime.Today.AddDays(-9).AddHours(9));
             var ultima = c.Aggiungi(DateTime.Today.AddDays(-2).AddHours(9));
-            var pagina = ApriNotifica(c, ultima.ID);
-            Assert.StartsWith("RatingPrenotazione", pagina.Split('\n').First(r => r.StartsWith("Rating")));
+            c.Avvia();
+            ApriNotifica(c, ultima.ID);
+            var pagina = S.Wait(ultima.DataOra.ToString("dd/MM/yyyy") + " 09:00");
+            Assert.StartsWith("RatingPrenotazione", pagina);
             Assert.Contains("Label: Colore", pagina);
-            Assert.Contains(ultima.DataOra.ToString("dd/MM/yyyy") + " 09:00", pagina);
 
-            c.Run($"pick {SceltaSotto(pagina, "Igiene")} 4");
-            c.Run($"pick {SceltaSotto(pagina, "Rispetto degli appuntamenti")} 5");
-            c.Run($"pick {SceltaSotto(pagina, "Attenzione alle esigenze del cliente")} 2");
-            Assert.Contains("POST ScriviRating", c.Run("tap Conferma"));
+            S.Run($"pick {SceltaSotto(pagina, "Igiene")} 4");
+            S.Run($"pick {SceltaSotto(pagina, "Rispetto degli appuntamenti")} 5");
+            S.Run($"pick {SceltaSotto(pagina, "Attenzione alle esigenze del cliente")} 2");
+            Assert.Contains("POST ScriviRating", S.Tap("Conferma"));
             Assert.Equal(new int?[] { 4, 5, 0, 2 }, new[] { ultima.RatingIgiene, ultima.RatingRispettoAppuntamenti, ultima.RatingDisponibilitaCortesia, ultima.RatingAttenzioneEsigenzeCliente });
         }
 
@@ -42,15 +47,15 @@ namespace ObneLin.Tests
         {
             using var c = new ClienteConPrenotazioni();
             var p = c.Aggiungi(DateTime.Today.AddDays(-1).AddHours(9));
+            c.Avvia();
             ApriNotifica(c, p.ID);
-            c.Run("tap Annulla");
+            c.S.Tap("Annulla");
             Assert.Equal(-1, p.RatingIgiene);
             Assert.Equal(-1, p.RatingAttenzioneEsigenzeCliente);
 
             // Nothing left to rate: the page leaves for MainPage and sends no rating.
-            var dopo = ApriNotifica(c, p.ID);
+            var dopo = ApriNotifica(c, p.ID) + c.S.Wait("MainPage", r => r.Trim() == "MainPage");
             Assert.DoesNotContain("ScriviRating", dopo);
-            Assert.Contains("\nMainPage\n", "\n" + dopo);
         }
     }
 }
