@@ -10,27 +10,24 @@ namespace ObneLin.Tests
         public void AboutShowsItsDataAndLogOutReturnsToFirstPageForGood()
         {
             using var s = new Session();
-            s.SaveCustomer(88, 1, 2706);
-            s.Start();
-            s.Run("tap Fatta da noi");
-            var page = s.Run("show");
-            Assert.StartsWith("About", page);
+            s.StartAsCustomer();
+            var page = s.Open("Fatta da noi", "About");
             Assert.Contains("Label: ver 1.0 (1) [tap]", page);
             Assert.Contains("item: franco.png | Franco | CEO", page);
             Assert.Contains("Label: Ringraziamenti", page);
-            Assert.Contains("[open] https://www.salonapp.example/", s.Run("tap Gestisci, pianifica, cresci"));
+            Assert.Contains("[open] https://www.salonapp.example/", s.Tap("Gestisci, pianifica, cresci"));
 
             // Tapping the version asks first; No keeps the customer.
-            Assert.Contains("[alert] Uscita: Vuoi davvero uscire dal tuo account?", s.Run("tap ver 1.0"));
+            Assert.Contains("[alert] Uscita: Vuoi davvero uscire dal tuo account?", s.Tap("ver 1.0"));
             s.Run("answer No");
             Assert.StartsWith("About", s.Run("show"));
 
-            s.Run("tap ver 1.0");
+            s.Tap("ver 1.0");
             s.Run("answer Sì");
-            Assert.StartsWith("FirstPage", s.Run("show"));
+            s.Wait("FirstPage", r => r.Trim() == "FirstPage");
             Assert.Contains("\"ID_Cliente\": 0", File.ReadAllText(Path.Combine(s.DataFolder, "preferences.json")));
-            s.Phone.Start(s.DataFolder);
-            Assert.StartsWith("FirstPage", s.Run("show"));
+            s.Start();
+            s.Wait("FirstPage", r => r.Trim() == "FirstPage");
         }
     }
 }

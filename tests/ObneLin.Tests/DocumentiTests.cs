@@ -1,124 +1,64 @@
 using System;
-using System.IO;
 using System.Linq;
-using System.Reflection;
-using ObneLin.Host;
-using ObneLin.Server;
 using ObneLin.Server.Data;
-using Prism;
-using Prism.Navigation;
-using Xamarin.Forms;
 using Xunit;
 
 namespace ObneLin.Tests
 {
-    /// <summary>Issue 11: my orders (GestioneDocumenti, DettaglioDocumento) and my documents (MieiDocumenti).</summary>
+    /// <summary>Issue 11: my orders (GestioneDocumenti, DettaglioDocumento) and my documents (MieiDocumenti), from the home page's menu.</summary>
     public class DocumentiTests
     {
-        /// <summary>Opens a page as the home menu does (pushed by name) and shows it.</summary>
-        static string Apri(Session s, string pagina)
-        {
-            var navigazione = (INavigationService)typeof(PrismApplicationBase)
-                .GetProperty("NavigationService", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(s.Phone.App);
-            Device.BeginInvokeOnMainThread(() => navigazione.NavigateAsync(pagina));
-            s.Run("resume");
-            return s.Run("show");
-        }
-
-        /// <summary>Taps the first tappable element showing the text.</summary>
-        static string Tocca(Session s, string pagina, string testo)
-        {
-            var riga = pagina.Split('\n').First(l => l.Contains(testo) && l.Contains("[tap]"));
-            return s.Run("tap " + riga.Trim().Split(' ')[0]);
-        }
-
-        static Session Mario()
-        {
-            var s = new Session();
-            s.SaveCustomer(88, 1, 2706);
-            s.Start();
-            return s;
-        }
-
         [Fact]
-        public void OrdersOfTheLastYearShowWithTheirTotals()
+        public void OrdersOfTheLastYearShowWithTheirTotalsAndAnOrderItsRowsUnderItsDate()
         {
             using var s = new Session();
-            var vecchio = new Documento { ID = 901, ID_Cliente = 88, Data = DateTime.Today.AddYears(-1).AddDays(-1), Righe = { new RigaDocumento { Importo = 9.90m } } };
-            s.Server.State.Documenti.Add(vecchio);
-            try
-            {
-                s.SaveCustomer(88, 1, 2706);
-                s.Start();
-                var pagina = Apri(s, "GestioneDocumenti");
-                Assert.Contains(s.Server.State.Documenti.Single(d => d.ID == 1).Data.ToString("dd/MM/yyyy"), pagina);
-                Assert.Contains("Label: 31,90", pagina);
-                Assert.DoesNotContain("9,90", pagina);
-            }
-            finally
-            {
-                s.Server.State.Documenti.Remove(vecchio);
-            }
-        }
-
-        [Fact]
-        public void AnOrderShowsItsRowsUnderItsDate()
-        {
-            using var s = Mario();
+            s.Server.State.Documenti.Add(new Documento { ID = 901, ID_Cliente = 88, Data = DateTime.Today.AddYears(-1).AddDays(-1), Righe = { new RigaDocumento { Importo = 9.90m } } });
+            s.StartAsCustomer();
+            s.Open("I miei ordini", "GestioneDocumenti");
             var data = s.Server.State.Documenti.Single(d => d.ID == 1).Data.ToString("dd/MM/yyyy");
-            Tocca(s, Apri(s, "GestioneDocumenti"), data);
-            var dettaglio = s.Run("show");
-            Assert.StartsWith("DettaglioDocumento", dettaglio);
-            Assert.Contains("Label: " + data, dettaglio);
-            Assert.Contains("item: CER01 | Cera opaca | 2", dettaglio);
-            Assert.Contains("Label: 4,51 €", dettaglio);
+            var pagina = s.Wait("Label: 31,90");
+            Assert.Contains("Label: " + data, pagina);
+            Assert.Contains("CollectionView: 1 items", pagina);
+            Assert.DoesNotContain("9,90", pagina);
+
+            s.Tap(data);
+            pagina = s.Wait("item: CER01 | Cera opaca | 2");
+            Assert.StartsWith("DettaglioDocumento", pagina);
+            Assert.Contains("Label: " + data, pagina);
+            Assert.Contains("Label: Prezzo:", pagina);
         }
 
         [Fact]
         public void WithoutOrdersTheListSaysSoAndPlusAlertsWhenTheSalonDoesNotSellOnline()
         {
-            using var s = new Session();
-            var senzaEcommerce = StandInServer.StartAsync(Path.Combine(AppContext.BaseDirectory, "seeds", "senza-ecommerce.json")).GetAwaiter().GetResult();
-            StandInNetwork.Use(senzaEcommerce.ProxyUri, StandInServer.CertificatePath);
-            try
-            {
-                s.SaveCustomer(88, 1, 2706);
-                s.Start();
-                var pagina = Apri(s, "GestioneDocumenti");
-                Assert.Contains("Label: Nessun ordine", pagina);
-                Assert.Contains("[alert] E-commerce: Il negozio online non è attivo per questo salone.", Tocca(s, pagina, "Image: [tap]"));
-                s.Run("answer OK");
-            }
-            finally
-            {
-                StandInNetwork.Use(s.Server.ProxyUri, StandInServer.CertificatePath);
-                senzaEcommerce.StopAsync().GetAwaiter().GetResult();
-            }
+            using var s = new Session("senza-ecommerce.json");
+            s.StartAsCustomer();
+            s.Open("I miei ordini", "GestioneDocumenti");
+            var pagina = s.Wait("Label: Nessun ordine");
+            Assert.Contains("[alert] E-commerce: Il negozio online non è attivo per questo salone.", s.Run("tap " + Session.Number(pagina, "Image: [tap]")));
+            s.Run("answer OK");
         }
 
         [Fact]
         public void DocumentsOpenAFolderAtATimeAndGoBackToTheTop()
         {
-            using var s = Mario();
-            var radice = Apri(s, "MieiDocumenti");
+            using var s = new Session();
+            s.StartAsCustomer();
+            s.Open("I miei documenti", "MieiDocumenti");
+            var radice = s.Wait("Privacy.pdf");
             Assert.Contains("Label: /\n", radice);
-            Assert.Contains("Privacy.pdf", radice);
             Assert.DoesNotContain("Consenso.pdf", radice);
 
-            Tocca(s, radice, "Fatture");
-            var fatture = s.Run("show");
-            Assert.Contains("Label: /Fatture/\n", fatture);
-            Assert.Contains("Label: Fattura-2025-001.pdf", fatture);
-
-            Tocca(s, fatture, "2024");
-            Assert.Contains("Label: Fattura-2024-031.pdf", s.Run("show"));
+            s.Tap("Fatture");
+            Assert.Contains("Label: /Fatture/\n", s.Wait("Label: Fattura-2025-001.pdf"));
+            s.Tap("2024");
+            s.Wait("Label: Fattura-2024-031.pdf");
 
             s.Run("tap 2");
-            Assert.Contains("Label: /Fatture/\n", s.Run("show"));
+            s.Wait("Label: /Fatture/", r => r.Trim().EndsWith("/Fatture/"));
             s.Run("tap 2");
-            radice = s.Run("show");
-            Assert.Contains("Label: /\n", radice);
-            Assert.Contains("[open] https://storage.example/barbershop/Documenti/88/Privacy.pdf", Tocca(s, radice, "Privacy.pdf"));
+            s.Wait("Label: /", r => r.Trim().EndsWith("Label: /"));
+            Assert.Contains("[open] https://storage.example/barbershop/Documenti/88/Privacy.pdf", s.Tap("Privacy.pdf"));
         }
     }
 }

@@ -10,15 +10,13 @@ namespace ObneLin.Tests
         public void SuggestionReachesTheServerWithItsKind()
         {
             using var s = new Session();
-            s.SaveCustomer(88, 1, 2706);
-            s.Start();
-            s.Run("tap Ti ascoltiamo");
-            s.Run("show");
-            Assert.Contains("Label: Scrivi il tuo suggerimento", s.Run("show"));
-            s.Run("type 9 Aprite anche il lunedì");
-            Assert.Contains("[alert] Invio Suggerimento: Testo inviato, grazie!", s.Run("tap 11"));
+            s.StartAsCustomer();
+            var page = s.Open("Ti ascoltiamo", "FeedBack");
+            Assert.Contains("Label: Scrivi il tuo suggerimento", page);
+            s.Run("type " + Session.Number(page, "Editor:") + " Aprite anche il lunedì");
+            Assert.Contains("[alert] Invio Suggerimento: Testo inviato, grazie!", s.Tap("Invia"));
             s.Run("answer OK");
-            Assert.StartsWith("MainPage", s.Run("show"));
+            s.Wait("MainPage", r => r.Trim() == "MainPage");
             var inviato = s.Server.State.Suggerimenti.Single(x => x.Testo.Contains("Aprite anche il lunedì"));
             Assert.StartsWith("Suggerimento|Aprite anche il lunedì|ver 1.0 (1)|Android", inviato.Testo);
             Assert.Equal(88, inviato.ID_Cliente);
@@ -28,13 +26,11 @@ namespace ObneLin.Tests
         public void EmptyTextSendsNothing()
         {
             using var s = new Session();
-            s.SaveCustomer(88, 1, 2706);
-            s.Start();
-            s.Run("tap Ti ascoltiamo");
-            s.Run("show");
-            s.Run("pick 4 Problema");
+            s.StartAsCustomer();
+            var page = s.Open("Ti ascoltiamo", "FeedBack");
+            s.Run("pick " + Session.Number(page, "SfSegmentedControl:") + " Problema");
             int prima = s.Server.State.Suggerimenti.Count;
-            Assert.DoesNotContain("[alert]", s.Run("tap 11"));
+            Assert.DoesNotContain("[alert]", s.Tap("Invia"));
             Assert.Equal(prima, s.Server.State.Suggerimenti.Count);
             Assert.StartsWith("FeedBack", s.Run("show"));
         }

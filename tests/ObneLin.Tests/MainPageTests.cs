@@ -11,9 +11,8 @@ namespace ObneLin.Tests
         public void SavedCustomerSeesMenuShortcutsAndNextBooking()
         {
             using var s = new Session();
-            s.SaveCustomer(88, 1, 2706);
-            s.Start();
-            var page = s.Run("show");
+            s.StartAsCustomer();
+            var page = s.Wait("Prossime prenotazioni:");
             Assert.StartsWith("MainPage", page);
             Assert.Contains("Label: Ciao Mario Rossi", page);
             var prossima = s.Server.State.Prenotazioni.Where(p => p.ID_Cliente == 88 && p.Stato == "A" && p.DataOra >= DateTime.Now).OrderBy(p => p.DataOra).ToList();
@@ -26,10 +25,9 @@ namespace ObneLin.Tests
             Assert.DoesNotContain("premio da ritirare", page);
 
             // A menu entry opens its page; going back returns to the same home page.
-            s.Run("tap Galleria");
-            Assert.StartsWith("Galleria", s.Run("show"));
+            s.Open("Galleria", "Galleria");
             s.Run("back");
-            Assert.StartsWith("MainPage", s.Run("show"));
+            s.Wait("MainPage", r => r.Trim() == "MainPage");
         }
 
         [Fact]
@@ -41,23 +39,22 @@ namespace ObneLin.Tests
             try
             {
                 s.Start();
-                Assert.StartsWith("PopUpAttivaNotifiche", s.Run("show"));
-                Assert.Contains("[settings] opened", s.Run("tap Vai alle impostazioni"));
+                s.Wait("PopUpAttivaNotifiche", r => r.Trim() == "PopUpAttivaNotifiche");
+                Assert.Contains("[settings] opened", s.Tap("Vai alle impostazioni"));
 
                 // Back from the settings with notifications on: the start runs again, straight to the home page.
                 s.Run("sleep");
                 Environment.SetEnvironmentVariable("OBNELIN_NOTIFICATIONS", null);
                 Assert.Contains("[licence]", s.Run("resume"));
-                Assert.StartsWith("MainPage", s.Run("show"));
+                s.Wait("MainPage", r => r.Trim() == "MainPage");
                 s.Run("sleep");
                 Assert.DoesNotContain("[licence]", s.Run("resume"));
 
                 // Started again with notifications off: carrying on without them opens the home page.
                 Environment.SetEnvironmentVariable("OBNELIN_NOTIFICATIONS", "off");
-                s.Phone.Start(s.DataFolder);
-                Assert.StartsWith("PopUpAttivaNotifiche", s.Run("show"));
-                s.Run("tap Continua senza notifiche");
-                Assert.StartsWith("MainPage", s.Run("show"));
+                s.Start();
+                s.Tap("Continua senza notifiche");
+                s.Wait("MainPage", r => r.Trim() == "MainPage");
             }
             finally
             {

@@ -13,8 +13,7 @@ namespace ObneLin.Tests
             using var s = new Session();
             var started = s.Start();
             Assert.Contains("[licence] Syncfusion licence key not valid", started);
-            var page = s.Run("show");
-            Assert.StartsWith("FirstPage", page);
+            var page = s.Wait("FirstPage", r => r.Trim() == "FirstPage");
             Assert.Contains("Numero di cellulare", page);
             Assert.Contains("Button: Registrati", page);
         }
@@ -25,7 +24,7 @@ namespace ObneLin.Tests
             using var s = new Session();
             s.SaveCustomer(77, 9, 1234);
             s.Start();
-            Assert.StartsWith("FirstPage", s.Run("show"));
+            s.Wait("FirstPage", r => r.Trim() == "FirstPage");
         }
 
         [Fact]
@@ -63,7 +62,7 @@ namespace ObneLin.Tests
 
             // The next start of a saved customer sends the stored token again.
             s.SaveCustomer(89, 2, 2706);
-            s.Phone.Start(s.DataFolder);
+            s.Start();
             Assert.Contains(token, s.Server.State.ClienteNeutro(2).DeviceTokens);
         }
     }
