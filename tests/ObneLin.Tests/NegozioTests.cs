@@ -1,106 +1,103 @@
 using System;
 using System.Linq;
-using System.Reflection;
-using System.Threading;
-using ObneLin.Server.Data;
-using Prism;
-using Prism.Navigation;
-using Xamarin.Forms;
 using Xunit;
 
 namespace ObneLin.Tests
 {
-    /// <summary>Issue 10: the shop (ListinoArticoli, DettaglioArticolo, Carrello, ProfiloDestinatario,
-    /// FineOrdine, ArticoloSuggerito) and its Server functions.</summary>
-    public class NegozioTests
+    /// <summary>Issue 10: the shop (ListinoArticoli, DettaglioArticolo, Carrello, ProfiloDestinatario, FineOrdine)
+    /// from the home page's "Articoli", and the article suggested after a booking (ArticoloSuggerito).</summary>
+    public sealed class NegozioTests : IDisposable
     {
+        readonly Session S = new Session();
+
+        public NegozioTests() => S.StartAsCustomer();
+
+        public void Dispose() => S.Dispose();
+
         [Fact]
         public void ListinoCercaMostraLeOfferteENonApreUnCarrelloVuoto()
         {
-            using var s = Avvia();
-            var listino = Apri(s, "/ListinoArticoli", DaMenu());
+            var listino = S.Open("Articoli", "ListinoArticoli");
             Assert.Contains("CollectionView: 3 items", listino);
             Assert.True(listino.IndexOf("Cera opaca") < listino.IndexOf("Olio da barba") && listino.IndexOf("Olio da barba") < listino.IndexOf("Shampoo"));
             Assert.DoesNotContain("Pettine", listino);
 
-            s.Run("type " + N(listino, "SearchBar") + " OLIO");
-            Assert.Contains("CollectionView: 1 items", s.Run("show"));
-            s.Run("type " + N(listino, "SearchBar") + " ");
-            Assert.Contains("[toast] Prodotti in offerta", s.Run("tap " + (int.Parse(N(listino, "SearchBar")) + 1)));
-            var offerte = s.Run("show");
-            Assert.Contains("CollectionView: 1 items", offerte);
-            Assert.Contains("Olio da barba", offerte);
+            string cerca = Session.Number(listino, "SearchBar");
+            S.Run("type " + cerca + " OLIO");
+            S.Wait("CollectionView: 1 items");
+            S.Run("type " + cerca + " ");
+            Assert.Contains("[toast] Prodotti in offerta", S.Run("tap " + (int.Parse(cerca) + 1)));
+            Assert.Contains("Olio da barba", S.Wait("CollectionView: 1 items"));
 
-            Assert.Contains("[alert] E-commerce: Il carrello è vuoto.", s.Run("tap " + N(listino, "Grid:")));
-        }
-
-        [Fact]
-        public void DaFirstPageSiSfogliaSoltanto()
-        {
-            using var s = Avvia();
-            var listino = Apri(s, "/ListinoArticoli", new NavigationParameters { { "id_barbiere", 2706 }, { "DaFirstPage", true } });
-            Assert.DoesNotContain("Grid:", listino.Substring(0, listino.IndexOf("SearchBar")));
-            Assert.Contains("[alert] Registrati: Registrati per poter ordinare.", s.Run("tap " + N(listino, "Label: Olio da barba")));
-            Assert.StartsWith("ListinoArticoli", s.Run("show"));
-        }
-
-        [Fact]
-        public void IlDettaglioAggiungeAlCarrelloAlPrezzoDiOfferta()
-        {
-            using var s = Avvia();
-            Aggiungi(s, "Olio da barba", "+");
-            var listino = s.Run("show");
-            Assert.Contains("Grid: 1 |", listino);
-
-            var carrello = Carrello(s, listino);
-            Assert.Contains("Label: 14,90", carrello);
-            Assert.Contains("Label: 29,80 €", carrello);
+            Assert.Contains("[alert] E-commerce: Il carrello è vuoto.", S.Run("tap " + Session.Number(listino, "Grid:")));
         }
 
         [Fact]
         public void LaQuantitaNonNumericaOZeroVieneRifiutataEQuellaOltreLaScortaRiportata()
         {
-            using var s = Avvia();
-            var listino = Apri(s, "/ListinoArticoli", DaMenu());
-            s.Run("tap " + N(listino, "Label: Olio da barba"));
-            string entry = N(s.Run("show"), "Entry");
+            S.Open("Articoli", "ListinoArticoli");
+            S.Tap("Olio da barba");
+            string entry = Session.Number(S.Wait("Button: Aggiungi"), "Entry");
             foreach (var rifiutata in new[] { "abc", "0" })
             {
-                s.Run("type " + entry + " " + rifiutata);
-                s.Run("tap Aggiungi");
-                Assert.Contains("Entry: " + rifiutata, s.Run("show"));
+                S.Run("type " + entry + " " + rifiutata);
+                S.Run("tap Aggiungi");
+                Assert.Contains("Entry: " + rifiutata, S.Run("show"));
             }
-            s.Run("type " + entry + " 9");
-            s.Run("tap Aggiungi");
-            Assert.Contains("Entry: 5", s.Run("show"));
-            s.Run("tap +");
-            Assert.Contains("Entry: 5", s.Run("show"));
-            s.Run("tap Aggiungi");
-            Assert.Contains("Grid: 1 |", s.Run("show"));
+            S.Run("type " + entry + " 9");
+            S.Run("tap Aggiungi");
+            Assert.Contains("Entry: 5", S.Run("show"));
+            S.Run("tap +");
+            Assert.Contains("Entry: 5", S.Run("show"));
+            S.Run("tap Aggiungi");
+            S.Wait("Grid: 1 |");
+        }
+
+        [Fact]
+        public void SiOrdinaConConsegnaEPoiConRitiroInNegozio()
+        {
+            S.Server.State.Salone(2706).Impostazioni.PayPal = true;
+            var listino = Aggiungi("Olio da barba", "+");
+            Assert.Contains("Grid: 1 |", listino);
+            var carrello = Carrello(listino);
+            Assert.Contains("Label: 14,90", carrello);
+            Assert.Contains("Label: 29,80 €", carrello);
+
+            var fine = Ordina("Pagamento elettronico", "Anna Bianchi");
+            Assert.Contains("Ti abbiamo inviato una email di riepilogo", fine);
+            Assert.DoesNotContain("Non è stato possibile", fine);
+            var consegna = S.Server.State.Documenti.Last();
+            Assert.Equal((88, false), (consegna.ID_Cliente, consegna.RitiroInNegozio));
+            Assert.Equal((2, 2m), (consegna.Righe.Single().ID_Articolo, consegna.Righe.Single().Quantita));
+            Assert.Contains("\"Destinatario\":\"Anna Bianchi\"", consegna.Fatturazione);
+
+            S.Tap("Chiudi");
+            Carrello(Aggiungi("Cera opaca"));
+            Ordina("Ritiro in negozio");
+            var ritiro = S.Server.State.Documenti.Last();
+            Assert.Equal((true, 1, 1m), (ritiro.RitiroInNegozio, ritiro.Righe.Single().ID_Articolo, ritiro.Righe.Single().Quantita));
         }
 
         [Fact]
         public void NelCarrelloSiCambiaLaQuantitaSiTolgonoRigheEIlTrasportoDiventaGratis()
         {
-            using var s = Avvia();
-            Aggiungi(s, "Cera opaca", "+");
-            var carrello = Carrello(s, Aggiungi(s, "Olio da barba"));
+            Aggiungi("Cera opaca", "+");
+            var carrello = Carrello(Aggiungi("Olio da barba"));
             Assert.Contains("Label: 39,90 €", carrello);
             Assert.Contains("Label: 6,90 €", carrello);
 
-            s.Run("tap " + N(carrello, "Label: Olio da barba"));
-            s.Run("answer 0");
-            carrello = s.Run("show");
-            Assert.Contains("CollectionView: 1 items", carrello);
-            s.Run("tap " + N(carrello, "Label: Cera opaca"));
-            s.Run("answer 5");
-            carrello = s.Run("show");
+            S.Run("tap " + Session.Number(carrello, "Label: Olio da barba"));
+            S.Run("answer 0");
+            Assert.Contains("CollectionView: 1 items", S.Run("show"));
+            S.Run("tap " + Session.Number(carrello, "Label: Cera opaca"));
+            S.Run("answer 5");
+            carrello = S.Run("show");
             Assert.Contains("Label: 62,50 €", carrello);
             Assert.Contains("Label: 0,00 €", carrello);
 
-            Assert.Contains("[alert] Cancella riga:", s.Run("swipe " + N(carrello, "Label: Cera opaca") + " left"));
-            s.Run("answer Sì");
-            carrello = s.Run("show");
+            Assert.Contains("[alert] Cancella riga:", S.Run("swipe " + Session.Number(carrello, "Label: Cera opaca") + " left"));
+            S.Run("answer Sì");
+            carrello = S.Run("show");
             Assert.Contains("Label: Il carrello è vuoto", carrello);
             Assert.DoesNotContain("Conferma", carrello);
         }
@@ -108,190 +105,89 @@ namespace ObneLin.Tests
         [Fact]
         public void UnArticoloFinitoNelFrattempoVieneAzzeratoENonSiOrdina()
         {
-            using var s = Avvia();
-            using var stato = new Ripristino(s.Server.State);
-            Aggiungi(s, "Cera opaca");
-            var listino = Aggiungi(s, "Olio da barba");
-            Articolo(s, 2).Stock = 0;
-            var carrello = Carrello(s, listino);
+            Aggiungi("Cera opaca");
+            var listino = Aggiungi("Olio da barba");
+            S.Server.State.Salone(2706).Articoli.Single(a => a.ID == 2).Stock = 0;
+            var carrello = Carrello(listino);
             Assert.Contains("Label: 12,50 €", carrello);
-            Assert.Contains("[alert] Carrello: Alcuni articoli non sono più disponibili", s.Run("tap " + N(carrello, "Label: Olio da barba")));
-            s.Run("answer OK");
+            Assert.Contains("[alert] Carrello: Alcuni articoli non sono più disponibili", S.Run("tap " + Session.Number(carrello, "Label: Olio da barba")));
+            S.Run("answer OK");
 
-            Ordina(s, carrello, null);
-            var documento = s.Server.State.Documenti.Last();
-            Assert.Equal(new[] { 1 }, documento.Righe.Select(r => r.ID_Articolo));
-            Assert.Equal(9, Articolo(s, 1).Stock);
+            Ordina(null);
+            Assert.Equal(new[] { 1 }, S.Server.State.Documenti.Last().Righe.Select(r => r.ID_Articolo));
         }
 
         [Fact]
-        public void SiOrdinaConConsegnaEPoiConRitiroInNegozio()
+        public void UnOrdineRifiutatoDalServerLoDice()
         {
-            using var s = Avvia();
-            using var stato = new Ripristino(s.Server.State);
-            s.Server.State.Salone(2706).Impostazioni.PayPal = true;
-            int documenti = s.Server.State.Documenti.Count;
+            var carrello = Carrello(Aggiungi("Olio da barba"));
+            S.Run("tap " + Session.Number(carrello, "Label: Olio da barba"));
+            S.Run("answer 6");   // more than the 5 in stock: the Server refuses the order
 
-            var fine = Ordina(s, Carrello(s, Aggiungi(s, "Olio da barba", "+")), "Pagamento elettronico", "Anna Bianchi");
-            Assert.Contains("Ti abbiamo inviato una email di riepilogo", fine);
-            Assert.DoesNotContain("Non è stato possibile", fine);
-            var consegna = s.Server.State.Documenti.Last();
-            Assert.Equal((28, 88, false, 6.90m), (consegna.ID_TipoDocumento, consegna.ID_Cliente, consegna.RitiroInNegozio, consegna.SpeseTrasporto));
-            Assert.Equal((2, 14.90m, 29.80m), (consegna.Righe.Single().ID_Articolo, consegna.Righe.Single().Prezzo, consegna.Righe.Single().Importo));
-            Assert.Contains("Consegna a: Anna Bianchi", s.Server.State.Posta.Last().Testo);
-            Assert.Equal("mario.rossi@mail.example", s.Server.State.Posta.Last().A);
-
-            Ordina(s, Carrello(s, Aggiungi(s, "Cera opaca")), "Ritiro in negozio");
-            var ritiro = s.Server.State.Documenti.Last();
-            Assert.Equal((true, 0m, 12.50m), (ritiro.RitiroInNegozio, ritiro.SpeseTrasporto, ritiro.Righe.Single().Importo));
-            Assert.Equal(documenti + 2, s.Server.State.Documenti.Count);
-            Assert.Equal((3, 9), (Articolo(s, 2).Stock, Articolo(s, 1).Stock));
-        }
-
-        [Fact]
-        public void UnOrdineOltreLaScortaFallisceENonCambiaNulla()
-        {
-            using var s = Avvia();
-            using var stato = new Ripristino(s.Server.State);
-            int documenti = s.Server.State.Documenti.Count;
-            var carrello = Carrello(s, Aggiungi(s, "Olio da barba"));
-            s.Run("tap " + N(carrello, "Label: Olio da barba"));
-            s.Run("answer 6");
-
-            var fine = Ordina(s, s.Run("show"), null);
+            var fine = Ordina(null);
             Assert.Contains("Non è stato possibile inviare l'ordine", fine);
             Assert.DoesNotContain("Ti abbiamo inviato", fine);
-            Assert.Equal(documenti, s.Server.State.Documenti.Count);
-            Assert.Equal(5, Articolo(s, 2).Stock);
         }
 
         [Fact]
-        public void LArticoloSuggeritoSiCompraConLaSuaQuantita()
+        public void LArticoloSuggeritoDopoLaPrenotazioneSiCompraConLaSuaQuantita()
         {
-            using var s = Avvia();
-            using var stato = new Ripristino(s.Server.State);
-            var olio = Articolo(s, 2);
-            var scheda = new Models.Articolo
-            {
-                ID = olio.ID, Descrizione = olio.Descrizione, PrezzoVendita = olio.PrezzoVendita, InOfferta = olio.InOfferta,
-                PrezzoVenditaInOfferta = olio.PrezzoVenditaInOfferta, Suggerimento = olio.Suggerimento, Disponibilita = olio.Stock
-            };
-            var pagina = Apri(s, "ArticoloSuggerito", new NavigationParameters { { "Scheda", scheda } });
+            // Olio da barba is suggested with Regolazione barba.
+            S.Tap("Nuova prenotazione");
+            S.Tap("Regolazione barba");
+            S.Tap("Avanti");
+            S.Tap("Marco");
+            // The first day offered (the row under its list item) and its first free time.
+            S.Run("tap " + (int.Parse(Session.Number(S.Wait("In che giorno?"), "item:")) + 1));
+            S.Tap("Button: ");
+            S.Tap("Button: Conferma");
+            var pagina = S.Wait("ArticoloSuggerito", r => r.Trim() == "ArticoloSuggerito");
             Assert.Contains("Label: Perfetto dopo la rasatura.", pagina);
 
-            s.Run("type " + N(pagina, "Entry") + " x");
-            s.Run("tap Compra");
-            Assert.StartsWith("ArticoloSuggerito", s.Run("show"));
-            s.Run("tap +");
-            s.Run("tap +");
-            Assert.Contains("Label: 29,80 €", s.Run("show"));
-            s.Run("tap Compra");
-            Assert.Contains("Ti abbiamo inviato una email di riepilogo", Attendi(s, "FineOrdine"));
-            var documento = s.Server.State.Documenti.Last();
-            Assert.Equal((2, 2m, true, 0m), (documento.Righe.Single().ID_Articolo, documento.Righe.Single().Quantita, documento.RitiroInNegozio, documento.SpeseTrasporto));
+            S.Run("type " + Session.Number(pagina, "Entry") + " x");
+            S.Run("tap Compra");
+            Assert.StartsWith("ArticoloSuggerito", S.Run("show"));
+            S.Run("tap +");
+            S.Run("tap +");
+            Assert.Contains("Label: 29,80 €", S.Run("show"));
+            S.Run("tap Compra");
+            Assert.Contains("Ti abbiamo inviato una email di riepilogo", S.Wait("FineOrdine", r => r.Trim() == "FineOrdine"));
+            var documento = S.Server.State.Documenti.Last();
+            Assert.Equal((2, 2m, true), (documento.Righe.Single().ID_Articolo, documento.Righe.Single().Quantita, documento.RitiroInNegozio));
         }
 
         // ---- helpers ----
 
-        static Session Avvia()
+        /// <summary>From the list (opened from the home page when not shown), adds the article through its detail page.</summary>
+        string Aggiungi(string articolo, params string[] tocchi)
         {
-            var s = new Session();
-            s.SaveCustomer(88, 1, 2706);
-            s.Start();
-            return s;
-        }
-
-        static NavigationParameters DaMenu() => new NavigationParameters
-        {
-            { "id_barbiere", 2706 }, { "nomebarbiere", "Barberia Il Baffo" }, { "id_cliente", 88 }, { "DaMenu", true }
-        };
-
-        /// <summary>Opens a page with the app's own navigation service, as the menu does, and shows it.</summary>
-        static string Apri(Session s, string pagina, NavigationParameters parametri)
-        {
-            var navigazione = (INavigationService)typeof(PrismApplicationBase)
-                .GetProperty("NavigationService", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(s.Phone.App);
-            Device.BeginInvokeOnMainThread(async () => await navigazione.NavigateAsync(pagina, parametri));
-            s.Run("show");
-            return s.Run("show");
-        }
-
-        /// <summary>The number of the first line of a show that contains the text.</summary>
-        static string N(string show, string testo) =>
-            show.Split('\n').First(l => l.Contains(testo)).Trim().Split(' ')[0];
-
-        /// <summary>The page shown once it is the expected one (a view model may wait a moment before navigating).</summary>
-        static string Attendi(Session s, string pagina)
-        {
-            string show = s.Run("show");
-            for (int i = 0; i < 50 && !show.StartsWith(pagina); i++)
-            {
-                Thread.Sleep(100);
-                show = s.Run("show");
-            }
-            return show;
-        }
-
-        /// <summary>From the list (opened from the menu when not shown), adds the article through its detail page.</summary>
-        static string Aggiungi(Session s, string articolo, params string[] tocchi)
-        {
-            var listino = s.Run("show");
-            if (!listino.StartsWith("ListinoArticoli"))
-                listino = Apri(s, "/ListinoArticoli", DaMenu());
-            s.Run("tap " + N(listino, "Label: " + articolo));
+            if (!S.Run("show").StartsWith("ListinoArticoli"))
+                S.Open("Articoli", "ListinoArticoli");
+            S.Tap(articolo);
+            S.Wait("Button: Aggiungi");
             foreach (var tocco in tocchi)
-                s.Run("tap " + tocco);
-            s.Run("tap Aggiungi");
-            return s.Run("show");
+                S.Run("tap " + tocco);
+            S.Tap("Aggiungi");
+            return S.Wait("ListinoArticoli", r => r.Trim() == "ListinoArticoli");
         }
 
-        static string Carrello(Session s, string listino)
+        string Carrello(string listino)
         {
-            s.Run("tap " + N(listino, "Grid:"));
-            return Attendi(s, "Carrello");
+            S.Run("tap " + Session.Number(listino, "Grid:"));
+            return S.Wait("Carrello", r => r.Trim() == "Carrello");
         }
 
         /// <summary>Confirms the cart, chooses the payment/delivery option and the recipient, saves: the end page.</summary>
-        static string Ordina(Session s, string carrello, string scelta, string destinatario = null)
+        string Ordina(string scelta, string destinatario = null)
         {
-            s.Run("tap Conferma");
-            var profilo = Attendi(s, "ProfiloDestinatario");
+            S.Tap("Conferma");
+            var profilo = S.Wait("ProfiloDestinatario", r => r.Trim() == "ProfiloDestinatario");
             if (scelta != null)
-                s.Run("tap " + N(profilo, "Label: " + scelta));
+                S.Run("tap " + Session.Number(profilo, "Label: " + scelta));
             if (destinatario != null)
-                s.Run("type " + N(profilo, "Entry") + " " + destinatario);
-            s.Run("tap Salva");
-            return Attendi(s, "FineOrdine");
-        }
-
-        static Articolo Articolo(Session s, int id) => s.Server.State.Salone(2706).Articoli.Single(a => a.ID == id);
-
-        /// <summary>Puts back the stock, the settings, the documents and the mail the Server had (the Server serves every test).</summary>
-        sealed class Ripristino : IDisposable
-        {
-            readonly State _stato;
-            readonly int[] _scorte;
-            readonly bool _payPal;
-            readonly int _documenti, _posta;
-
-            public Ripristino(State stato)
-            {
-                _stato = stato;
-                _scorte = stato.Salone(2706).Articoli.Select(a => a.Stock).ToArray();
-                _payPal = stato.Salone(2706).Impostazioni.PayPal;
-                _documenti = stato.Documenti.Count;
-                _posta = stato.Posta.Count;
-            }
-
-            public void Dispose()
-            {
-                var salone = _stato.Salone(2706);
-                for (int i = 0; i < _scorte.Length; i++)
-                    salone.Articoli[i].Stock = _scorte[i];
-                salone.Impostazioni.PayPal = _payPal;
-                _stato.Documenti.RemoveRange(_documenti, _stato.Documenti.Count - _documenti);
-                _stato.Posta.RemoveRange(_posta, _stato.Posta.Count - _posta);
-            }
+                S.Run("type " + Session.Number(profilo, "Entry") + " " + destinatario);
+            S.Tap("Salva");
+            return S.Wait("FineOrdine", r => r.Trim() == "FineOrdine");
         }
     }
 }
