@@ -149,11 +149,14 @@ namespace ObneLin.Tests
             Assert.StartsWith("ArticoloSuggerito", S.Run("show"));
             S.Run("tap +");
             S.Run("tap +");
-            Assert.Contains("Label: 29,80 €", S.Run("show"));
+            pagina = S.Run("show");
+            Assert.Contains("Label: 29,80 €", pagina);
+            // A typed quantity is the one ordered.
+            S.Run("type " + Session.Number(pagina, "Entry") + " 3");
             S.Run("tap Compra");
             Assert.Contains("Ti abbiamo inviato una email di riepilogo", S.Wait("FineOrdine", r => r.Trim() == "FineOrdine"));
             var documento = S.Server.State.Documenti.Last();
-            Assert.Equal((2, 2m, true), (documento.Righe.Single().ID_Articolo, documento.Righe.Single().Quantita, documento.RitiroInNegozio));
+            Assert.Equal((2, 3m, true), (documento.Righe.Single().ID_Articolo, documento.Righe.Single().Quantita, documento.RitiroInNegozio));
         }
 
         // ---- helpers ----
