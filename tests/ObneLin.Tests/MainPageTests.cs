@@ -47,6 +47,9 @@ namespace ObneLin.Tests
                 Environment.SetEnvironmentVariable("OBNELIN_NOTIFICATIONS", null);
                 Assert.Contains("[licence]", s.Run("resume"));
                 s.Wait("MainPage", r => r.Trim() == "MainPage");
+                // The start that ran again added no second push handler: a push shows once.
+                Assert.Single(s.Run("push Promo|Sconto del 10% oggi").Split('\n'), r => r.StartsWith("[toast]"));
+                s.Run("answer OK");
                 s.Run("sleep");
                 Assert.DoesNotContain("[licence]", s.Run("resume"));
 
