@@ -39,6 +39,7 @@ namespace ObneLin.Host
         {
             ApplyNotificationSetting();
             ((FirebasePushNotificationManager)CrossFirebasePushNotification.Current).Reset();
+            App.OrdinePrenotazione = null; // a started app is a new process: the salon's booking order is read again
             return new App();
         }
 
