@@ -10,20 +10,21 @@ namespace ObneLin.Tests
         [Fact]
         public void TelefonoNomeECodiceFiscaleChiestiFinoAUnValoreValido()
         {
-            using var p = new Prova(89, 2, "Utente Apple", salone: i => i.MultiSelezione = false);
+            // Anna signed in with Apple, which named her "Utente Apple".
+            using var p = new Prova(89, 2, prima: q => { q.Impostazioni.MultiSelezione = false; q.Stato.Cliente(89).Descrizione = "Utente Apple"; });
             // One service at a time: its tap asks the tax code, which may wait until the confirmation.
-            Assert.Contains("[prompt] Per prenotare serve il codice fiscale: Inserisci il tuo codice fiscale", p.Tocca("Taglio uomo"));
+            Assert.Contains("[prompt] Per prenotare serve il codice fiscale: Inserisci il tuo codice fiscale", p.S.Tap("Taglio uomo"));
             Assert.Contains("[alert] Codice fiscale obbligatorio: Inserisci un codice fiscale valido prima della conferma.", p.S.Run("answer cancel"));
             p.S.Run("answer OK");
-            p.Tocca("Marco");
+            p.S.Tap("Marco");
             p.ScegliData(Prova.Giorno());
-            Assert.Contains("[prompt] Devi inserire il tuo numero di cellulare", p.Tocca("Button: 09:00"));
+            Assert.Contains("[prompt] Devi inserire il tuo numero di cellulare", p.S.Tap("Button: 09:00"));
             Assert.Contains("[prompt] Devi inserire il tuo numero di cellulare", p.S.Run("answer 3471234567"));
             Assert.Contains("[prompt] Devi inserire il tuo Nome: Nome e Cognome", p.S.Run("answer +393471234567"));
             Assert.Contains("[prompt] Devi inserire il tuo Nome", p.S.Run("answer utente apple"));
             p.S.Run("answer Anna Verdi");
 
-            Assert.Contains("[prompt] Per prenotare serve il codice fiscale", p.Tocca("Button: Conferma"));
+            Assert.Contains("[prompt] Per prenotare serve il codice fiscale", p.S.Tap("Button: Conferma"));
             Assert.Contains("[alert] Codice fiscale obbligatorio: Inserisci un codice fiscale valido.", p.S.Run("answer VRDNNA85M41F205A"));
             Assert.Contains("[prompt] Per prenotare serve il codice fiscale", p.S.Run("answer OK"));
             p.S.Run("answer vrdnna85m41f205g");

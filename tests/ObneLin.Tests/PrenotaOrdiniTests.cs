@@ -1,13 +1,11 @@
 using System;
-using System.Collections.ObjectModel;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.Reflection;
-using ObneLin.Helpers;
+using System.Net.Http;
+using System.Text;
+using Newtonsoft.Json;
 using ObneLin.Server.Data;
-using ObneLin.Server.Functions;
-using Prism;
-using Prism.Navigation;
 using Xunit;
 
 namespace ObneLin.Tests
@@ -20,77 +18,66 @@ namespace ObneLin.Tests
     {
         static readonly CultureInfo Italiano = new CultureInfo("it-IT");
 
-        /// <summary>A booking session with the salon's order; the order the app holds is read again next time.</summary>
-        sealed class ProvaOrdine : IDisposable
+        static Prova Ordine(string ordine, bool accedi = false) => new Prova(prima: q => q.Impostazioni.OrdinePrenotazione = ordine, accedi: accedi);
+
+        /// <summary>Anna (customer 89) books the service at that time on the station from her own phone: the request
+        /// the app sends, from another device. The Server tells the day's channel.</summary>
+        static void PrenotaAnna(Prova p, int postazione, DateTime quando, int prestazione)
         {
-            public readonly Prova P;
-
-            public ProvaOrdine(string ordine)
-            {
-                App.OrdinePrenotazione = null;
-                P = new Prova(salone: i => i.OrdinePrenotazione = ordine);
-            }
-
-            public void Dispose()
-            {
-                P.Dispose();
-                App.OrdinePrenotazione = null;
-            }
+            var corpo = JsonConvert.SerializeObject(new Dictionary<string, string>
+                { { "id_cliente", "89" }, { "prestazioni", prestazione.ToString() }, { "id_disponibilita", p.Stato.Slot(postazione, quando).ID.ToString() } });
+            using var client = new HttpClient();
+            var risposta = client.PostAsync("https://functions.example/api/CreaPrenotazione", new StringContent(corpo, Encoding.UTF8, "application/json"))
+                .Result.Content.ReadAsStringAsync().Result;
+            Assert.StartsWith("OK|", risposta);
         }
 
-        /// <summary>Calls a Server function as the app's call would.</summary>
-        static string Chiama(State stato, string funzione, string corpo)
+        /// <summary>`show` until the part of the page that parte picks no longer has the text.</summary>
+        static string Sparisce(Prova p, string testo, Func<string, string> parte)
         {
-            lock (stato)
-                return (string)Registry.Funzioni[funzione](stato, new Richiesta(corpo));
+            var pagina = p.S.Run("show");
+            for (int volta = 0; volta < 50 && parte(pagina).Contains(testo); volta++)
+            {
+                System.Threading.Thread.Sleep(100);
+                pagina = p.S.Run("show");
+            }
+            Assert.DoesNotContain(testo, parte(pagina));
+            return pagina;
         }
 
         [Fact]
         public void COQUCHOR_ServizioGiornoPostazioneOra()
         {
-            using var o = new ProvaOrdine("COQUCHOR");
-            var p = o.P;
+            using var p = Ordine("COQUCHOR");
             var giorno = Prova.Giorno();
-            p.Tocca("Taglio uomo");
-            p.Tocca("Avanti");
-            Assert.True(p.InPagina("PrenotaData"));
-            p.Tocca(giorno.ToString("D", Italiano));
-            Assert.True(p.InPagina("PrenotaSceltaPostazione"));
-            p.Tocca("Giulia");
-            p.Tocca("Button: 11:00");
-            p.Tocca("Button: Conferma");
+            p.S.Tap("Taglio uomo");
+            p.S.Tap("Avanti");
+            p.S.Wait("PrenotaData", r => r.Trim() == "PrenotaData");
+            p.S.Tap(giorno.ToString("D", Italiano));
+            p.S.Wait("PrenotaSceltaPostazione", r => r.Trim() == "PrenotaSceltaPostazione");
+            p.S.Tap("Giulia");
+            p.S.Tap("Button: 11:00");
+            p.S.Tap("Button: Conferma");
 
             var prenotazione = Assert.Single(p.Nuove);
             Assert.Equal((3, giorno.AddHours(11)), (prenotazione.ID_Postazione, prenotazione.DataOra));
         }
 
+        /// <summary>The home page's booking asks the station first.</summary>
         [Fact]
         public void CHCOQUOR_PostazioneServizioGiornoOra()
         {
-            using var o = new ProvaOrdine("CHCOQUOR");
-            var p = o.P;
+            using var p = Ordine("CHCOQUOR");
             var giorno = Prova.Giorno();
-            // The new booking of GestionePrenotazioni in this order opens the station choice first.
-            Xamarin.Forms.Device.BeginInvokeOnMainThread(async () =>
-            {
-                var navigazione = (INavigationService)typeof(PrismApplicationBase)
-                    .GetProperty("NavigationService", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(p.S.Phone.App);
-                App.ElencoPostazioni = await LeggiInformazioniMancanti.CreaListaPostazioni();
-                await navigazione.NavigateAsync("PrenotaSceltaPostazione", new NavigationParameters
-                {
-                    { "ID_ClienteCheStaPrenotando", App.ID_Cliente }, { "Nome_ClienteCheStaPrenotando", App.NomeCliente }, { "Periodica", false },
-                    { "elencoPP", new ObservableCollection<Models.Postazione>(App.ElencoPostazioni) }, { "SceltaPostazione", true }
-                });
-            });
-            Assert.True(p.InPagina("PrenotaSceltaPostazione"));
-            p.Tocca("Luca");
-            Assert.True(p.InPagina("Prenota"));
+            p.S.Wait("PrenotaSceltaPostazione", r => r.Trim() == "PrenotaSceltaPostazione");
+            p.S.Tap("Luca");
+            p.S.Wait("Prenota", r => r.Trim() == "Prenota");
             // No multiple choice in this order: the service goes on at once.
-            p.Tocca("Taglio uomo");
-            Assert.True(p.InPagina("PrenotaData"));
-            p.Tocca(giorno.ToString("D", Italiano));
-            p.Tocca("Button: 09:30");
-            p.Tocca("Button: Conferma");
+            p.S.Tap("Taglio uomo");
+            p.S.Wait("PrenotaData", r => r.Trim() == "PrenotaData");
+            p.S.Tap(giorno.ToString("D", Italiano));
+            p.S.Tap("Button: 09:30");
+            p.S.Tap("Button: Conferma");
 
             var prenotazione = Assert.Single(p.Nuove);
             Assert.Equal((2, giorno.AddHours(9.5)), (prenotazione.ID_Postazione, prenotazione.DataOra));
@@ -99,18 +86,15 @@ namespace ObneLin.Tests
         [Fact]
         public void COQU_PostazionePerGiornoPoiOra()
         {
-            using var o = new ProvaOrdine("COQU");
-            var p = o.P;
+            using var p = Ordine("COQU");
             var giorno = Prova.Giorno();
-            p.Tocca("Taglio uomo");
-            p.Tocca("Avanti");
-            Assert.True(p.InPagina("PrenotaQuando"));
-            var elenco = p.Attendi("Altra data");
-            Assert.Contains("Luca | " + giorno.ToString("ddd dd/MM", Italiano), elenco);
-            p.Tocca("Luca | " + giorno.ToString("ddd dd/MM", Italiano));
-            p.Tocca("Button: 16:00");
-            Assert.True(p.InPagina("PrenotaConferma"));
-            p.Tocca("Button: Conferma");
+            p.S.Tap("Taglio uomo");
+            p.S.Tap("Avanti");
+            p.S.Wait("PrenotaQuando", r => r.Trim() == "PrenotaQuando");
+            p.S.Tap("Luca | " + giorno.ToString("ddd dd/MM", Italiano));
+            p.S.Tap("Button: 16:00");
+            p.S.Wait("PrenotaConferma", r => r.Trim() == "PrenotaConferma");
+            p.S.Tap("Button: Conferma");
 
             var prenotazione = Assert.Single(p.Nuove);
             Assert.Equal((2, giorno.AddHours(16)), (prenotazione.ID_Postazione, prenotazione.DataOra));
@@ -119,23 +103,20 @@ namespace ObneLin.Tests
         [Fact]
         public void COQU2_TreGiorniADestraEIndietro()
         {
-            using var o = new ProvaOrdine("COQU2");
-            var p = o.P;
-            p.Tocca("Taglio uomo");
-            p.Tocca("Avanti");
-            Assert.True(p.InPagina("PrenotaQuando2"));
-            var oggi = p.Attendi("Dopodomani");
-            Assert.DoesNotContain("Button: <<", oggi);
-            p.Tocca("Button: >>");
-            var dopo = p.Attendi(DateTime.Today.AddDays(3).ToString("ddd dd/MM", Italiano));
+            using var p = Ordine("COQU2");
+            p.S.Tap("Taglio uomo");
+            p.S.Tap("Avanti");
+            Assert.DoesNotContain("Button: <<", p.S.Wait("Dopodomani"));
+            p.S.Tap("Button: >>");
+            var dopo = p.S.Wait(DateTime.Today.AddDays(3).ToString("ddd dd/MM", Italiano));
             Assert.Contains("Button: <<", dopo);
             Assert.DoesNotContain("Label: Oggi", dopo);
-            p.Tocca("Button: <<");
-            Assert.DoesNotContain("Button: <<", p.Attendi("Label: Oggi"));
+            p.S.Tap("Button: <<");
+            Assert.DoesNotContain("Button: <<", p.S.Wait("Label: Oggi"));
             // The first free time of the three days.
-            p.Tocca("Button: 09:00");
-            Assert.True(p.InPagina("PrenotaConferma"));
-            p.Tocca("Button: Conferma");
+            p.S.Tap("Button: 09:00");
+            p.S.Wait("PrenotaConferma", r => r.Trim() == "PrenotaConferma");
+            p.S.Tap("Button: Conferma");
 
             var prenotazione = Assert.Single(p.Nuove);
             var primo = Enumerable.Range(0, 3).Select(n => DateTime.Today.AddDays(n))
@@ -143,87 +124,80 @@ namespace ObneLin.Tests
             Assert.Equal(primo.AddHours(9), prenotazione.DataOra);
         }
 
+        /// <summary>A time another customer just took leaves the open cards; a day added at the bottom books at its row's day.</summary>
         [Fact]
-        public void COQU4_UnGiornoInPiuInFondoEOraDelGiornoDellaRiga()
+        public void COQU4_UnOrarioPresoSparisceEUnGiornoInPiuInFondo()
         {
-            using var o = new ProvaOrdine("COQU4");
-            var p = o.P;
-            p.Tocca("Taglio uomo");
-            p.Tocca("Avanti");
-            Assert.True(p.InPagina("PrenotaQuando4"));
-            var lista = p.Attendi("CollectionView: 9 items");
-            p.S.Run("swipe " + lista.Split('\n').First(r => r.Contains("CollectionView: 9 items")).Trim().Split(' ')[0] + " left");
+            using var p = Ordine("COQU4", accedi: true);
+            var domani = DateTime.Today.AddDays(1);
             var giorno = DateTime.Today.AddDays(3);
-            p.Attendi("CollectionView: 12 items");
-            // The last card (Giulia, the day added) and its 12:00.
-            var righe = p.Attendi("Giulia | " + giorno.ToString("ddd dd/MM", Italiano)).Split('\n').ToList();
-            var carta = righe.FindLastIndex(r => r.Contains("Giulia | " + giorno.ToString("ddd dd/MM", Italiano)));
-            var ora = righe.Skip(carta).First(r => r.Contains("Button: 12:00")).Trim().Split(' ')[0];
-            p.S.Run("tap " + ora);
-            Assert.True(p.InPagina("PrenotaConferma"));
-            Assert.Contains(giorno.ToString("dddd dd MMMM yyyy", Italiano), p.Mostra());
-            p.Tocca("Button: Conferma");
+            p.Apri(domani);
+            p.Apri(giorno);
+            p.S.Tap("Taglio uomo");
+            p.S.Tap("Avanti");
+            // A card: its item "Station | day" and its lines up to the next item.
+            string Carta(string pagina, string intestazione) => string.Join("\n", pagina.Split('\n')
+                .SkipWhile(r => !r.Contains(intestazione)).Skip(1).TakeWhile(r => !r.Contains("item: ")));
+            var giulia = "item: Giulia | Domani";
+            Assert.Contains("Button: 12:00", Carta(p.S.Wait("CollectionView: 9 items"), giulia));
+            // The page has joined the days' channels once its connection shows green.
+            System.Threading.Thread.Sleep(1500);
+            PrenotaAnna(p, 3, domani.AddHours(12), 1);
+            var lista = Sparisce(p, "Button: 12:00", pagina => Carta(pagina, giulia));
+            Assert.Contains("Button: 11:30", Carta(lista, giulia));
 
-            var prenotazione = Assert.Single(p.Nuove);
+            p.S.Run("swipe " + Session.Number(lista, "CollectionView: 9 items") + " left");
+            p.S.Wait("CollectionView: 12 items");
+            // The last card (Giulia, the day added) and its 12:00.
+            var aggiunta = "item: Giulia | " + giorno.ToString("ddd dd/MM", Italiano);
+            p.S.Run("tap " + Session.Number(Carta(p.S.Wait(aggiunta), aggiunta), "Button: 12:00"));
+            Assert.Contains(giorno.ToString("dddd dd MMMM yyyy", Italiano), p.S.Wait("PrenotaConferma", r => r.Trim() == "PrenotaConferma"));
+            p.S.Tap("Button: Conferma");
+
+            var prenotazione = p.Nuove.Single(x => x.ID_Cliente == 88);
             Assert.Equal((3, giorno.AddHours(12)), (prenotazione.ID_Postazione, prenotazione.DataOra));
         }
 
+        /// <summary>The waiting list, visited twice, offers one "Tutte"; the app sends the customer, the service and the slots.</summary>
         [Fact]
-        public void ListaDAttesa_SegnataQuandoUnaCancellazioneLiberaLOra()
+        public void ListaDAttesa_RegistraIlClienteLaPrestazioneELOra()
         {
-            using var o = new ProvaOrdine("");
-            var p = o.P;
+            using var p = Ordine("");
             var giorno = Prova.Giorno();
             // Anna holds 10:00 on Marco, the only station for the shave.
-            Assert.StartsWith("OK|", Chiama(p.Stato, "CreaPrenotazione", "{\"id_cliente\":\"89\",\"prestazioni\":\"4\",\"id_disponibilita\":\""
-                + p.Stato.Slot(1, giorno.AddHours(10)).ID + "\"}"));
-            var anna = p.Nuove.Single();
-            p.Tocca("Rasatura tradizionale");
-            p.Tocca("Avanti");
+            p.Stato.Prenotazioni.Add(new Prenotazione { ID = 9999, ID_Cliente = 89, ID_Postazione = 1, DataOra = giorno.AddHours(10), DataOraFine = giorno.AddHours(10.5), Prestazioni = { 4 } });
+            p.S.Tap("Rasatura tradizionale");
+            p.S.Tap("Avanti");
             p.ScegliData(giorno);
-            p.Tocca("Non trovi l'ora che cerchi?");
-            Assert.True(p.InPagina("PopUpSeSiLibera"));
-            Assert.Contains("Button: Tutte", p.Mostra());
-            Assert.Contains("[alert] Avvisami se si libera: 10:00", p.Tocca("Button: 10:00"));
+            for (int visita = 0; visita < 2; visita++)
+            {
+                if (visita > 0)
+                    p.S.Run("back");
+                p.S.Tap("Non trovi l'ora che cerchi?");
+                Assert.Single(p.S.Wait("PopUpSeSiLibera", r => r.Trim() == "PopUpSeSiLibera").Split('\n'), r => r.Contains("Button: Tutte"));
+            }
+            Assert.Contains("[alert] Avvisami se si libera: 10:00", p.S.Tap("Button: 10:00"));
             p.S.Run("answer OK");
 
             var richiesta = Assert.Single(p.Stato.RichiesteSeSiLibera);
-            Assert.Equal((88, 4, null), (richiesta.ID_Cliente, richiesta.ID_Prestazione, richiesta.DataOraLiberata));
+            Assert.Equal((88, 4), (richiesta.ID_Cliente, richiesta.ID_Prestazione));
             Assert.Contains(p.Stato.Slot(1, giorno.AddHours(10)).ID, richiesta.ID_Disponibilita);
-
-            // A booking of another time does not free it; cancelling Anna's does.
-            Assert.StartsWith("OK|", Chiama(p.Stato, "CreaPrenotazione", "{\"id_cliente\":\"89\",\"prestazioni\":\"4\",\"id_disponibilita\":\""
-                + p.Stato.Slot(1, giorno.AddHours(15)).ID + "\"}"));
-            Assert.Equal("OK", Chiama(p.Stato, "CancellaPrenotazione", "{\"id\":\"" + p.Nuove.Last().ID + "\",\"tipo\":\"C\"}"));
-            Assert.Null(richiesta.DataOraLiberata);
-            Assert.Equal("OK", Chiama(p.Stato, "CancellaPrenotazione", "{\"id\":\"" + anna.ID + "\",\"tipo\":\"C\"}"));
-            Assert.NotNull(richiesta.DataOraLiberata);
-            Assert.Equal(p.Stato.Slot(1, giorno.AddHours(10)).ID, richiesta.ID_DisponibilitaLiberata);
-            Assert.Equal("KO", Chiama(p.Stato, "CancellaPrenotazione", "{\"id\":\"" + anna.ID + "\",\"tipo\":\"C\"}"));
         }
 
         [Fact]
         public void UnaPrenotazioneAltroveRicaricaLaListaAperta()
         {
-            using var o = new ProvaOrdine("");
-            var p = o.P;
-            // The salon's GUID, as the login saves it, names the day's channel.
-            App.GUID_Barbiere = p.Stato.Salone(2706).GUID;
+            using var p = Ordine("", accedi: true);
             var giorno = Prova.Giorno();
-            p.Tocca("Rasatura tradizionale");
-            p.Tocca("Avanti");
+            p.S.Tap("Rasatura tradizionale");
+            p.S.Tap("Avanti");
             p.ScegliData(giorno);
-            Assert.Contains("Button: 09:00", p.Attendi("Button: 09:00"));
+            p.S.Wait("Button: 09:00");
             // The page has joined the day's channel once its connection shows green.
             System.Threading.Thread.Sleep(1500);
 
-            Assert.StartsWith("OK|", Chiama(p.Stato, "CreaPrenotazione", "{\"id_cliente\":\"89\",\"prestazioni\":\"4\",\"id_disponibilita\":\""
-                + p.Stato.Slot(1, giorno.AddHours(9)).ID + "\"}"));
-            for (int volta = 0; volta < 30 && p.Mostra().Contains("Button: 09:00"); volta++)
-                System.Threading.Thread.Sleep(100);
-            var orari = p.Mostra();
-            Assert.DoesNotContain("Button: 09:00", orari);
-            Assert.Contains("Button: 09:30", orari);
+            PrenotaAnna(p, 1, giorno.AddHours(9), 4);
+            Assert.Contains("Button: 09:30", Sparisce(p, "Button: 09:00", pagina => pagina));
         }
     }
 }

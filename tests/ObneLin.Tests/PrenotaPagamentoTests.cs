@@ -10,19 +10,17 @@ namespace ObneLin.Tests
         [Fact]
         public void LaCaparraNonPagataNonPrenotaQuellaPagataSi()
         {
-            using var p = new Prova();
-            p.Impostazioni.PayPal = true;
-            p.Impostazioni.PayPalID = "pagamenti@ilbaffo.example";
+            using var p = new Prova(prima: q => { q.Impostazioni.PayPal = true; q.Impostazioni.PayPalID = "pagamenti@ilbaffo.example"; });
             string Paga()
             {
-                p.Tocca("Colore");
-                p.Tocca("Avanti");
-                p.Tocca("QUALSIASI");
+                p.S.Tap("Colore");
+                p.S.Tap("Avanti");
+                p.S.Tap("QUALSIASI");
                 p.ScegliData(Prova.Giorno());
-                p.Tocca("Button: 09:00");
+                p.S.Tap("Button: 09:00");
                 // A deposit: only "Conferma e paga".
-                Assert.DoesNotContain(p.Mostra().Split('\n'), r => r.TrimEnd().EndsWith("Button: Conferma"));
-                return p.Tocca("Button: Conferma e paga");
+                Assert.DoesNotContain(p.S.Wait("Button: Conferma e paga").Split('\n'), r => r.TrimEnd().EndsWith("Button: Conferma"));
+                return p.S.Tap("Button: Conferma e paga");
             }
 
             var nonPagato = Paga();
@@ -30,8 +28,9 @@ namespace ObneLin.Tests
             Assert.Contains("[alert] Pagamento Ordine: C'è stato un errore nel pagamento, oppure è stato annullato.", nonPagato);
             Assert.Empty(p.Nuove);
 
+            // Back on the home page, a second try.
             p.S.Run("answer OK");
-            p.NuovaPrenotazione();
+            p.S.Tap("Nuova prenotazione");
             PayPal.PagaProssimo();
             Paga();
             var prenotazione = Assert.Single(p.Nuove);

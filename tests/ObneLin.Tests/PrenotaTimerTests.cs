@@ -11,18 +11,16 @@ namespace ObneLin.Tests
         [Fact]
         public void IlTempoRileggeGliOrariPoiRiportaAiGiorni()
         {
-            using var p = new Prova();
-            p.Impostazioni.TimerPrenotazione = 2;
-            p.Tocca("Taglio uomo");
-            p.Tocca("Avanti");
-            p.Tocca("Marco");
+            using var p = new Prova(prima: q => q.Impostazioni.TimerPrenotazione = 2);
+            p.S.Tap("Taglio uomo");
+            p.S.Tap("Avanti");
+            p.S.Tap("Marco");
             p.ScegliData(Prova.Giorno());
             Thread.Sleep(2200);
-            Assert.Single(p.Mostra().Split('\n'), r => r.Contains("Grid: Tutte"));
-            p.Tocca("Button: 09:00");
-            Assert.True(p.InPagina("PrenotaConferma"));
-            Thread.Sleep(2000);
-            Assert.True(p.InPagina("PrenotaData"));
+            Assert.Single(p.S.Wait("Button: 09:00").Split('\n'), r => r.Contains("Grid: Tutte"));
+            p.S.Tap("Button: 09:00");
+            p.S.Wait("PrenotaConferma", r => r.Trim() == "PrenotaConferma");
+            p.S.Wait("PrenotaData", r => r.Trim() == "PrenotaData");
             Assert.Empty(p.Nuove);
         }
     }

@@ -1,148 +1,107 @@
 using System;
-using System.Collections;
+using System.Globalization;
 using System.Linq;
-using Newtonsoft.Json;
 using ObneLin.Server.Data;
 using Xunit;
 
 namespace ObneLin.Tests
 {
     /// <summary>
-    /// Job 7: a recurring booking from the hub's "Prenotazione periodica": service → station → frequency and weekday →
-    /// time → period → confirmation. The Server's state is put back as it was at the end.
+    /// Job 7: a recurring booking from the home page's "Prenotazione periodica": service → station → frequency and
+    /// weekday → time → period → confirmation.
     /// </summary>
-    public sealed class PrenotazionePeriodicaTests : IDisposable
+    public class PrenotazionePeriodicaTests
     {
-        readonly Session S = new Session();
-        readonly string _stato;
-        readonly int _ultima;
-
-        public PrenotazionePeriodicaTests()
-        {
-            _stato = JsonConvert.SerializeObject(Stato);
-            _ultima = Stato.Prenotazioni.Max(p => p.ID);
-            S.SaveCustomer(88, 1, 2706);
-            S.Start();
-        }
-
-        State Stato => S.Server.State;
-        Prenotazione[] Nuove => Stato.Prenotazioni.Where(p => p.ID > _ultima).OrderBy(p => p.DataOra).ToArray();
-
-        /// <summary>`show` once a line has the text (pages load after they open).</summary>
-        string Attendi(string testo)
-        {
-            for (int volta = 0; volta < 50; volta++)
-            {
-                var pagina = S.Run("show");
-                if (pagina.Contains(testo))
-                    return pagina;
-                System.Threading.Thread.Sleep(100);
-            }
-            throw new Xunit.Sdk.XunitException("nothing shows \"" + testo + "\"");
-        }
-
-        /// <summary>Taps the first element showing the text that takes a tap.</summary>
-        string Tocca(string testo) => S.Run("tap " + Attendi(testo).Split('\n')
-            .First(r => r.Contains(testo) && (r.Contains("[tap]") || r.Contains("Button: "))).Trim().Split(' ')[0]);
-
-        string Calendario(DateTime giorno) => S.Run("pick " + Attendi("SfCalendar").Split('\n')
-            .First(r => r.Contains("SfCalendar")).Trim().Split(' ')[0] + " " + giorno.ToString("yyyy-MM-dd"));
-
         /// <summary>Up to the period: Taglio uomo with Marco, on Tuesdays (every 14 days unless left as shown), at 10:00.</summary>
-        string FinoAlPeriodo(string frequenza = null)
+        static string FinoAlPeriodo(Prova p, string frequenza = null)
         {
-            Tocca("Prenotazione periodica");
-            Tocca("Taglio uomo");
-            Tocca("Marco");
-            var giorni = Attendi("Martedì");
+            p.S.Tap("Taglio uomo");
+            p.S.Tap("Marco");
+            var giorni = p.S.Wait("Martedì");
             Assert.DoesNotContain("Lunedì", giorni);
             Assert.DoesNotContain("Domenica", giorni);
             if (frequenza != null)
-                Tocca(frequenza);
-            Tocca("Martedì");
-            var orari = Attendi("10:00");
+                p.S.Tap(frequenza);
+            p.S.Tap("Martedì");
+            var orari = p.S.Wait("10:00");
             Assert.Contains("Button: 09:00", orari);
             Assert.Contains("Button: 12:15", orari);
             Assert.DoesNotContain("12:30", orari);
             Assert.DoesNotContain("13:00", orari);
-            Tocca("10:00");
-            return Attendi("Riepilogo prenotazione");
+            p.S.Tap("10:00");
+            return p.S.Wait("Riepilogo prenotazione");
         }
 
+        static string Calendario(Prova p, DateTime giorno) =>
+            p.S.Run("pick " + Session.Number(p.S.Wait("SfCalendar"), "SfCalendar") + " " + giorno.ToString("yyyy-MM-dd"));
+
         /// <summary>The period from tomorrow for 55 days, then the summary page.</summary>
-        string Periodo()
+        static string Periodo(Prova p)
         {
-            Calendario(DateTime.Today.AddDays(1));
-            Calendario(DateTime.Today.AddDays(55));
-            Tocca("Riepilogo prenotazione");
-            return Attendi("Conferma prenotazione");
+            Calendario(p, DateTime.Today.AddDays(1));
+            Calendario(p, DateTime.Today.AddDays(55));
+            p.S.Tap("Riepilogo prenotazione");
+            return p.S.Wait("Conferma prenotazione");
         }
 
         static DateTime[] Martedi(int passo) => Enumerable.Range(1, 55).Select(d => DateTime.Today.AddDays(d))
             .Where(d => d.DayOfWeek == DayOfWeek.Tuesday).Where((d, i) => i % (passo / 7) == 0).Select(d => d.AddHours(10)).ToArray();
 
+        /// <summary>The series is booked, and the home page shows it as the next booking and in the count.</summary>
         [Fact]
         public void OgniQuattordiciGiorniIlMartediAlleDieci()
         {
-            FinoAlPeriodo("14");
-            var riepilogo = Periodo();
+            using var p = new Prova(voce: "Prenotazione periodica");
+            FinoAlPeriodo(p, "14");
             var attese = Martedi(14);
-            Assert.Contains("N. " + attese.Length, riepilogo);
-            Tocca("Conferma prenotazione");
-            var fine = S.Run("show");
-            Assert.Contains("Confermate " + attese.Length + " su " + attese.Length + " Prenotazioni!", fine);
-            S.Run("answer OK");
-            Attendi("Ciao Mario");
-            Assert.Equal(attese, Nuove.Select(p => p.DataOra));
-            Assert.All(Nuove, p => Assert.True(p.ID_Cliente == 88 && p.ID_Postazione == 1 && p.Tipo == "P" && p.ID_Serie == Nuove[0].ID_Serie
-                && p.DataOraFine == p.DataOra.AddMinutes(30) && p.Prestazioni.SequenceEqual(new[] { 1 })));
+            Assert.Contains("N. " + attese.Length, Periodo(p));
+            Assert.Contains("Confermate " + attese.Length + " su " + attese.Length + " Prenotazioni!", p.S.Tap("Conferma prenotazione"));
+            p.S.Run("answer OK");
+            var nuove = p.Nuove;
+            Assert.Equal(attese, nuove.Select(x => x.DataOra));
+            Assert.All(nuove, x => Assert.True(x.ID_Cliente == 88 && x.ID_Postazione == 1 && x.Tipo == "P" && x.ID_Serie == nuove[0].ID_Serie
+                && x.DataOraFine == x.DataOra.AddMinutes(30) && x.Prestazioni.SequenceEqual(new[] { 1 })));
+
+            var prossime = p.Stato.Prenotazioni.Count(x => x.ID_Cliente == 88 && x.DataOra > DateTime.Now);
+            var casa = p.S.Wait("Prossime prenotazioni: " + prossime);
+            Assert.Contains("Prossima prenotazione: " + attese[0].ToString("dddd d MMMM, HH:mm", new CultureInfo("it-IT")), casa);
         }
 
-        /// <summary>The frequency shown as chosen (7) is the one used; a Tuesday already taken on Marco is counted but
-        /// not booked.</summary>
+        /// <summary>Left as shown, the frequency is 7; another calendar chosen on the confirmation comes back to it and gets
+        /// the events, at the salon's address; a Tuesday already taken on Marco is counted but not booked.</summary>
         [Fact]
-        public void UnMartediGiaPresoSiContaMaNonSiPrenota()
+        public void OgniSetteGiorniNelCalendarioScelto()
         {
+            using var p = new Prova(accedi: true, voce: "Prenotazione periodica");
             var attese = Martedi(7);
             var presa = attese[1];
-            Stato.Prenotazioni.Add(new Prenotazione { ID = _ultima + 1000, ID_Cliente = 89, ID_Postazione = 1, DataOra = presa.AddMinutes(-15), DataOraFine = presa.AddMinutes(15), Prestazioni = { 3 } });
-            FinoAlPeriodo();
-            Assert.Contains("N. " + attese.Length, Periodo());
-            Tocca("Conferma prenotazione");
-            Assert.Contains("Confermate " + (attese.Length - 1) + " su " + attese.Length + " Prenotazioni!", S.Run("show"));
-            S.Run("answer OK");
-            Assert.Equal(attese.Where(d => d != presa), Nuove.Where(p => p.ID_Cliente == 88).Select(p => p.DataOra));
+            p.Stato.Prenotazioni.Add(new Prenotazione { ID = 9999, ID_Cliente = 89, ID_Postazione = 1, DataOra = presa.AddMinutes(-15), DataOraFine = presa.AddMinutes(15), Prestazioni = { 3 } });
+            FinoAlPeriodo(p);
+            Assert.Contains("N. " + attese.Length, Periodo(p));
+            p.S.Tap("Button: Personale");
+            p.S.Tap("Lavoro");
+            Assert.Contains("Button: Lavoro", p.S.Wait("PrenotazionePeriodicaConferma", r => r.Trim() == "PrenotazionePeriodicaConferma"));
+            var fatto = p.S.Tap("Button: Conferma prenotazione");
+            Assert.Contains("Confermate " + (attese.Length - 1) + " su " + attese.Length + " Prenotazioni!", fatto);
+            var eventi = p.S.Run("answer OK");
+            Assert.Equal(attese.Where(d => d != presa), p.Nuove.Where(x => x.ID_Cliente == 88).Select(x => x.DataOra));
+            Assert.Contains($"[calendar] added {attese[0]:yyyy-MM-dd} 10:00-10:30 \"", eventi);
+            Assert.Equal(attese.Length - 1, eventi.Split('\n').Count(r => r.StartsWith("[calendar] added") && r.Contains(" at Via Roma 12 Milano in Lavoro")));
         }
 
         [Fact]
         public void IlPeriodoSenzaDateOOltreUnAnnoERifiutato()
         {
-            FinoAlPeriodo();
-            Tocca("Riepilogo prenotazione");
-            Assert.Contains("La data iniziale non può essere precedente a oggi.", S.Run("show"));
-            S.Run("answer OK");
-            Calendario(DateTime.Today);
-            Calendario(DateTime.Today.AddYears(1));
-            Tocca("Riepilogo prenotazione");
-            Assert.Contains("L'intervallo tra le date non può superare 365 gg", S.Run("show"));
-            S.Run("answer OK");
-            Assert.StartsWith("DateRange", S.Run("show").TrimStart());
-            Assert.Empty(Nuove);
-        }
-
-        public void Dispose()
-        {
-            for (int volta = 0; volta < 5 && Host.Dialogs.AnyOpen; volta++)
-                S.Run("answer cancel");
-            var prima = JsonConvert.DeserializeObject<State>(_stato);
-            foreach (var lista in typeof(State).GetProperties().Where(p => typeof(IList).IsAssignableFrom(p.PropertyType)))
-            {
-                var attuale = (IList)lista.GetValue(Stato);
-                attuale.Clear();
-                foreach (var elemento in (IList)lista.GetValue(prima))
-                    attuale.Add(elemento);
-            }
-            S.Dispose();
+            using var p = new Prova(voce: "Prenotazione periodica");
+            FinoAlPeriodo(p);
+            Assert.Contains("La data iniziale non può essere precedente a oggi.", p.S.Tap("Riepilogo prenotazione"));
+            p.S.Run("answer OK");
+            Calendario(p, DateTime.Today);
+            Calendario(p, DateTime.Today.AddYears(1));
+            Assert.Contains("L'intervallo tra le date non può superare 365 gg", p.S.Tap("Riepilogo prenotazione"));
+            p.S.Run("answer OK");
+            Assert.StartsWith("DateRange", p.S.Run("show").TrimStart());
+            Assert.Empty(p.Nuove);
         }
     }
 }
