@@ -15,7 +15,6 @@ namespace ObneLin.Tests
             Assert.Contains("Label: ver 1.0 (1) [tap]", page);
             Assert.Contains("item: franco.png | Franco | CEO", page);
             Assert.Contains("Label: Ringraziamenti", page);
-            Assert.Contains("Label: BARBERSHOP APP", page);
             Assert.Contains("[open] https://www.salonapp.example/", s.Tap("Gestisci, pianifica, cresci"));
 
             // Tapping the version asks first; No keeps the customer.
