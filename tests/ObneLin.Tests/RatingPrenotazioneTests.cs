@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using Plugin.LocalNotification;
+using ObneLin.Server.Data;
 using Xunit;
 
 namespace ObneLin.Tests
@@ -9,13 +9,16 @@ namespace ObneLin.Tests
     public class RatingPrenotazioneTests
     {
         /// <summary>
-        /// Opens on the phone the notice a booking scheduled to ask for a rating (its id is the booking's,
-        /// negated): the notice is put on the phone here, as the booking's confirmation left it.
+        /// Opens the notice that asks for a rating: the app schedules it (its id is the booking's, negated) when
+        /// the reminders of the next booking are confirmed from the home page; the page rates the last finished one.
         /// </summary>
-        static string ApriNotifica(ClienteConPrenotazioni c, int idPrenotazione)
+        static string ApriNotifica(ClienteConPrenotazioni c, Prenotazione prossima)
         {
-            LocalNotificationCenter.Current.Show(new NotificationRequest { NotificationId = -idPrenotazione, Title = "Valuta la prestazione" });
-            return c.S.Run("notification -" + idPrenotazione) + c.S.Run("show");
+            c.S.Tap("Prossima prenotazione");
+            Assert.Contains($"[notification] #-{prossima.ID} ", c.S.Tap("Button: Conferma"));
+            if (Host.Dialogs.AnyOpen)
+                c.S.Run("answer Più tardi");
+            return c.S.Run("notification -" + prossima.ID) + c.S.Run("show");
         }
 
         /// <summary>The number of the picker shown under a criterion's label.</summary>
@@ -29,8 +32,9 @@ namespace ObneLin.Tests
             var S = c.S;
             c.Aggiungi(DateTime.Today.AddDays(-9).AddHours(9));
             var ultima = c.Aggiungi(DateTime.Today.AddDays(-2).AddHours(9));
+            var prossima = c.Aggiungi(DateTime.Today.AddDays(3).AddHours(15));
             c.Avvia();
-            ApriNotifica(c, ultima.ID);
+            ApriNotifica(c, prossima);
             var pagina = S.Wait(ultima.DataOra.ToString("dd/MM/yyyy") + " 09:00");
             Assert.StartsWith("RatingPrenotazione", pagina);
             Assert.Contains("Label: Colore", pagina);
@@ -47,14 +51,15 @@ namespace ObneLin.Tests
         {
             using var c = new ClienteConPrenotazioni();
             var p = c.Aggiungi(DateTime.Today.AddDays(-1).AddHours(9));
+            var prossima = c.Aggiungi(DateTime.Today.AddDays(3).AddHours(15));
             c.Avvia();
-            ApriNotifica(c, p.ID);
+            ApriNotifica(c, prossima);
             c.S.Tap("Annulla");
             Assert.Equal(-1, p.RatingIgiene);
             Assert.Equal(-1, p.RatingAttenzioneEsigenzeCliente);
 
             // Nothing left to rate: the page leaves for MainPage and sends no rating.
-            var dopo = ApriNotifica(c, p.ID) + c.S.Wait("MainPage", r => r.Trim() == "MainPage");
+            var dopo = ApriNotifica(c, prossima) + c.S.Wait("MainPage", r => r.Trim() == "MainPage");
             Assert.DoesNotContain("ScriviRating", dopo);
         }
     }
