@@ -75,11 +75,14 @@ namespace ObneLin.Server.Functions
                 var cliente = s.Clienti.FirstOrDefault(c => idNeutro > 0 && c.ID_Barbiere == b.ID && c.ID_ClienteNeutro == idNeutro);
                 return new
                 {
-                    b.ID, b.Impostazioni.Descrizione, Indirizzo = b.Impostazioni.Indirizzo + " " + b.Impostazioni.Comune, b.GUID,
+                    b.ID, b.Impostazioni.Descrizione, Indirizzo = Indirizzo(b), b.GUID,
                     Registrato = cliente != null, ID_Cliente = cliente?.ID ?? 0, Listino = b.Impostazioni.VisualizzaListino
                 };
             }).ToList();
         }
+
+        /// <summary>The salon's address as the app shows it and puts in calendar events: street and town.</summary>
+        static string Indirizzo(Salone salone) => salone.Impostazioni.Indirizzo + " " + salone.Impostazioni.Comune;
 
         static ClienteNeutro AccountConCellulare(State s, string prefisso, string ncellulare) =>
             s.ClientiNeutri.FirstOrDefault(c => !string.IsNullOrEmpty(ncellulare) && c.NCellulare == ncellulare && c.Prefisso == prefisso);
@@ -118,7 +121,7 @@ namespace ObneLin.Server.Functions
             {
                 ID_Cliente = cliente.ID, ID_ClienteNeutro = account.ID, ID_Barbiere = salone.ID, GUID_Barbiere = salone.GUID,
                 GUID_ClienteNeutro = account.GUID, TipoProfessionista = salone.Impostazioni.Tipo, cliente.NCellulare, NomeBarbiere = salone.Impostazioni.Descrizione,
-                BarbiereIndirizzo = salone.Impostazioni.Indirizzo + " " + salone.Impostazioni.Comune
+                BarbiereIndirizzo = Indirizzo(salone)
             };
         }
     }
