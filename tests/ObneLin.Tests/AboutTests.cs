@@ -24,10 +24,10 @@ namespace ObneLin.Tests
 
             s.Tap("ver 1.0");
             s.Run("answer Sì");
-            s.Wait("FirstPage", r => r.Trim() == "FirstPage");
+            s.WaitPage("FirstPage");
             Assert.Contains("\"ID_Cliente\": 0", File.ReadAllText(Path.Combine(s.DataFolder, "preferences.json")));
             s.Start();
-            s.Wait("FirstPage", r => r.Trim() == "FirstPage");
+            s.WaitPage("FirstPage");
         }
     }
 }

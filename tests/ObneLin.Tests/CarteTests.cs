@@ -42,7 +42,7 @@ namespace ObneLin.Tests
             s.Run("type 4 SHAMPOO");
             s.Wait("Label: Taglio e shampoo");
             s.Run("tap 1");
-            s.Wait("ElencoGiftCard", r => r.Trim() == "ElencoGiftCard");
+            s.WaitPage("ElencoGiftCard");
         }
 
         [Fact]

@@ -28,7 +28,7 @@ namespace ObneLin.Tests
             Assert.Contains("in Lavoro, reminders 60 min before", conferma);
             Assert.Contains("[alert] Recensione app", conferma);
             S.Run("answer Più tardi");
-            S.Wait("MainPage", r => r.Trim() == "MainPage");
+            S.WaitPage("MainPage");
         }
     }
 }

@@ -16,7 +16,7 @@ namespace ObneLin.Tests
             s.Run("type " + Session.Number(page, "Editor:") + " Aprite anche il lunedì");
             Assert.Contains("[alert] Invio Suggerimento: Testo inviato, grazie!", s.Tap("Invia"));
             s.Run("answer OK");
-            s.Wait("MainPage", r => r.Trim() == "MainPage");
+            s.WaitPage("MainPage");
             var inviato = s.Server.State.Suggerimenti.Single(x => x.Testo.Contains("Aprite anche il lunedì"));
             Assert.StartsWith("Suggerimento|Aprite anche il lunedì|ver 1.0 (1)|Android", inviato.Testo);
             Assert.Equal(88, inviato.ID_Cliente);

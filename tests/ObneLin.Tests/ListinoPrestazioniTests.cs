@@ -41,7 +41,7 @@ namespace ObneLin.Tests
 
             s.Run("back");
             s.Tap("Taglio e shampoo");
-            var senzaFoto = s.Wait("DettaglioPrestazione", r => r.Trim() == "DettaglioPrestazione");
+            var senzaFoto = s.WaitPage("DettaglioPrestazione");
             Assert.Contains("Label: Taglio e shampoo", senzaFoto);
             Assert.DoesNotContain("CarouselView", senzaFoto);
         }
@@ -85,7 +85,7 @@ namespace ObneLin.Tests
             Assert.StartsWith("ListinoPrestazioni", listino);
             Assert.Contains("Label: Taglio uomo", listino);
             s.Run("back");
-            s.Wait("FirstPage", r => r.Trim() == "FirstPage");
+            s.WaitPage("FirstPage");
         }
 
         [Fact]
@@ -97,7 +97,7 @@ namespace ObneLin.Tests
             s.Wait("[alert] Listino: Il listino non ha ancora nessuna voce. [OK]");
             s.Run("answer OK");
             s.Run("back");
-            s.Wait("FirstPage", r => r.Trim() == "FirstPage");
+            s.WaitPage("FirstPage");
         }
     }
 }

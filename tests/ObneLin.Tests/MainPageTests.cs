@@ -27,7 +27,7 @@ namespace ObneLin.Tests
             // A menu entry opens its page; going back returns to the same home page.
             s.Open("Galleria", "Galleria");
             s.Run("back");
-            s.Wait("MainPage", r => r.Trim() == "MainPage");
+            s.WaitPage("MainPage");
         }
 
         [Fact]
@@ -39,14 +39,14 @@ namespace ObneLin.Tests
             try
             {
                 s.Start();
-                s.Wait("PopUpAttivaNotifiche", r => r.Trim() == "PopUpAttivaNotifiche");
+                s.WaitPage("PopUpAttivaNotifiche");
                 Assert.Contains("[settings] opened", s.Tap("Vai alle impostazioni"));
 
                 // Back from the settings with notifications on: the start runs again, straight to the home page.
                 s.Run("sleep");
                 Environment.SetEnvironmentVariable("OBNELIN_NOTIFICATIONS", null);
                 Assert.Contains("[licence]", s.Run("resume"));
-                s.Wait("MainPage", r => r.Trim() == "MainPage");
+                s.WaitPage("MainPage");
                 // The start that ran again added no second push handler: a push shows once.
                 Assert.Single(s.Run("push Promo|Sconto del 10% oggi").Split('\n'), r => r.StartsWith("[toast]"));
                 s.Run("answer OK");
@@ -57,7 +57,7 @@ namespace ObneLin.Tests
                 Environment.SetEnvironmentVariable("OBNELIN_NOTIFICATIONS", "off");
                 s.Start();
                 s.Tap("Continua senza notifiche");
-                s.Wait("MainPage", r => r.Trim() == "MainPage");
+                s.WaitPage("MainPage");
             }
             finally
             {

@@ -141,7 +141,7 @@ namespace ObneLin.Tests
             S.Run("tap " + (int.Parse(Session.Number(S.Wait("In che giorno?"), "item:")) + 1));
             S.Tap("Button: ");
             S.Tap("Button: Conferma");
-            var pagina = S.Wait("ArticoloSuggerito", r => r.Trim() == "ArticoloSuggerito");
+            var pagina = S.WaitPage("ArticoloSuggerito");
             Assert.Contains("Label: Perfetto dopo la rasatura.", pagina);
 
             S.Run("type " + Session.Number(pagina, "Entry") + " x");
@@ -154,7 +154,7 @@ namespace ObneLin.Tests
             // A typed quantity is the one ordered.
             S.Run("type " + Session.Number(pagina, "Entry") + " 3");
             S.Run("tap Compra");
-            Assert.Contains("Ti abbiamo inviato una email di riepilogo", S.Wait("FineOrdine", r => r.Trim() == "FineOrdine"));
+            Assert.Contains("Ti abbiamo inviato una email di riepilogo", S.WaitPage("FineOrdine"));
             var documento = S.Server.State.Documenti.Last();
             Assert.Equal((2, 3m, true), (documento.Righe.Single().ID_Articolo, documento.Righe.Single().Quantita, documento.RitiroInNegozio));
         }
@@ -171,26 +171,26 @@ namespace ObneLin.Tests
             foreach (var tocco in tocchi)
                 S.Run("tap " + tocco);
             S.Tap("Aggiungi");
-            return S.Wait("ListinoArticoli", r => r.Trim() == "ListinoArticoli");
+            return S.WaitPage("ListinoArticoli");
         }
 
         string Carrello(string listino)
         {
             S.Run("tap " + Session.Number(listino, "Grid:"));
-            return S.Wait("Carrello", r => r.Trim() == "Carrello");
+            return S.WaitPage("Carrello");
         }
 
         /// <summary>Confirms the cart, chooses the payment/delivery option and the recipient, saves: the end page.</summary>
         string Ordina(string scelta, string destinatario = null)
         {
             S.Tap("Conferma");
-            var profilo = S.Wait("ProfiloDestinatario", r => r.Trim() == "ProfiloDestinatario");
+            var profilo = S.WaitPage("ProfiloDestinatario");
             if (scelta != null)
                 S.Run("tap " + Session.Number(profilo, "Label: " + scelta));
             if (destinatario != null)
                 S.Run("type " + Session.Number(profilo, "Entry") + " " + destinatario);
             S.Tap("Salva");
-            return S.Wait("FineOrdine", r => r.Trim() == "FineOrdine");
+            return S.WaitPage("FineOrdine");
         }
     }
 }

@@ -52,9 +52,9 @@ namespace ObneLin.Tests
             var giorno = Prova.Giorno();
             p.S.Tap("Taglio uomo");
             p.S.Tap("Avanti");
-            p.S.Wait("PrenotaData", r => r.Trim() == "PrenotaData");
+            p.S.WaitPage("PrenotaData");
             p.S.Tap(giorno.ToString("D", Italiano));
-            p.S.Wait("PrenotaSceltaPostazione", r => r.Trim() == "PrenotaSceltaPostazione");
+            p.S.WaitPage("PrenotaSceltaPostazione");
             p.S.Tap("Giulia");
             p.S.Tap("Button: 11:00");
             p.S.Tap("Button: Conferma");
@@ -69,12 +69,12 @@ namespace ObneLin.Tests
         {
             using var p = Ordine("CHCOQUOR");
             var giorno = Prova.Giorno();
-            p.S.Wait("PrenotaSceltaPostazione", r => r.Trim() == "PrenotaSceltaPostazione");
+            p.S.WaitPage("PrenotaSceltaPostazione");
             p.S.Tap("Luca");
-            p.S.Wait("Prenota", r => r.Trim() == "Prenota");
+            p.S.WaitPage("Prenota");
             // No multiple choice in this order: the service goes on at once.
             p.S.Tap("Taglio uomo");
-            p.S.Wait("PrenotaData", r => r.Trim() == "PrenotaData");
+            p.S.WaitPage("PrenotaData");
             p.S.Tap(giorno.ToString("D", Italiano));
             p.S.Tap("Button: 09:30");
             p.S.Tap("Button: Conferma");
@@ -90,10 +90,10 @@ namespace ObneLin.Tests
             var giorno = Prova.Giorno();
             p.S.Tap("Taglio uomo");
             p.S.Tap("Avanti");
-            p.S.Wait("PrenotaQuando", r => r.Trim() == "PrenotaQuando");
+            p.S.WaitPage("PrenotaQuando");
             p.S.Tap("Luca | " + giorno.ToString("ddd dd/MM", Italiano));
             p.S.Tap("Button: 16:00");
-            p.S.Wait("PrenotaConferma", r => r.Trim() == "PrenotaConferma");
+            p.S.WaitPage("PrenotaConferma");
             p.S.Tap("Button: Conferma");
 
             var prenotazione = Assert.Single(p.Nuove);
@@ -115,7 +115,7 @@ namespace ObneLin.Tests
             Assert.DoesNotContain("Button: <<", p.S.Wait("Label: Oggi"));
             // The first free time of the three days.
             p.S.Tap("Button: 09:00");
-            p.S.Wait("PrenotaConferma", r => r.Trim() == "PrenotaConferma");
+            p.S.WaitPage("PrenotaConferma");
             p.S.Tap("Button: Conferma");
 
             var prenotazione = Assert.Single(p.Nuove);
@@ -151,7 +151,7 @@ namespace ObneLin.Tests
             // The last card (Giulia, the day added) and its 12:00.
             var aggiunta = "item: Giulia | " + giorno.ToString("ddd dd/MM", Italiano);
             p.S.Run("tap " + Session.Number(Carta(p.S.Wait(aggiunta), aggiunta), "Button: 12:00"));
-            Assert.Contains(giorno.ToString("dddd dd MMMM yyyy", Italiano), p.S.Wait("PrenotaConferma", r => r.Trim() == "PrenotaConferma"));
+            Assert.Contains(giorno.ToString("dddd dd MMMM yyyy", Italiano), p.S.WaitPage("PrenotaConferma"));
             p.S.Tap("Button: Conferma");
 
             var prenotazione = p.Nuove.Single(x => x.ID_Cliente == 88);
@@ -174,7 +174,7 @@ namespace ObneLin.Tests
                 if (visita > 0)
                     p.S.Run("back");
                 p.S.Tap("Non trovi l'ora che cerchi?");
-                Assert.Single(p.S.Wait("PopUpSeSiLibera", r => r.Trim() == "PopUpSeSiLibera").Split('\n'), r => r.Contains("Button: Tutte"));
+                Assert.Single(p.S.WaitPage("PopUpSeSiLibera").Split('\n'), r => r.Contains("Button: Tutte"));
             }
             Assert.Contains("[alert] Avvisami se si libera: 10:00", p.S.Tap("Button: 10:00"));
             p.S.Run("answer OK");

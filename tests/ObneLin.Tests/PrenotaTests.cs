@@ -81,7 +81,7 @@ namespace ObneLin.Tests
             p.S.Tap("Taglio uomo");
             Assert.Contains("1 Scelta Per € 15,00 / 00:30", p.S.Run("show"));
             p.S.Tap("Avanti");
-            Assert.Contains("QUALSIASI", p.S.Wait("PrenotaSceltaPostazione", r => r.Trim() == "PrenotaSceltaPostazione"));
+            Assert.Contains("QUALSIASI", p.S.WaitPage("PrenotaSceltaPostazione"));
             p.S.Tap("Marco");
             p.S.Wait("Puoi prenotare fino a " + DateTime.Today.AddDays(60).ToString("ddd dd MMMM yyyy", Italiano));
             p.S.Tap(giorno.ToString("D", Italiano));
@@ -147,7 +147,7 @@ namespace ObneLin.Tests
             var giorno = Prova.Giorno();
             p.S.Tap("Taglio uomo");
             p.S.Tap("Avanti");
-            Assert.Contains("Postazione-1-Foto.png", p.S.Wait("PrenotaSceltaPostazioneConFoto", r => r.Trim() == "PrenotaSceltaPostazioneConFoto"));
+            Assert.Contains("Postazione-1-Foto.png", p.S.WaitPage("PrenotaSceltaPostazioneConFoto"));
             p.S.Tap("Marco");
             p.ScegliData(giorno);
             p.S.Tap("Button: 11:00");

@@ -19,8 +19,8 @@ namespace ObneLin.Tests
             Thread.Sleep(2200);
             Assert.Single(p.S.Wait("Button: 09:00").Split('\n'), r => r.Contains("Grid: Tutte"));
             p.S.Tap("Button: 09:00");
-            p.S.Wait("PrenotaConferma", r => r.Trim() == "PrenotaConferma");
-            p.S.Wait("PrenotaData", r => r.Trim() == "PrenotaData");
+            p.S.WaitPage("PrenotaConferma");
+            p.S.WaitPage("PrenotaData");
             Assert.Empty(p.Nuove);
         }
     }

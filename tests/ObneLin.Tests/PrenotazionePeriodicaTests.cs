@@ -80,7 +80,7 @@ namespace ObneLin.Tests
             Assert.Contains("N. " + attese.Length, Periodo(p));
             p.S.Tap("Button: Personale");
             p.S.Tap("Lavoro");
-            Assert.Contains("Button: Lavoro", p.S.Wait("PrenotazionePeriodicaConferma", r => r.Trim() == "PrenotazionePeriodicaConferma"));
+            Assert.Contains("Button: Lavoro", p.S.WaitPage("PrenotazionePeriodicaConferma"));
             var fatto = p.S.Tap("Button: Conferma prenotazione");
             Assert.Contains("Confermate " + (attese.Length - 1) + " su " + attese.Length + " Prenotazioni!", fatto);
             var eventi = p.S.Run("answer OK");

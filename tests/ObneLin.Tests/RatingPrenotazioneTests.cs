@@ -59,7 +59,7 @@ namespace ObneLin.Tests
             Assert.Equal(-1, p.RatingAttenzioneEsigenzeCliente);
 
             // Nothing left to rate: the page leaves for MainPage and sends no rating.
-            var dopo = ApriNotifica(c, prossima) + c.S.Wait("MainPage", r => r.Trim() == "MainPage");
+            var dopo = ApriNotifica(c, prossima) + c.S.WaitPage("MainPage");
             Assert.DoesNotContain("ScriviRating", dopo);
         }
     }

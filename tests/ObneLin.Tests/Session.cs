@@ -88,8 +88,11 @@ namespace ObneLin.Tests
         public string Open(string entry, string page)
         {
             Tap(entry);
-            return Wait(page, r => r.Trim() == page);
+            return WaitPage(page);
         }
+
+        /// <summary>`show` until a line is the page's name alone, as the first line of `show` names the page on top.</summary>
+        public string WaitPage(string page) => Wait(page, r => r.Trim() == page);
 
         /// <summary>The number of the first line of a `show` that has the text (and fits).</summary>
         public static string Number(string shown, string text, Func<string, bool> fits = null) =>

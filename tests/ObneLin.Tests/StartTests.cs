@@ -13,7 +13,7 @@ namespace ObneLin.Tests
             using var s = new Session();
             var started = s.Start();
             Assert.Contains("[licence] Syncfusion licence key not valid", started);
-            var page = s.Wait("FirstPage", r => r.Trim() == "FirstPage");
+            var page = s.WaitPage("FirstPage");
             Assert.Contains("Numero di cellulare", page);
             Assert.Contains("Button: Registrati", page);
         }
@@ -24,7 +24,7 @@ namespace ObneLin.Tests
             using var s = new Session();
             s.SaveCustomer(77, 9, 1234);
             s.Start();
-            s.Wait("FirstPage", r => r.Trim() == "FirstPage");
+            s.WaitPage("FirstPage");
         }
 
         [Fact]
