@@ -250,9 +250,9 @@ namespace ObneLin.ViewModels
             App.nuovoOrdine.cliente.ID = App.ID_Cliente;
 
             // The delivery mode comes from comparing the localized label. Any choice other than
-            // electronic payment means pickup in store. This throws if no option was offered,
-            // because the selection is then null.
-            if (PagamentoMerceSelezionato.Descrizione == ObneLin.Resources.AppResources.PagamentoElettronico)
+            // electronic payment means pickup in store, as does no selection when no option was
+            // offered.
+            if (PagamentoMerceSelezionato?.Descrizione == ObneLin.Resources.AppResources.PagamentoElettronico)
             {
                 App.nuovoOrdine.cliente.RitiroInNegozio = false;
             }
