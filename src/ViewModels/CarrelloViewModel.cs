@@ -339,12 +339,21 @@ namespace ObneLin.ViewModels
             var policy = Policy.Handle<System.Net.WebException>()
                 .Or<HttpRequestException>()
                 .Or<TimeoutException>()
+                .Or<TaskCanceledException>()
                 .WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)));
 
-            return await policy.ExecuteAsync(async () =>
+            try
             {
-                return await LeggiDisponibilitaArticoli2();
-            });
+                return await policy.ExecuteAsync(async () =>
+                {
+                    return await LeggiDisponibilitaArticoli2();
+                });
+            }
+            catch (Exception)
+            {
+                // Once the retries run out the caller gets null, as for any other failure.
+                return null;
+            }
         }
         private async Task<List<ArticoloVerificato>> LeggiDisponibilitaArticoli2()
         {
@@ -377,6 +386,8 @@ namespace ObneLin.ViewModels
 
                         var response = await client.PostAsync(string.Format(url), content);
 
+                        response.EnsureSuccessStatusCode();
+
                         var responseString = await response.Content.ReadAsStringAsync();
 
                         risultato = responseString;
@@ -391,10 +402,17 @@ namespace ObneLin.ViewModels
             // Cleared on success and on failure alike, because the catch does not return early.
             IsWaiting = false;
 
-            // Any exception ends up as null, which the caller reports as missing stock data.
+            // Network, HTTP and timeout failures are thrown again so the retry policy sees them.
+            // Any other exception ends up as null, which the caller reports as missing stock data.
             if (error != null)
             {
                 Analytics.TrackEvent("Carrello | LeggiDisponibilitaArticoli2 | KO");
+                if (error is System.Net.WebException || error is HttpRequestException ||
+                    error is TimeoutException || error is TaskCanceledException)
+                {
+                    throw error;
+                }
+
                 return null;
             }
             
