@@ -112,6 +112,8 @@ namespace ObneLin.ViewModels
             }
 
             Show("un attimo...");
+            try
+            {
             await Task.Delay(200);
             // ChiediSAS must run before App.StorageConnection is read below.
             await LeggiInformazioniMancanti.ChiediSAS("R");
@@ -150,8 +152,8 @@ namespace ObneLin.ViewModels
 
                 }
             }
-            // Every branch calls Hide. An exception thrown before this point leaves the loader on
-            // screen.
+            // Every branch calls Hide. An exception thrown before this point also hides the
+            // loader.
             if (ListaFoto != null)
             {
                 if (ListaFoto.Count > 0)
@@ -173,6 +175,12 @@ namespace ObneLin.ViewModels
                 IsVisibleListaFoto = false;
                 
                 Hide();
+            }
+            }
+            catch
+            {
+                Hide();
+                throw;
             }
         }
 
