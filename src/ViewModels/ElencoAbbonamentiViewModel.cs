@@ -123,7 +123,7 @@ namespace ObneLin.ViewModels
         public async Task CreateList()
         {
             Microsoft.AppCenter.Analytics.Analytics.TrackEvent($"ElencoGiftCards | CreateList ");
-            ListaDaVisualizzareCompleta = await LeggiListaAbbonamenti();
+            ListaDaVisualizzareCompleta = await LeggiListaAbbonamenti() ?? new ObservableCollection<AbbonamentiGiftCardCliente>();
             // A null list (failed request) and an empty list both lead to the same "none found"
             // alert and the empty state.
             if (ListaDaVisualizzareCompleta != null)
@@ -409,6 +409,7 @@ namespace ObneLin.ViewModels
                     keyValues.Add("id_cliente", App.ID_Cliente.ToString());
                     var httpContent = new StringContent(JsonConvert.SerializeObject(keyValues), Encoding.UTF8, "application/json");
                     HttpResponseMessage apiResponse = await client.PostAsync(String.Format(url), httpContent);
+                    apiResponse.EnsureSuccessStatusCode();
                     var response = apiResponse.Content;
                     esitoRichiesta = await response.ReadAsStringAsync();
                 }
