@@ -128,6 +128,9 @@ namespace ObneLin.ViewModels
         {
             Analytics.TrackEvent("ElencoAbbonamenti | Filtra ");
 
+            if (ListaDaVisualizzareCompleta == null)
+                return;
+
             IsWaiting = true;
 
             if (TestoRicerca != null)
@@ -419,6 +422,7 @@ namespace ObneLin.ViewModels
             IsWaiting = true;
             Exception error = null;
             string risultato = "";
+            ObservableCollection<AbbonamentiGiftCardCliente> lista = null;
 
             try
             {
@@ -446,6 +450,7 @@ namespace ObneLin.ViewModels
                     StringContent data = new StringContent(JsonConvert.SerializeObject(values), System.Text.Encoding.UTF8, "application/json");
 
                     risultato = await (await client.PostAsync(url, data)).Content.ReadAsStringAsync();
+                    lista = JsonConvert.DeserializeObject<ObservableCollection<AbbonamentiGiftCardCliente>>(risultato);
                 }
             }
             catch (Exception e)
@@ -465,7 +470,7 @@ namespace ObneLin.ViewModels
             }
             else
             {
-                return JsonConvert.DeserializeObject<ObservableCollection<AbbonamentiGiftCardCliente>>(risultato);
+                return lista;
             }
         }
     }
