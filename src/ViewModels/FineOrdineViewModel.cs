@@ -73,8 +73,8 @@ namespace ObneLin.ViewModels
         {
             Analytics.TrackEvent("InviaEmailOrdine");
 
-            // Up to 5 retries with waits of 2, 4, 8, 16 and 32 s; the inner method catches all
-            // exceptions, so the retry is not triggered.
+            // Up to 5 retries with waits of 2, 4, 8, 16 and 32 s; the inner method lets these
+            // network exceptions through, and a send that still fails yields an empty string.
             var retryPolicy = Policy
                 .Handle<System.Net.WebException>()
                 .Or<System.Net.Http.HttpRequestException>()
@@ -82,9 +82,9 @@ namespace ObneLin.ViewModels
                 .WaitAndRetryAsync(5,
                     retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)));
 
-            var res = await retryPolicy.ExecuteAsync(async () => await InviaEmailOrdine2());
+            var res = await retryPolicy.ExecuteAndCaptureAsync(async () => await InviaEmailOrdine2());
 
-            return res;
+            return res.Outcome == OutcomeType.Successful ? res.Result : "";
         }
 
 
@@ -112,7 +112,7 @@ namespace ObneLin.ViewModels
                     risultato = await response.Content.ReadAsStringAsync();
                 }
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is System.Net.WebException || ex is HttpRequestException || ex is TimeoutException))
             {
                 error = ex;
             }
