@@ -76,7 +76,15 @@ namespace ObneLin.ViewModels
                     }
                     // Each photo costs one existence request, and missing numbers are skipped. So
                     // if photo 03 is missing, 04 is still shown.
-                    var tempoFoto = await container.GetBlobClient(nomefoto).ExistsAsync();
+                    bool tempoFoto = false;
+                    try
+                    {
+                        tempoFoto = await container.GetBlobClient(nomefoto).ExistsAsync();
+                    }
+                    catch (Exception)
+                    {
+                        tempoFoto = false;
+                    }
                     if (tempoFoto)
                     {
                         // The displayed URL is built on a fixed base address rather than on the
