@@ -133,7 +133,7 @@ namespace ObneLin.ViewModels
             }
             // The old items are cleared before reloading, so the previous period's bookings do not
             // stay on screen while the new request runs.
-            ListaDaVisualizzare.Clear();
+            ListaDaVisualizzare = new List<PrenotazioneInChiaro>();
             this.CreateList();
         }
         public void GoBack()
@@ -285,7 +285,7 @@ namespace ObneLin.ViewModels
                 {
                     // Each booking goes through the bulk path of ScriviDati, which skips the
                     // per-item confirmation and its own refresh.
-                    _ = ScriviDati(elem, true);
+                    await ScriviDati(elem, true);
                 }
                 Refresh();
             }
@@ -513,6 +513,7 @@ namespace ObneLin.ViewModels
             // overlapping taps do not fire parallel requests or overwrite the list out of order.
             if (this.isWorking) return;
             this.isWorking = true;
+            bool passato = ListaOrdinamenti[0].IsActive;
 
             Microsoft.AppCenter.Analytics.Analytics.TrackEvent("GestionePrenotazioni | CreateList");
 
@@ -554,6 +555,9 @@ namespace ObneLin.ViewModels
             // The flag is cleared only at the end, so the next CreateList can run once this load
             // has finished.
             this.isWorking = false;
+            // A period chosen while this load ran was refused by the guard, so it is loaded now.
+            if (ListaOrdinamenti[0].IsActive != passato)
+                await CreateList();
                
         }
 
@@ -645,7 +649,15 @@ namespace ObneLin.ViewModels
 
             // The body is deserialized as is. An empty JSON array yields an empty list, which
             // CreateList also treats as the empty state.
-            return JsonConvert.DeserializeObject<List<PrenotazioneInChiaro>>(risultato);
+            try
+            {
+                return JsonConvert.DeserializeObject<List<PrenotazioneInChiaro>>(risultato);
+            }
+            catch (JsonException)
+            {
+                Microsoft.AppCenter.Analytics.Analytics.TrackEvent("GestionePrenotazioni | CreateList | KO");
+                return null;
+            }
         }
         /// <summary>
         /// Removes the device calendar event saved for a booking. Every exception is swallowed, so
