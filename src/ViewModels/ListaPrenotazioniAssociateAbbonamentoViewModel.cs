@@ -299,8 +299,9 @@ namespace ObneLin.ViewModels
                     // no placeholders.
                     Uri uri = new Uri(string.Format(urlKey, string.Empty));
                     var response = await client.PostAsync(uri, content);
-                    // The body is read whatever the status code is. An error response is then
-                    // handed to JSON deserialization as if it were a list.
+                    // A non-success status throws here and is handled below as an error, so only
+                    // a success body is handed to JSON deserialization.
+                    response.EnsureSuccessStatusCode();
                     risultato = await response.Content.ReadAsStringAsync();
                 }
             }
