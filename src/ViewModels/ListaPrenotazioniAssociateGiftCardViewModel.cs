@@ -149,6 +149,11 @@ namespace ObneLin.ViewModels
         private async void Filtra(string paramData)
         {
             Analytics.TrackEvent("ElencoAbbonamenti | Filtra ");
+            if (ListaDaVisualizzareCompleta == null)
+            {
+                ListaIsEmpty = true;
+                return;
+            }
             IsWaiting = true;
             if (TestoRicerca != null)
             {
@@ -213,8 +218,17 @@ namespace ObneLin.ViewModels
             // the cache here has no effect on what is stored.
             string key = "LeggiListaPrenotazioniAssociateGiftCard" + "|" + App.ID_Barbiere.ToString();
             Barrel.Current.Empty(key);
-            await CreateList();
-            IsRefreshing = false;
+            try
+            {
+                await CreateList();
+            }
+            catch (Exception)
+            {
+            }
+            finally
+            {
+                IsRefreshing = false;
+            }
         }
 
         private async Task<ObservableCollection<PrenotazioniAssociateAbbonamentoGiftCard>> LeggiListaPrenotazioniAssociateGiftCard()
@@ -245,8 +259,8 @@ namespace ObneLin.ViewModels
 
         /// <summary>
         /// The function key is fetched for this URL and sent in the x-functions-key header. The
-        /// body is {"id":"&lt;id&gt;"}, with the id as a string. The response is read whatever its
-        /// status code.
+        /// body is {"id":"&lt;id&gt;"}, with the id as a string. A non-success status counts as a
+        /// failure.
         /// </summary>
         private async Task<ObservableCollection<PrenotazioniAssociateAbbonamentoGiftCard>> LeggiListaPrenotazioniAssociateGiftCard2()
         {
@@ -266,6 +280,7 @@ namespace ObneLin.ViewModels
                     var stringcontent = new StringContent(
                             JsonConvert.SerializeObject(tbd), Encoding.UTF8, "application/json");
                     HttpResponseMessage response = await client.PostAsync(string.Format(URLWEBAPI), stringcontent);
+                    response.EnsureSuccessStatusCode();
                     risultato = await response.Content.ReadAsStringAsync();
                 }
             }
@@ -276,7 +291,7 @@ namespace ObneLin.ViewModels
             IsWaiting = false;
 
             // On failure the user sees an alert and null is returned, which CreateList treats as
-            // an empty list. If the response body is not a JSON array, DeserializeObject throws
+            // an empty list. If a success body is not a JSON array, DeserializeObject throws
             // instead.
             if (_error != null)
             {
