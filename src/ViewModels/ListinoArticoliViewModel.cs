@@ -368,9 +368,9 @@ namespace ObneLin.ViewModels
             Analytics.TrackEvent("ListinoArticoli | CreateList");
             ListaDaVisualizzareCompleta = await LeggiArticoli() ?? new ObservableCollection<Articolo>();
 
-            // With an empty catalogue FiltraEOrdina is not run. ListaDaVisualizzare and
-            // IsEmptyList then keep whatever they held before this refresh.
-            if (ListaDaVisualizzareCompleta != null && ListaDaVisualizzareCompleta.Count > 0)// ci sono record da selezionare
+            // FiltraEOrdina also runs with an empty catalogue, so ListaDaVisualizzare and
+            // IsEmptyList always match the result of this refresh.
+            if (ListaDaVisualizzareCompleta != null)// ci sono record da selezionare
             {                
                 FiltraEOrdina("");
             }
@@ -622,16 +622,15 @@ namespace ObneLin.ViewModels
 
             // Retries on WebException, HttpRequestException or TimeoutException. There are up to 5
             // retries after the first attempt, each waiting 2^attempt seconds: 2, 4, 8, 16 and 32
-            // s, so about 62 s in all before the last try. Other exception types go straight to
-            // the caller.
-            return await Policy
+            // s, so about 62 s in all before the last try. A failure left after that gives null.
+            return (await Policy
             .Handle<System.Net.WebException>()
             .Or<System.Net.Http.HttpRequestException>()
             .Or<TimeoutException>()          
             .WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
-            .ExecuteAsync(async () =>
+            .ExecuteAndCaptureAsync(async () =>
                 await LeggiArticoli2()
-            );
+            )).Result;
         }
 
         private async Task<ObservableCollection<Articolo>> LeggiArticoli2()
@@ -642,7 +641,8 @@ namespace ObneLin.ViewModels
             string risultato = "";
 
             // Any exception from the key lookup, the POST or reading the body is caught here and
-            // recorded in error. The caller then gets null instead of an exception.
+            // recorded in error. Network and timeout errors are rethrown so the retry policy can
+            // handle them; for any other error the caller gets null instead of an exception.
             try
             {
                 using (HttpClient client = new HttpClient())
@@ -678,6 +678,10 @@ namespace ObneLin.ViewModels
             if (error != null)
             {
                 Analytics.TrackEvent("ListinoArticoli | CreateList | KO");
+                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
+                {
+                    System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(error).Throw();
+                }
                 return null;
             }
             // A body of "null" deserializes to null. CreateList turns that into an empty list.
