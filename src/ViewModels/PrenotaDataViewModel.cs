@@ -642,6 +642,7 @@ namespace ObneLin.ViewModels
             DateTime giornoRiferimento = DateTime.Today;
             int nGiorniProvati = 0;
             string descrizione = "";
+            DateTime dataLimite = (await LeggiInformazioniMancanti.LeggiDataUltimaDisponibilita("")).Date;
 
             Show("un attimo...");
             await Task.Delay(200);
@@ -694,7 +695,7 @@ namespace ObneLin.ViewModels
                     }
                     giornoRiferimento = giornoRiferimento.AddDays(1);
 
-                } while (nGiorniProvati < 3);
+                } while (nGiorniProvati < 3 && giornoRiferimento <= dataLimite && NetworkCheck.IsInternet());
 
                 // The search runs a second time with the "B" and "T" services swapped. A day is
                 // offered if the bundle fits in either order. ChiediFasceDisponibiliPacchetto
@@ -750,7 +751,7 @@ namespace ObneLin.ViewModels
 
                     giornoRiferimento = giornoRiferimento.AddDays(1);
 
-                } while (nGiorniProvati < 3);
+                } while (nGiorniProvati < 3 && giornoRiferimento <= dataLimite && NetworkCheck.IsInternet());
 
                 // Puts the two services back in their original places. Later pages receive
                 // ElencoPrestazioni, so they must see the order the customer chose.
@@ -799,7 +800,7 @@ namespace ObneLin.ViewModels
                     }
                     giornoRiferimento = giornoRiferimento.AddDays(1);
 
-                } while (nGiorniProvati < 3);
+                } while (nGiorniProvati < 3 && giornoRiferimento <= dataLimite && NetworkCheck.IsInternet());
 
             }
             Hide();
@@ -874,7 +875,7 @@ namespace ObneLin.ViewModels
                 {
                     if (ElencoPrestazioni[iPrestazione].ID > 0)
                     {
-                        var temp = (await LeggiFasceDisponibiliPacchetto1(ElencoPrestazioni[iPrestazione].ID, ElencoPrestazioni[iPrestazione].ID_PostazionePerRiga, DataDaVerificare, true)).FirstOrDefault(s => s.Inizio == fineFasciaPrecedente);
+                        var temp = (await LeggiFasceDisponibiliPacchetto1(ElencoPrestazioni[iPrestazione].ID, ElencoPrestazioni[iPrestazione].ID_PostazionePerRiga, DataDaVerificare, true))?.FirstOrDefault(s => s.Inizio == fineFasciaPrecedente);
 
                         // One missing link is enough to drop the whole start time. It is marked
                         // inactive and filtered out below.
