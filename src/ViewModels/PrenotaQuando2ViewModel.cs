@@ -61,6 +61,8 @@ namespace ObneLin.ViewModels
 
         List<string> _elencoKeyPacchettoDaCancellare = new List<string>();
 
+        private readonly System.Threading.SemaphoreSlim _semaforoPacchetto = new System.Threading.SemaphoreSlim(1, 1);
+
         public string _Nome_ClienteCheStaPrenotando;
         public string data1Descrizione;
         public string data2Descrizione;
@@ -637,7 +639,7 @@ namespace ObneLin.ViewModels
             // choice covering the whole day.
             var ListaDaVisualizzareCompleta = new ObservableCollection<FasciaConNPostazioni>();
 
-            ListaDaVisualizzareCompleta = await LeggiFasceOccupate(Data);
+            ListaDaVisualizzareCompleta = await LeggiFasceOccupate(Data) ?? new ObservableCollection<FasciaConNPostazioni>();
 
             var itemF = new FasciaConNPostazioni();
 
@@ -719,8 +721,8 @@ namespace ObneLin.ViewModels
 
                 // Copies of the neighbouring lists are taken, so each column gets its own
                 // collection instance.
-                Data3ListaDisponibili = new ObservableCollection<FasciaConNPostazioni>(Data2ListaDisponibili);
-                Data2ListaDisponibili = new ObservableCollection<FasciaConNPostazioni>(Data1ListaDisponibili);
+                Data3ListaDisponibili = Data2ListaDisponibili == null ? null : new ObservableCollection<FasciaConNPostazioni>(Data2ListaDisponibili);
+                Data2ListaDisponibili = Data1ListaDisponibili == null ? null : new ObservableCollection<FasciaConNPostazioni>(Data1ListaDisponibili);
 
                 if (ElencoPrestazioni[0].ID_PostazionePerRiga > 0)
                 {
@@ -785,8 +787,8 @@ namespace ObneLin.ViewModels
 
             AssegnaDescrizioneDate();
 
-            Data1ListaDisponibili = new ObservableCollection<FasciaConNPostazioni>(Data2ListaDisponibili);
-            Data2ListaDisponibili = new ObservableCollection<FasciaConNPostazioni>(Data3ListaDisponibili);
+            Data1ListaDisponibili = Data2ListaDisponibili == null ? null : new ObservableCollection<FasciaConNPostazioni>(Data2ListaDisponibili);
+            Data2ListaDisponibili = Data3ListaDisponibili == null ? null : new ObservableCollection<FasciaConNPostazioni>(Data3ListaDisponibili);
 
             if (ElencoPrestazioni[0].ID_PostazionePerRiga > 0)
             {
@@ -879,6 +881,13 @@ namespace ObneLin.ViewModels
         /// </summary>
         public async void GoBack()
         {
+            if (TimerIsActive == true)
+            {
+                _stopwatchRefresh.Stop();
+            }
+
+            SignalRExit();
+
             ListaStepsDaVisualizzare[App.NStepPrenotazione].Descrizione = "";
             ListaStepsDaVisualizzare[App.NStepPrenotazione].Colore = Color.Black;
             ListaStepsDaVisualizzare[App.NStepPrenotazione].Opacity = 0.5f;
@@ -1385,6 +1394,11 @@ namespace ObneLin.ViewModels
 
             if (_tempB != null && _tempT != null)
             {
+                // Package searches with both orderings run one at a time, because the shared
+                // list is temporarily reordered below.
+                await _semaforoPacchetto.WaitAsync();
+                try
+                {
                 var indiceB = ElencoPrestazioni.IndexOf(_tempB);
                 var indiceT = ElencoPrestazioni.IndexOf(_tempT);
 
@@ -1541,6 +1555,11 @@ namespace ObneLin.ViewModels
                 // Union relies on the slot objects' equality. Results from both orderings are
                 // merged and sorted by start time for display.
                 ListaDaVisualizzareCompleta = new ObservableCollection<FasciaConNPostazioni>(_listaPrimoTentativo.Union(_listaSecondoTentativo).ToList().OrderBy(temp => temp.Inizio));
+                }
+                finally
+                {
+                    _semaforoPacchetto.Release();
+                }
             }
             else
             {
@@ -1652,7 +1671,7 @@ namespace ObneLin.ViewModels
                 _elencoKeyPacchettoDaCancellare.Add(key);
             }
 
-            return listaDaRestituire;
+            return listaDaRestituire ?? new ObservableCollection<FasciaConNPostazioni>();
         }
 
         private async Task<ObservableCollection<FasciaConNPostazioni>> LeggiFasceDisponibiliPacchetto2(int id_prestazione, int id_postazione, DateTime Data)
@@ -1908,12 +1927,14 @@ namespace ObneLin.ViewModels
                 if(ElencoPrestazioni.Count == 0)
                 {
                     await _navigationService.GoBackAsync();
+                    return;
                 }
 
             }
             else
             {
                 await _navigationService.GoBackAsync();
+                return;
             }
 
             if (parameters.ContainsKey("ID_ClienteCheStaPrenotando"))
@@ -1923,6 +1944,7 @@ namespace ObneLin.ViewModels
             else
             {
                 await _navigationService.GoBackAsync();
+                return;
             }
 
             if (parameters.ContainsKey("Nome_ClienteCheStaPrenotando"))
