@@ -281,11 +281,10 @@ namespace ObneLin.ViewModels
             }
             else
             {
-                // Neither call is awaited, so both requests run at once. ChiediFasceOccupate
-                // filters against ListaDisponibili, which may still hold the previous day's list
-                // when the busy list arrives first.
-                ChiediFasceDisponibili();
-                ChiediFasceOccupate();
+                // The free slots are loaded first, so ChiediFasceOccupate filters against the
+                // ListaDisponibili of the selected day.
+                await ChiediFasceDisponibili();
+                await ChiediFasceOccupate();
             }
         }
 
@@ -663,9 +662,9 @@ namespace ObneLin.ViewModels
                         IsVisibleClockBlack = false;
                     }
 
-                    // Only an exact 0 triggers a reset. A tick landing past zero, for example a
-                    // jump from 1 to -1, skips it, and the countdown then keeps going negative.
-                    if (Time == 0)
+                    // Reaching or passing zero triggers a reset, so a tick landing past zero, for
+                    // example a jump from 1 to -1, still resets the countdown.
+                    if (Time <= 0)
                     {
                         TimerTextColor = Color.FromHex("#FFFFFF");
                         ColoreTestoTimer = Color.Black;
