@@ -380,7 +380,7 @@ namespace ObneLin.ViewModels
                     var dict = new Dictionary<string, string>();
                     url = "https://functionapp.example/api/ListaPostazioniPerPrestazione";
                     client.DefaultRequestHeaders.Add("x-functions-key", await LeggiInformazioniMancanti.RecuperaKey(url));
-                    var prestazioneScelta = ElencoPrestazioniScelte[0];
+                    var prestazioneScelta = ElencoPrestazioniScelte.FirstOrDefault();
                     dict.Add("id_prestazione", id_Prestazione.ToString());
                     var content = new StringContent(JsonConvert.SerializeObject(dict), Encoding.UTF8, "application/json");
                     var resp = await client.PostAsync(String.Format(url), content);
@@ -481,11 +481,11 @@ namespace ObneLin.ViewModels
                 }
                 else if (paramData.Descrizione == AppResources.PiuRecente)
                 {
-                    ListaDaVisualizzare = new ObservableCollection<Prestazione>(ListaDaVisualizzare.OrderBy(item => item.DataUltimaPrenotazione).ThenBy(item => item.Descrizione));
+                    ListaDaVisualizzare = new ObservableCollection<Prestazione>(ListaDaVisualizzare.OrderByDescending(item => item.DataUltimaPrenotazione).ThenBy(item => item.Descrizione));
                 }
                 else if (paramData.Descrizione == AppResources.PiuUsato)
                 {
-                    ListaDaVisualizzare = new ObservableCollection<Prestazione>(ListaDaVisualizzare.OrderBy(item => item.Numero).ThenBy(item => item.Descrizione));
+                    ListaDaVisualizzare = new ObservableCollection<Prestazione>(ListaDaVisualizzare.OrderByDescending(item => item.Numero).ThenBy(item => item.Descrizione));
                 }
             }
         }
@@ -551,6 +551,7 @@ namespace ObneLin.ViewModels
                     if (_listadavisualizzareCompleta.FirstOrDefault(s => s.Gruppo != "") != null)
                     {
                         _listaGruppi = new ObservableCollection<GruppoPrestazione>();
+                        ListaDaVisualizzare = new ObservableCollection<Prestazione>(_listadavisualizzareCompleta.OrderBy(item => item.NProg));
                         IsWaiting = true;
                         _listaGruppi = await LeggiInformazioniMancanti.LeggiGruppiPrestazioni(App.ID_Barbiere);
                         IsWaiting = false;
@@ -1059,7 +1060,7 @@ namespace ObneLin.ViewModels
                                 {
                                     ObservableCollection<Prestazione> _listadavisualizzareCompletaTemp = new ObservableCollection<Prestazione>();
                                     _listadavisualizzareCompletaTemp = await LeggiPrestazioni(id_prestazioneRiga, false);
-                                    prestazione = _listadavisualizzareCompletaTemp.FirstOrDefault(s => s.ID == id_prestazioneRiga);
+                                    prestazione = _listadavisualizzareCompletaTemp?.FirstOrDefault(s => s.ID == id_prestazioneRiga);
                                 }
                                 if (prestazione != null)
                                 {
@@ -1982,7 +1983,7 @@ namespace ObneLin.ViewModels
                                 }
                             }
                         }
-                        else
+                        else if (elencopp.Count == 1)
                         {
                             ListaStepsDaVisualizzare[App.NStepPrenotazione].Descrizione = elencopp[0].Descrizione;
                             ListaStepsDaVisualizzare[App.NStepPrenotazione].Colore = (Color)Xamarin.Forms.Application.Current.Resources["PrimaryColor"];
