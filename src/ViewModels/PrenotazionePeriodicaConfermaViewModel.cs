@@ -233,9 +233,9 @@ namespace ObneLin.ViewModels
         public void GoCalendario()
         {
 
-            // Throws if LeggiCalendari never filled the list, which happens when the user is not
-            // the customer or permission was not granted.
-            if (ElencoNomiCalendari.Count > 0)
+            // Does nothing if LeggiCalendari never filled the list, which happens when the user is
+            // not the customer or permission was not granted.
+            if (ElencoNomiCalendari is not null && ElencoNomiCalendari.Count > 0)
             {
                 var nav = new NavigationParameters();
                 nav.Add("Prestazioni", ElencoPrestazioni);
@@ -406,8 +406,8 @@ namespace ObneLin.ViewModels
         }
         /// <summary>
         /// Sends the series parameters and returns the bookings the server created, or null if the
-        /// call threw. An HTTP error status is not treated as a failure here; its body goes
-        /// straight to deserialization.
+        /// call threw or the reply is not valid JSON. An HTTP error status is not treated as a
+        /// failure here; its body goes straight to deserialization.
         /// </summary>
         async Task<List<PrenotazioneSemplice>> CreaPrenotazioni2()
         {
@@ -491,7 +491,15 @@ namespace ObneLin.ViewModels
                 return null;
             }
 
-            return JsonConvert.DeserializeObject<List<PrenotazioneSemplice>>(risultato);
+            try
+            {
+                return JsonConvert.DeserializeObject<List<PrenotazioneSemplice>>(risultato);
+            }
+            catch (JsonException)
+            {
+                Analytics.TrackEvent("PrenotazionePeriodicaConferma | CreaPrenotazioni2 | KO");
+                return null;
+            }
 
         }
         /// <summary>
