@@ -511,6 +511,7 @@ namespace ObneLin.ViewModels
                     var cont = new StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(it), System.Text.Encoding.UTF8, "application/json");
                     var resp = await client.PostAsync(url, cont);
                     string s = await resp.Content.ReadAsStringAsync();
+                    resp.EnsureSuccessStatusCode();
                     risultato = s;
                 }
 
@@ -533,7 +534,7 @@ namespace ObneLin.ViewModels
             }
             else
             {
-                // The response body is deserialized whatever the HTTP status.
+                // The response body is deserialized only after a success status.
                 return Newtonsoft.Json.JsonConvert.DeserializeObject<BarbiereOrari>(risultato);
             }
 
