@@ -16,6 +16,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Runtime.ExceptionServices;
 using System.Text;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
@@ -231,9 +232,19 @@ namespace ObneLin.ViewModels
             // from the service instead of offering this booking again within the hour it would
             // otherwise stay cached.
             Barrel.Current.Empty(futurepreno);
-            string risultato = await ScriviDati(ratingigiene, ratingrispettoappuntamenti, ratingdisponibilitacortesia, ratingattenzioneesigenzecliente);
-            // An empty result means ScriviDati2 caught an exception; in that case no alert is
-            // shown and the page does not navigate, leaving the user on the rating screen.
+            string risultato;
+            try
+            {
+                risultato = await ScriviDati(ratingigiene, ratingrispettoappuntamenti, ratingdisponibilitacortesia, ratingattenzioneesigenzecliente);
+            }
+            catch (Exception ex)
+            {
+                // A failed request is reported and the user stays on the rating screen to try again.
+                await Application.Current.MainPage.DisplayAlert(AppResources.ValutazionePrestazioneNonRiuscita, ex.Message, AppResources.AlertOK);
+                return;
+            }
+            // An empty result shows no alert and the page does not navigate, leaving the user on
+            // the rating screen.
             if (risultato != "")
             {
                 // The response body is matched by substring, so any reply containing "OK" counts
@@ -254,8 +265,8 @@ namespace ObneLin.ViewModels
         {
             Analytics.TrackEvent("RatingPrenotazione | ScriviDati");
             // Retries only on network, HTTP and timeout exceptions, up to 5 times with waits of 2,
-            // 4, 8, 16 and 32 seconds. ScriviDati2 catches every exception itself, so these
-            // retries only run if one escapes its try block.
+            // 4, 8, 16 and 32 seconds. ScriviDati2 rethrows the exceptions it catches, so these
+            // retries run on such failures.
             return await Policy.Handle<WebException>()
                 .Or<HttpRequestException>()
                 .Or<TimeoutException>()
@@ -314,8 +325,8 @@ namespace ObneLin.ViewModels
             if (error != null)
             {
                 Analytics.TrackEvent("RatingPrenotazione | ScriviDati2 | KO");
-                // Failure is reported as an empty string rather than an exception, and
-                // ScriviDatiDB treats that as "stay on the page".
+                // The exception is rethrown so the retry policy and ScriviDatiDB can handle it.
+                ExceptionDispatchInfo.Capture(error).Throw();
                 return "";
             }
             else
@@ -450,10 +461,18 @@ namespace ObneLin.ViewModels
             }
             else
             {
-                // A successful response whose body does not parse as a list will throw here,
-                // outside the try block.
-                var posts = JsonConvert.DeserializeObject<List<PrenotazioneInChiaro>>(risultato);
-                return posts;
+                // A successful response whose body does not parse as a list is treated as a
+                // failure and returns null.
+                try
+                {
+                    var posts = JsonConvert.DeserializeObject<List<PrenotazioneInChiaro>>(risultato);
+                    return posts;
+                }
+                catch (JsonException)
+                {
+                    Analytics.TrackEvent("RatingPrenotazione | LeggiProssimoR2 | KO");
+                    return null;
+                }
             }
         }
         #endregion
