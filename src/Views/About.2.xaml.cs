@@ -7,7 +7,7 @@ using Xamarin.Forms.Xaml;
 
 namespace ObneLin.Views {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public class About : ContentPage {
+    public partial class About : ContentPage {
         /// <summary>
         ///     Views.About
         /// </summary>
