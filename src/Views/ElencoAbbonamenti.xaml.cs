@@ -11,9 +11,18 @@ namespace ObneLin.Views
     public partial class ElencoAbbonamenti : ContentPage
     {
 
+        private object savedBindingContext;
+
         public ElencoAbbonamenti()
         {
             InitializeComponent();
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            if (BindingContext == null && savedBindingContext != null)
+                BindingContext = savedBindingContext;
         }
 
         protected override bool OnBackButtonPressed()
@@ -27,7 +36,8 @@ namespace ObneLin.Views
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
-            // Dropping the view model reference lets it be reclaimed once the page is left.
+            // Dropping the view model binding while the page is hidden; it is restored when the page appears again.
+            savedBindingContext = BindingContext ?? savedBindingContext;
             BindingContext = null;
             GC.Collect();
         }
