@@ -284,6 +284,7 @@ namespace ObneLin.Views
             var __bindBase72 = ((global::Xamarin.Forms.Xaml.IMarkupExtension<global::Xamarin.Forms.BindingBase>)__binding21).ProvideValue(null);
             __sbwb24.SetBinding(global::Xamarin.Forms.SearchBar.TextProperty, __bindBase72);
             __etc23.SetValue(global::Prism.Behaviors.EventToCommandBehavior.EventNameProperty, "TextChanged");
+            __etc23.SetValue(global::Prism.Behaviors.EventToCommandBehavior.EventArgsParameterPathProperty, "NewTextValue");
             __binding22.Path = "FiltroCommand";
             __binding22.TypedBinding = new global::Xamarin.Forms.Internals.TypedBinding<global::ObneLin.ViewModels.ElencoGiftCardViewModel, global::Prism.Commands.DelegateCommand<string>>(
                                            (global::ObneLin.ViewModels.ElencoGiftCardViewModel s) => ((global::Prism.Commands.DelegateCommand<string>)s.FiltroCommand, true),

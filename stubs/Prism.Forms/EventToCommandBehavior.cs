@@ -1,5 +1,6 @@
 // Stand-in for Prism.Forms' EventToCommandBehavior: when the named event of the view fires, runs Command with
-// CommandParameter; the behavior binds against the view's BindingContext (kept in step by BehaviorBase).
+// CommandParameter, else with the event args' property named by EventArgsParameterPath, else with the event args;
+// the behavior binds against the view's BindingContext (kept in step by BehaviorBase).
 using System;
 using System.Reflection;
 using System.Windows.Input;
@@ -47,6 +48,9 @@ namespace Prism.Behaviors
         public static readonly BindableProperty CommandParameterProperty =
             BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(EventToCommandBehavior));
 
+        public static readonly BindableProperty EventArgsParameterPathProperty =
+            BindableProperty.Create(nameof(EventArgsParameterPath), typeof(string), typeof(EventToCommandBehavior));
+
         EventInfo _event;
         Delegate _handler;
 
@@ -66,6 +70,12 @@ namespace Prism.Behaviors
         {
             get => GetValue(CommandParameterProperty);
             set => SetValue(CommandParameterProperty, value);
+        }
+
+        public string EventArgsParameterPath
+        {
+            get => (string)GetValue(EventArgsParameterPathProperty);
+            set => SetValue(EventArgsParameterPathProperty, value);
         }
 
         protected override void OnAttached() => Hook();
@@ -103,8 +113,13 @@ namespace Prism.Behaviors
         void OnEvent(object sender, EventArgs e)
         {
             var command = Command;
-            if (command != null && command.CanExecute(CommandParameter))
-                command.Execute(CommandParameter);
+            var parameter = CommandParameter;
+            if (parameter == null && !string.IsNullOrEmpty(EventArgsParameterPath))
+                parameter = e.GetType().GetRuntimeProperty(EventArgsParameterPath)?.GetValue(e);
+            else if (parameter == null && e != EventArgs.Empty)
+                parameter = e;
+            if (command != null && command.CanExecute(parameter))
+                command.Execute(parameter);
         }
     }
 }
