@@ -6,9 +6,19 @@ namespace ObneLin.Views
 {
     public partial class ElencoGiftCard : ContentPage
     {
+        private object _detachedContext;
+
         public ElencoGiftCard()
         {
             InitializeComponent();
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            if (BindingContext == null && _detachedContext != null)
+                BindingContext = _detachedContext;
+            _detachedContext = null;
         }
 
         protected override bool OnBackButtonPressed()
@@ -22,7 +32,8 @@ namespace ObneLin.Views
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
-            // Detaching the view model lets it be reclaimed.
+            // Detaching the view model while the page is hidden; it is reattached in OnAppearing.
+            _detachedContext = BindingContext ?? _detachedContext;
             BindingContext = null;
             GC.Collect();
         }
