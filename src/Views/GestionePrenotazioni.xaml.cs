@@ -8,6 +8,7 @@ namespace ObneLin.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class GestionePrenotazioni
     {
+        private GestionePrenotazioniViewModel _viewModel;
         public GestionePrenotazioni()
         {
             InitializeComponent();
@@ -28,11 +29,20 @@ namespace ObneLin.Views
             return true;
         }
 
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+
+            if (BindingContext == null && _viewModel != null)
+                BindingContext = _viewModel;
+        }
+
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
 
-            // Drops the page's reference to the view model.
+            // Detaches the view model while the page is hidden; OnAppearing restores it.
+            _viewModel = BindingContext as GestionePrenotazioniViewModel ?? _viewModel;
             this.BindingContext = null;
 
             GC.Collect();
