@@ -75,12 +75,12 @@ namespace ObneLin.Views
                 }
                 else
                 {
-                    art.CartInfo.Add(new Cart(
-                        cod,
-                        -1));
+                    var riga = art.CartInfo.FirstOrDefault(x => x.Cod == cod);
+                    if (riga != null)
+                        art.CartInfo.Remove(riga);
                 }
 
-                    // Shortcut visibility and the badge follow CartInfo.Count after the add.
+                    // Shortcut visibility and the badge follow CartInfo.Count after the change.
                     if (art.CartInfo.Count == 0)
                     {
                         art.IsVisibleCarrello = false;
