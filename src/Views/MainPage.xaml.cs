@@ -29,8 +29,8 @@ namespace ObneLin.Views
 
         /// <summary>
         /// Each shortcut has an image and a stack layout that share a lock: tapping either one
-        /// disables both, so it cannot be tapped again until it is re-enabled. Only the two popup
-        /// close handlers re-enable them.
+        /// disables both, so it cannot be tapped again until it is re-enabled. The two popup close
+        /// handlers re-enable them, and so does the page's return to view.
         /// </summary>
         public MainPage()
         {
@@ -62,8 +62,9 @@ namespace ObneLin.Views
         {
             var Vm = this.BindingContext;
 
-            // Nothing here re-enables the controls. One disabled before leaving the page is still
-            // disabled on return, until a popup is closed.
+            // Every control is re-enabled on return, so one disabled before leaving the page can
+            // be tapped again.
+            ClosePopupSocial_Tapped(this, EventArgs.Empty);
             base.OnAppearing();
         }
 
