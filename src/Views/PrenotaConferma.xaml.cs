@@ -25,6 +25,7 @@ namespace ObneLin.Views
             // Timer
             var labelTimer = new Label { HorizontalOptions = LayoutOptions.Center };
             labelTimer.SetBinding(Label.TextColorProperty, nameof(PrenotaConfermaViewModel.TimerTextColor));
+            labelTimer.SetBinding(Label.TextProperty, nameof(PrenotaConfermaViewModel.Time));
 
             var labelTimerNero = new Label { HorizontalOptions = LayoutOptions.Center };
             labelTimerNero.SetBinding(IsVisibleProperty, nameof(PrenotaConfermaViewModel.IsVisibleClockBlack));
