@@ -109,6 +109,7 @@ namespace ObneLin.Views
             searchBar.SetBinding(SearchBar.TextProperty, "TestoRicerca");
             var filterBehavior = new EventToCommandBehavior();
             filterBehavior.SetValue(EventToCommandBehavior.EventNameProperty, "TextChanged");
+            filterBehavior.SetValue(EventToCommandBehavior.EventArgsParameterPathProperty, "NewTextValue");
             filterBehavior.SetBinding(EventToCommandBehavior.CommandProperty, "FiltroCommand");
             searchBar.Behaviors.Add(filterBehavior);
             searchRow.Children.Add(searchBar);

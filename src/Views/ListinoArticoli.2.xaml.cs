@@ -295,7 +295,7 @@ namespace ObneLin.Views
 
         private static EventToCommandBehavior FilterBehavior()
         {
-            var behavior = new EventToCommandBehavior { EventName = "TextChanged" };
+            var behavior = new EventToCommandBehavior { EventName = "TextChanged", EventArgsParameterPath = "NewTextValue" };
             behavior.SetBinding(EventToCommandBehavior.CommandProperty, "FiltroCommand");
             return behavior;
         }
