@@ -1664,6 +1664,7 @@ namespace ObneLin.ViewModels
                 if (ElencoPrestazioni.Count == 0)
                 {
                     await _navigationService.GoBackAsync();
+                    return;
                 }
                 else if (ElencoPrestazioni.Count == 1)
                 {
@@ -1685,6 +1686,7 @@ namespace ObneLin.ViewModels
             else
             {
                 await _navigationService.GoBackAsync();
+                return;
             }
 
             if (parameters.ContainsKey("ID_ClienteCheStaPrenotando"))
@@ -1694,6 +1696,7 @@ namespace ObneLin.ViewModels
             else
             {
                 await _navigationService.GoBackAsync();
+                return;
             }
 
             if (parameters.ContainsKey("Data"))
@@ -1730,6 +1733,7 @@ namespace ObneLin.ViewModels
             else
             {
                 await _navigationService.GoBackAsync();
+                return;
             }
 
             if (parameters.ContainsKey("Fascia"))
@@ -1740,6 +1744,7 @@ namespace ObneLin.ViewModels
             else
             {
                 await _navigationService.GoBackAsync();
+                return;
             }
 
             if (parameters.ContainsKey("Nome_ClienteCheStaPrenotando"))

@@ -1093,19 +1093,22 @@ namespace ObneLin.ViewModels
                 if (ElencoPrestazioni.Count == 0)
                 {
                     await _navigationService.GoBackAsync();
+                    return;
                 }
             }
             else
             {
                 await _navigationService.GoBackAsync();
+                return;
             }
             if (parameters.ContainsKey("ID_ClienteCheStaPrenotando")) { _ID_ClienteCheStaPrenotando = (int)parameters["ID_ClienteCheStaPrenotando"]; }
             else
             {
                 await _navigationService.GoBackAsync();
+                return;
             }
             if (parameters.ContainsKey("Data")) { Data = (DateTime)parameters["Data"]; }
-            else { await _navigationService.GoBackAsync(); }
+            else { await _navigationService.GoBackAsync(); return; }
             if (parameters.ContainsKey("Nome_ClienteCheStaPrenotando")) { _Nome_ClienteCheStaPrenotando = parameters["Nome_ClienteCheStaPrenotando"].ToString(); }
             if (parameters.ContainsKey("Postazione")) { postazioneScelta = (Postazione)parameters["Postazione"]; }
             // The current step is highlighted with an empty text. Chips fills the text and GoBack

@@ -1152,11 +1152,13 @@ namespace ObneLin.ViewModels
                 if (ElencoPrestazioni.Count == 0)
                 {
                     await _navigationService.GoBackAsync();
+                    return;
                 }
             }
             else
             {
                 await _navigationService.GoBackAsync();
+                return;
             }
 
             if (parameters.ContainsKey("ID_ClienteCheStaPrenotando"))
@@ -1166,6 +1168,7 @@ namespace ObneLin.ViewModels
             else
             {
                 await _navigationService.GoBackAsync();
+                return;
             }
 
             if (parameters.ContainsKey("Nome_ClienteCheStaPrenotando"))

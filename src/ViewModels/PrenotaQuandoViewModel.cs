@@ -702,16 +702,18 @@ namespace ObneLin.ViewModels
             if (parameters.ContainsKey("Prestazioni"))
             {
                 ElencoPrestazioni = (ObservableCollection<Prestazione>)parameters["Prestazioni"];
-                // GoBackAsync does not stop this method. Initialization continues with an empty
-                // list, and the later slot requests rely on a non-empty one.
+                // An empty list sends the user back and ends initialization here, because the later
+                // slot requests rely on a non-empty one.
                 if (ElencoPrestazioni.Count == 0)
                 {
                     await _navigationService.GoBackAsync();
+                    return;
                 }
             }
             else
             {
                 await _navigationService.GoBackAsync();
+                return;
             }
             if (parameters.ContainsKey("ID_ClienteCheStaPrenotando"))
             {
@@ -720,6 +722,7 @@ namespace ObneLin.ViewModels
             else
             {
                 await _navigationService.GoBackAsync();
+                return;
             }
             if (parameters.ContainsKey("Nome_ClienteCheStaPrenotando"))
             {
