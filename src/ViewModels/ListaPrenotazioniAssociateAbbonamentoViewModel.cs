@@ -174,6 +174,11 @@ namespace ObneLin.ViewModels
         private async void Filtra(string paramData)
         {
             Analytics.TrackEvent("ElencoAbbonamenti | Filtra ", null);
+            if (ListaDaVisualizzareCompleta == null)
+            {
+                ListaIsEmpty = true;
+                return;
+            }
 
             IsWaiting = true;
 
