@@ -141,6 +141,18 @@ namespace ObneLin.Tests
         }
 
         [Fact]
+        public void IServiziPiuUsatiVengonoPrimaPoiIPiuRecenti()
+        {
+            using var s = new Session("listino-senza-gruppi.json");
+            s.StartAsCustomer();
+            // Taglio uomo booked 3 times long ago, Barba once lately, Colore only in a cancelled booking.
+            s.Tap("Nuova prenotazione");
+            Assert.Matches(@"Label: Taglio uomo[\s\S]*Label: Barba[\s\S]*Label: Colore", s.Wait("Label: Più usato"));
+            s.Tap("Più recente");
+            Assert.Matches(@"Label: Barba[\s\S]*Label: Taglio uomo[\s\S]*Label: Colore", s.Run("show"));
+        }
+
+        [Fact]
         public void UnOrarioPresoNelFrattempoFaSceglierneUnAltro()
         {
             using var p = new Prova(prima: q => q.Impostazioni.SceltaPostazioneConFoto = true);

@@ -36,6 +36,8 @@ namespace ObneLin.Tests
             {
                 _proprio = StandInServer.StartAsync(Path.Combine(AppContext.BaseDirectory, "seeds", seme)).GetAwaiter().GetResult();
                 StandInNetwork.Use(_proprio.ProxyUri, StandInServer.CertificatePath);
+                // The Host's first start reads the proxy from here.
+                Environment.SetEnvironmentVariable("OBNELIN_PROXY", _proprio.ProxyUri.ToString());
             }
             _stato = JsonConvert.SerializeObject(Server.State);
             DataFolder = Path.Combine(Path.GetTempPath(), "obnelin-test-" + Guid.NewGuid().ToString("N"));
@@ -107,6 +109,7 @@ namespace ObneLin.Tests
             if (_proprio != null)
             {
                 StandInNetwork.Use(_server.ProxyUri, StandInServer.CertificatePath);
+                Environment.SetEnvironmentVariable("OBNELIN_PROXY", _server.ProxyUri.ToString());
                 _proprio.StopAsync().GetAwaiter().GetResult();
             }
             else
