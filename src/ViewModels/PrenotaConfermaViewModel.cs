@@ -452,7 +452,7 @@ namespace ObneLin.ViewModels
 
         public void GoCalendario()
         {
-            if (ElencoNomiCalendari.Count > 0)
+            if (ElencoNomiCalendari is not null && ElencoNomiCalendari.Count > 0)
             {
                 var navigationParams = new NavigationParameters
                 {
