@@ -541,6 +541,7 @@ namespace ObneLin.ViewModels
                     break;
                 case "DI":
                     ConnessioneSignalRColor = Color.Red;
+                    if (!_stopwatch.IsRunning) break;
                     await service.InitAsync(App.GUID_ClienteNeutro);
 
                     foreach (var singolaData in elencoDate)

@@ -145,6 +145,7 @@ namespace ObneLin.ViewModels
 
                 case "DI":
                     ConnessioneSignalRColor = Color.Red;
+                    if (!_stopwatch.IsRunning) break;
                     // On a lost connection the hub is initialised again and every loaded day is
                     // joined again. Without this, live updates for those days would stop after a
                     // disconnect.
