@@ -325,6 +325,12 @@ namespace ObneLin.ViewModels
         /// </summary>
         public async void GoBack()
         {
+            if (TimerIsActive)
+            {
+                _stopwatchRefresh.Stop();
+            }
+            _ = SignalRExit();
+
             ListaStepsDaVisualizzare[App.NStepPrenotazione].Descrizione = "";
             ListaStepsDaVisualizzare[App.NStepPrenotazione].Colore = Color.Black;
             ListaStepsDaVisualizzare[App.NStepPrenotazione].Opacity = 0.5f;
