@@ -839,7 +839,7 @@ namespace ObneLin.ViewModels
             // The key is recorded even when nothing was cached, so Chips can empty every key this
             // screen may have written.
             if (!_elencoKeyPacchettoDaCancellare.Contains(key)) { _elencoKeyPacchettoDaCancellare.Add(key); }
-            return _listaDiDaRitornare;
+            return _listaDiDaRitornare ?? new ObservableCollection<FasciaConNPostazioni>();
         }
 
         private async Task<ObservableCollection<FasciaConNPostazioni>> LeggiFasceDisponibiliPacchetto2(int id_prestazione, int id_postazione, bool mostratutto)

@@ -282,7 +282,7 @@ namespace ObneLin.ViewModels
 
             _ = SignalRExit();
 
-            ObservableCollection<FasciaConNPostazioni> paramElencoFasce = await LeggiFasceOccupate(paramdata.Data);
+            ObservableCollection<FasciaConNPostazioni> paramElencoFasce = await LeggiFasceOccupate(paramdata.Data) ?? new ObservableCollection<FasciaConNPostazioni>();
 
             #region ARRICCHISCI CON TUTTE
             FasciaConNPostazioni tutte = new FasciaConNPostazioni
@@ -912,7 +912,7 @@ namespace ObneLin.ViewModels
                     {
                         _elencoKeyPacchettoDaCancellare.Add(key);
                     }
-                    return _lista;
+                    return _lista ?? new ObservableCollection<FasciaConNPostazioni>();
                 }
             }
         }
