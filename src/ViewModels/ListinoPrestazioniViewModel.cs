@@ -374,6 +374,7 @@ namespace ObneLin.ViewModels
                     {
                         //Esistono gruppi di prestazioni
                         _listaGruppi = new ObservableCollection<GruppoPrestazione>();
+                        ListaDaVisualizzare = new ObservableCollection<Prestazione>(_listadavisualizzareCompleta.OrderBy(item => item.NProg));
 
                         IsWaiting = true;
                         // Groups are read by barber ID only, not by client.
