@@ -833,7 +833,7 @@ namespace ObneLin.ViewModels
             }
             else
             {
-                Prestazione prest = (await LeggiPrestazioni(0, false)).FirstOrDefault(s => s.NMinuti == ElencoPrestazioni[0].NMinuti);
+                Prestazione prest = (await LeggiPrestazioni(0, false))?.FirstOrDefault(s => s.NMinuti == ElencoPrestazioni[0].NMinuti);
                 if (prest != null)
                 {
                     tempID_Prestazione = prest.ID;
