@@ -44,6 +44,7 @@ namespace ObneLin.Helpers
                             client.DefaultRequestHeaders.Add("x-functions-key", await RecuperaKey(url));
                             var contenuto = new StringContent(JsonConvert.SerializeObject(valori), Encoding.UTF8, "application/json");
                             var risposta = await client.PostAsync(url, contenuto);
+                            risposta.EnsureSuccessStatusCode();
                             return await risposta.Content.ReadAsStringAsync();
                         }
                     });
