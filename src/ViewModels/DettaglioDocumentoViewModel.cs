@@ -144,6 +144,7 @@ namespace ObneLin.ViewModels
 
                     var content = new StringContent(JsonConvert.SerializeObject(dic), Encoding.UTF8, "application/json");
                     var response = await client.PostAsync(string.Format(url), content);
+                    response.EnsureSuccessStatusCode();
                     risultato = await response.Content.ReadAsStringAsync();
                 }
             }
@@ -159,7 +160,7 @@ namespace ObneLin.ViewModels
                 await Application.Current.MainPage.DisplayAlert(AppResources.Documenti, AppResources.ElencoPosizioniMsg, AppResources.AlertOK);
                 return null;
             }
-            // The reply body is parsed whatever the HTTP status; an empty body gives null, which
+            // The reply body is parsed only after a success status; an empty body gives null, which
             // CreateList treats as an empty list.
             return JsonConvert.DeserializeObject<ObservableCollection<RigaDocumento>>(risultato);
         }

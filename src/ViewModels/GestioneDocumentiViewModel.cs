@@ -188,6 +188,7 @@ namespace ObneLin.ViewModels
 
                     var content = new StringContent(JsonConvert.SerializeObject(dic), Encoding.UTF8, "application/json");
                     var response = await client.PostAsync(string.Format(url), content);
+                    response.EnsureSuccessStatusCode();
                     risultato = await response.Content.ReadAsStringAsync();
                 }
             }
@@ -202,7 +203,7 @@ namespace ObneLin.ViewModels
                 await Application.Current.MainPage.DisplayAlert(AppResources.Documenti, AppResources.ElencoPosizioniMsg, AppResources.AlertOK);
                 return null;
             }
-            // The body is parsed whatever the status code; an empty body gives null.
+            // The body is parsed only after a success status; an empty body gives null.
             return JsonConvert.DeserializeObject<ObservableCollection<DocumentoPerElenco>>(risultato);
         }
 
