@@ -606,6 +606,7 @@ namespace ObneLin.ViewModels
                     var stringcontenuto = new StringContent(JsonConvert.SerializeObject(values), Encoding.UTF8, "application/json");
 
                     var response = await client.PostAsync(string.Format(URL_ListaPrestazioni), stringcontenuto);
+                    response.EnsureSuccessStatusCode();
                     var stringresponse = await response.Content.ReadAsStringAsync();
 
                     risultato = stringresponse;
@@ -626,7 +627,7 @@ namespace ObneLin.ViewModels
 
             IsWaiting = false;
 
-            // The response body is deserialized without checking the status code. An empty body
+            // The response body is deserialized only after a success status. An empty body
             // gives null.
             return JsonConvert.DeserializeObject<ObservableCollection<Prestazione>>(risultato);
         }
