@@ -311,6 +311,7 @@ namespace ObneLin.ViewModels
 
                     var content = new StringContent(JsonConvert.SerializeObject(dict), Encoding.UTF8, "application/json");
                     var resp = await client.PostAsync(String.Format(url), content);
+                    resp.EnsureSuccessStatusCode();
                     risultato = await resp.Content.ReadAsStringAsync();
                 }
             }
@@ -325,8 +326,8 @@ namespace ObneLin.ViewModels
                 Microsoft.AppCenter.Analytics.Analytics.TrackEvent("Prenota | LeggiPrePos2 | KO");
                 return null;
             }
-            // The body is deserialized whatever the HTTP status. A body that is not JSON would
-            // throw here, outside the catch.
+            // The body is deserialized only after a success status. A success body that is not
+            // JSON would throw here, outside the catch.
             return JsonConvert.DeserializeObject<ObservableCollection<PostazionePrestazione>>(risultato);
         }
         async Task<ObservableCollection<PostazionePrestazione>> LeggiPrePosPacchetto(int id_Prestazione)
@@ -384,6 +385,7 @@ namespace ObneLin.ViewModels
                     dict.Add("id_prestazione", id_Prestazione.ToString());
                     var content = new StringContent(JsonConvert.SerializeObject(dict), Encoding.UTF8, "application/json");
                     var resp = await client.PostAsync(String.Format(url), content);
+                    resp.EnsureSuccessStatusCode();
                     risultato = await resp.Content.ReadAsStringAsync();
                 }
             }
@@ -698,6 +700,7 @@ namespace ObneLin.ViewModels
 
                     var content = new StringContent(JsonConvert.SerializeObject(dict), Encoding.UTF8, "application/json");
                     var resp = await client.PostAsync(String.Format(url), content);
+                    resp.EnsureSuccessStatusCode();
                     risultato = await resp.Content.ReadAsStringAsync();
                 }
             }
