@@ -1022,6 +1022,7 @@ namespace ObneLin.ViewModels
 
                     var content = new StringContent(JsonConvert.SerializeObject(values), Encoding.UTF8, "application/json");
                     var response = await client.PostAsync(url, content);
+                    response.EnsureSuccessStatusCode();
                     var responseString = await response.Content.ReadAsStringAsync();
 
                     risultato = responseString;
@@ -1216,6 +1217,7 @@ namespace ObneLin.ViewModels
 
                     var content = new StringContent(JsonConvert.SerializeObject(values), Encoding.UTF8, "application/json");
                     var response = await client.PostAsync(url, content);
+                    response.EnsureSuccessStatusCode();
                     var responseString = await response.Content.ReadAsStringAsync();
                     risultato = responseString;
                 }
@@ -1291,6 +1293,7 @@ namespace ObneLin.ViewModels
 
                     var content = new StringContent(JsonConvert.SerializeObject(values), Encoding.UTF8, "application/json");
                     var response = await client.PostAsync(url, content);
+                    response.EnsureSuccessStatusCode();
                     var responseString = await response.Content.ReadAsStringAsync();
                     risultato = responseString;
                 }
@@ -1389,6 +1392,7 @@ namespace ObneLin.ViewModels
                     var content = new StringContent(JsonConvert.SerializeObject(values), Encoding.UTF8, "application/json");
 
                     var response = await client.PostAsync(url, content);
+                    response.EnsureSuccessStatusCode();
 
                     var responseString = await response.Content.ReadAsStringAsync();
 
