@@ -481,6 +481,7 @@ namespace ObneLin.ViewModels
                     if (mostratutto) { d.Add("mostratutto", "True"); }
                     var content = new StringContent(JsonConvert.SerializeObject(d), Encoding.UTF8, "application/json");
                     var result = await client.PostAsync(string.Format(url), content);
+                    result.EnsureSuccessStatusCode();
                     risultato = await result.Content.ReadAsStringAsync();
                 }
             }
@@ -869,6 +870,7 @@ namespace ObneLin.ViewModels
                     if (mostratutto) { d.Add("mostratutto", "True"); }
                     var content = new StringContent(JsonConvert.SerializeObject(d), Encoding.UTF8, "application/json");
                     var result = await client.PostAsync(string.Format(url), content);
+                    result.EnsureSuccessStatusCode();
                     risultato = await result.Content.ReadAsStringAsync();
                 }
             }
@@ -929,6 +931,7 @@ namespace ObneLin.ViewModels
 
                     StringContent content = new StringContent(JsonConvert.SerializeObject(d), Encoding.UTF8, "application/json");
                     var result = await client.PostAsync(string.Format(url), content);
+                    result.EnsureSuccessStatusCode();
                     risultato = await result.Content.ReadAsStringAsync();
                 }
             }
@@ -1028,6 +1031,7 @@ namespace ObneLin.ViewModels
                     if (orarioMin > 0 && orarioMax > 0) { d.Add("orariomin", orarioMin.ToString()); d.Add("orariomax", orarioMax.ToString()); }
                     var content = new StringContent(JsonConvert.SerializeObject(d), Encoding.UTF8, "application/json");
                     var result = await client.PostAsync(string.Format(url), content);
+                    result.EnsureSuccessStatusCode();
                     risultato = await result.Content.ReadAsStringAsync();
                 }
             }
