@@ -1341,6 +1341,7 @@ namespace ObneLin.ViewModels
 
                     var content = new StringContent(JsonConvert.SerializeObject(values), Encoding.UTF8, "application/json");
                     var response = await client.PostAsync(string.Format(url), content);
+                    response.EnsureSuccessStatusCode();
                     risultato = await response.Content.ReadAsStringAsync();
                 }
             }
@@ -1707,6 +1708,7 @@ namespace ObneLin.ViewModels
 
                     var content = new StringContent(JsonConvert.SerializeObject(values), Encoding.UTF8, "application/json");
                     var response = await client.PostAsync(string.Format(url), content);
+                    response.EnsureSuccessStatusCode();
                     risultato = await response.Content.ReadAsStringAsync();
                 }
             }
@@ -1794,6 +1796,7 @@ namespace ObneLin.ViewModels
 
                     var content = new StringContent(JsonConvert.SerializeObject(values), Encoding.UTF8, "application/json");
                     var response = await client.PostAsync(string.Format(url), content);
+                    response.EnsureSuccessStatusCode();
                     risultato = await response.Content.ReadAsStringAsync();
                 }
 

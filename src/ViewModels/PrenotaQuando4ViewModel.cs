@@ -617,7 +617,9 @@ namespace ObneLin.ViewModels
                 var json = JsonConvert.SerializeObject(param);
                 var content = new StringContent(json, Encoding.UTF8, "application/json");
 
-                risultato = await (await client.PostAsync(url, content)).Content.ReadAsStringAsync();
+                var risposta = await client.PostAsync(url, content);
+                risposta.EnsureSuccessStatusCode();
+                risultato = await risposta.Content.ReadAsStringAsync();
             }
             catch (Exception ex)
             {
@@ -950,7 +952,9 @@ namespace ObneLin.ViewModels
                 var json = JsonConvert.SerializeObject(param);
                 var content = new StringContent(json, Encoding.UTF8, "application/json");
 
-                risultato = await (await client.PostAsync(url, content)).Content.ReadAsStringAsync();
+                var risposta = await client.PostAsync(url, content);
+                risposta.EnsureSuccessStatusCode();
+                risultato = await risposta.Content.ReadAsStringAsync();
             }
             catch (Exception ex)
             {
@@ -1036,7 +1040,9 @@ namespace ObneLin.ViewModels
                 var json = JsonConvert.SerializeObject(param);
                 var content = new StringContent(json, Encoding.UTF8, "application/json");
 
-                risultato = await (await client.PostAsync(url, content)).Content.ReadAsStringAsync();
+                var risposta = await client.PostAsync(url, content);
+                risposta.EnsureSuccessStatusCode();
+                risultato = await risposta.Content.ReadAsStringAsync();
 
             }
             catch (Exception ex)

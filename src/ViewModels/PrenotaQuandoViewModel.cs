@@ -486,6 +486,7 @@ namespace ObneLin.ViewModels
 
                     //RICEVO LA RISPOSTA DALLA FUNZIONE AZURE e informo se c'è stato un problema
                     var response = await client.PostAsync(string.Format(LinkFunzioneAzure), sc);
+                    response.EnsureSuccessStatusCode();
                     risultato = await response.Content.ReadAsStringAsync();
                 }
             }
@@ -503,7 +504,7 @@ namespace ObneLin.ViewModels
             {
                 // The service reports failure as a text body containing this phrase rather than
                 // through the status code, so such a body maps to null just like a network error.
-                // The status code itself is never checked.
+                // An error status already counts as a failure above.
                 if (risultato.Contains("Ci sono stati dei problemi"))
                     return null;
                 else
@@ -618,6 +619,7 @@ namespace ObneLin.ViewModels
 
                     //RICEVO LA RISPOSTA DALLA FUNZIONE AZURE e informo se c'è stato un problema
                     var response = await client.PostAsync(string.Format(LinkFunzioneAzure), sc);
+                    response.EnsureSuccessStatusCode();
                     risultato = await response.Content.ReadAsStringAsync();
                 }
             }
@@ -634,7 +636,7 @@ namespace ObneLin.ViewModels
             else
             {
                 // Unlike the free-slot request, a problem message in the body is not filtered
-                // here, so a non-JSON error body makes DeserializeObject throw to the caller.
+                // here, so a non-JSON success body makes DeserializeObject throw to the caller.
                 return JsonConvert.DeserializeObject<ObservableCollection<FasciaConNPostazioni>>(risultato);
             }
         }
