@@ -3,7 +3,7 @@ using Xunit;
 
 namespace ObneLin.Tests
 {
-    /// <summary>Issue 4: the about page and the log-out.</summary>
+    /// <summary>The about page and the log-out.</summary>
     public class AboutTests
     {
         [Fact]

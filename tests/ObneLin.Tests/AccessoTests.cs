@@ -5,7 +5,7 @@ using Xunit;
 
 namespace ObneLin.Tests
 {
-    /// <summary>Issue 3: getting in from FirstPage (register, log in, recover the password, social sign-in).</summary>
+    /// <summary>Getting in from FirstPage (register, log in, recover the password, social sign-in).</summary>
     public sealed class AccessoTests : IDisposable
     {
         // FirstPage's elements, as `show` numbers them.

@@ -2,7 +2,7 @@ using Xunit;
 
 namespace ObneLin.Tests
 {
-    /// <summary>Issue 12: gift cards, subscriptions and the bookings paid with them (ElencoGiftCard,
+    /// <summary>Gift cards, subscriptions and the bookings paid with them (ElencoGiftCard,
     /// ElencoAbbonamenti, ListaPrenotazioniAssociate*), from the home page's menu.</summary>
     public class CarteTests
     {

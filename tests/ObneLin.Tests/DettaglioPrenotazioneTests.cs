@@ -3,7 +3,7 @@ using Xunit;
 
 namespace ObneLin.Tests
 {
-    /// <summary>Issue 8: reminders and calendar for an existing booking (DettaglioPrenotazione).</summary>
+    /// <summary>Reminders and calendar for an existing booking (DettaglioPrenotazione).</summary>
     public class DettaglioPrenotazioneTests
     {
         [Fact]

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace ObneLin.Tests
 {
-    /// <summary>Issue 11: my orders (GestioneDocumenti, DettaglioDocumento) and my documents (MieiDocumenti), from the home page's menu.</summary>
+    /// <summary>My orders (GestioneDocumenti, DettaglioDocumento) and my documents (MieiDocumenti), from the home page's menu.</summary>
     public class DocumentiTests
     {
         [Fact]

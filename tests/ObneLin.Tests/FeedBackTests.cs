@@ -3,7 +3,7 @@ using Xunit;
 
 namespace ObneLin.Tests
 {
-    /// <summary>Issue 4: a suggestion, problem or question for the app's maker.</summary>
+    /// <summary>A suggestion, problem or question for the app's maker.</summary>
     public class FeedBackTests
     {
         [Fact]

@@ -2,7 +2,7 @@ using Xunit;
 
 namespace ObneLin.Tests
 {
-    /// <summary>Issue 4: the salon's photo gallery, the notice board and the chat bot.</summary>
+    /// <summary>The salon's photo gallery, the notice board and the chat bot.</summary>
     public class GalleriaTests
     {
         [Fact]

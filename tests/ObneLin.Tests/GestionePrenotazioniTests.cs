@@ -7,7 +7,7 @@ using Xunit;
 namespace ObneLin.Tests
 {
     /// <summary>
-    /// Issue 8: a customer of salon 2706 of their own with their own bookings in the Server's State
+    /// A customer of salon 2706 of their own with their own bookings in the Server's State
     /// (Session puts the State back at the end); the app started as that customer by Avvia.
     /// </summary>
     sealed class ClienteConPrenotazioni : IDisposable
@@ -44,7 +44,7 @@ namespace ObneLin.Tests
         public void Dispose() => S.Dispose();
     }
 
-    /// <summary>Issue 8: my bookings (GestionePrenotazioni): list, refresh, cancel one, a package or all.</summary>
+    /// <summary>My bookings (GestionePrenotazioni): list, refresh, cancel one, a package or all.</summary>
     public class GestionePrenotazioniTests
     {
         static readonly DateTime Oggi = DateTime.Today;

@@ -2,7 +2,7 @@ using Xunit;
 
 namespace ObneLin.Tests
 {
-    /// <summary>Issue 5: the service price list and a service's detail (ListinoPrestazioni, DettaglioPrestazione).</summary>
+    /// <summary>The service price list and a service's detail (ListinoPrestazioni, DettaglioPrestazione).</summary>
     public class ListinoPrestazioniTests
     {
         [Fact]

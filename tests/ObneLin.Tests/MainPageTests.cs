@@ -4,7 +4,7 @@ using Xunit;
 
 namespace ObneLin.Tests
 {
-    /// <summary>Issue 4: the home page (menu, shortcuts, next booking) and the notifications prompt.</summary>
+    /// <summary>The home page (menu, shortcuts, next booking) and the notifications prompt.</summary>
     public class MainPageTests
     {
         [Fact]

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace ObneLin.Tests
 {
-    /// <summary>Issue 10: the shop (ListinoArticoli, DettaglioArticolo, Carrello, ProfiloDestinatario, FineOrdine)
+    /// <summary>The shop (ListinoArticoli, DettaglioArticolo, Carrello, ProfiloDestinatario, FineOrdine)
     /// from the home page's "Articoli", and the article suggested after a booking (ArticoloSuggerito).</summary>
     public sealed class NegozioTests : IDisposable
     {

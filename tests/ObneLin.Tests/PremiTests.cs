@@ -8,7 +8,7 @@ using Xunit;
 
 namespace ObneLin.Tests
 {
-    /// <summary>Issue 13: loyalty points and prizes (Premi: SituazionePremi, ElencoPremi, MieiPremi), from the home page's menu.
+    /// <summary>Loyalty points and prizes (Premi: SituazionePremi, ElencoPremi, MieiPremi), from the home page's menu.
     /// Mario (seed): 125 points; prizes at 100, 150, 200 points; the first one handed over.</summary>
     public class PremiTests
     {

@@ -11,7 +11,7 @@ using Xunit;
 namespace ObneLin.Tests
 {
     /// <summary>
-    /// Issue 7: the salon's other booking orders (the order is the salon's setting, changed in the Server's state
+    /// The salon's other booking orders (the order is the salon's setting, changed in the Server's state
     /// before the booking starts), the waiting list and the live reload of an open time list.
     /// </summary>
     public class PrenotaOrdiniTests

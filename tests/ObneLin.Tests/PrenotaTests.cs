@@ -7,7 +7,7 @@ using Xunit;
 namespace ObneLin.Tests
 {
     /// <summary>
-    /// A customer's booking session (issue 6): the salon's settings changed before the start, the customer saved (or
+    /// A customer's booking session: the salon's settings changed before the start, the customer saved (or
     /// logged in, which saves the salon's GUID and address), then the home page's entry tapped.
     /// </summary>
     sealed class Prova : IDisposable

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace ObneLin.Tests
 {
-    /// <summary>Issue 8: rating a finished booking (RatingPrenotazione), opened from its notification.</summary>
+    /// <summary>Rating a finished booking (RatingPrenotazione), opened from its notification.</summary>
     public class RatingPrenotazioneTests
     {
         /// <summary>

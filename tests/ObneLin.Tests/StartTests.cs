@@ -4,7 +4,7 @@ using Xunit;
 
 namespace ObneLin.Tests
 {
-    /// <summary>Issue 2: the start, push notifications, app links (App.xaml.cs).</summary>
+    /// <summary>The start, push notifications, app links (App.xaml.cs).</summary>
     public class StartTests
     {
         [Fact]
