@@ -8,7 +8,7 @@ namespace ObneLin.Views
 {
     public partial class ArticoloSuggerito
     {
-        private sealed partial class ac
+        private sealed partial class PagamentoMerceTemplate
         {
             internal object[] parentValues;
             internal ArticoloSuggerito root;
@@ -18,8 +18,8 @@ namespace ObneLin.Views
 
         /// <summary>
         /// Builds the page from what ArticoloSuggeritoViewModel binds: the article with its price
-        /// and suggestion, the quantity, the payment/delivery options (rows of ac), the totals, and
-        /// Compra / Annulla.
+        /// and suggestion, the quantity, the payment/delivery options (rows of
+        /// PagamentoMerceTemplate), the totals, and Compra / Annulla.
         /// </summary>
         private void InitializeComponent()
         {
@@ -60,7 +60,7 @@ namespace ObneLin.Views
 
             var pagamento = new StackLayout { Orientation = StackOrientation.Horizontal, HorizontalOptions = LayoutOptions.Center, HeightRequest = 50 };
             pagamento.SetBinding(BindableLayout.ItemsSourceProperty, "ListaPagamentoMerce");
-            BindableLayout.SetItemTemplate(pagamento, new DataTemplate(new ac { root = this, parentValues = new object[] { this } }.LoadDataTemplate));
+            BindableLayout.SetItemTemplate(pagamento, new DataTemplate(new PagamentoMerceTemplate { root = this, parentValues = new object[] { this } }.LoadDataTemplate));
 
             var totali = new StackLayout
             {

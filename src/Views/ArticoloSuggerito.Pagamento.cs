@@ -7,7 +7,7 @@ namespace ObneLin.Views
     [Xamarin.Forms.Xaml.XamlFilePathAttribute("Views\\ecommerce\\ArticoloSuggerito.xaml")]
     public partial class ArticoloSuggerito : global::Xamarin.Forms.ContentPage
     {
-        private sealed partial class ac
+        private sealed partial class PagamentoMerceTemplate
         {
             /// <summary>
             /// Builds one list entry. Column 0 and column 2 hold the dividers across both rows;

@@ -211,7 +211,7 @@ namespace ObneLin.Views
             refreshView.SetBinding(RefreshView.IsRefreshingProperty, "IsRefreshing");
             refreshView.SetBinding(RefreshView.CommandProperty, "RefreshCommand");
 
-            var itemTemplateLoader = new ag { root = this };
+            var itemTemplateLoader = new ArticoloTemplate { root = this };
             var itemTemplate = new DataTemplate(itemTemplateLoader.LoadDataTemplate);
             itemTemplateLoader.parentValues = new object[] { itemTemplate, articoliView, refreshView, contentGrid, rootGrid, this };
             articoliView.ItemTemplate = itemTemplate;

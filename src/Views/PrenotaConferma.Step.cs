@@ -6,7 +6,7 @@ namespace ObneLin.Views
 {
 	public partial class PrenotaConferma : ContentPage
 	{
-		private sealed partial class bc
+		private sealed partial class StepTemplate
 		{
 			/// <summary>
 			/// Ancestors searched by FindResource after the template's own elements; must be set
@@ -15,7 +15,7 @@ namespace ObneLin.Views
 			internal object[] parentValues;
 			internal PrenotaConferma root;
 
-			public bc()
+			public StepTemplate()
 			{
 			}
 

@@ -44,7 +44,7 @@ namespace ObneLin.Views
             // Steps
             var steps = new StackLayout { Orientation = StackOrientation.Horizontal, HorizontalOptions = LayoutOptions.Center };
             steps.SetBinding(BindableLayout.ItemsSourceProperty, nameof(PrenotaConfermaViewModel.ListaStepsDaVisualizzare));
-            BindableLayout.SetItemTemplate(steps, new DataTemplate(new bc { root = this, parentValues = new object[] { steps, this } }.LoadDataTemplate));
+            BindableLayout.SetItemTemplate(steps, new DataTemplate(new StepTemplate { root = this, parentValues = new object[] { steps, this } }.LoadDataTemplate));
 
             // Riepilogo
             var immagine = new Image { Aspect = Aspect.AspectFill, HeightRequest = 150 };

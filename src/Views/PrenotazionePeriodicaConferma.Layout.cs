@@ -15,7 +15,7 @@ namespace ObneLin.Views
             NavigationPage.SetHasNavigationBar(this, false);
 
             var steps = new StackLayout { Orientation = StackOrientation.Horizontal, Margin = new Thickness(10, 10, 10, 0) };
-            BindableLayout.SetItemTemplate(steps, new DataTemplate(() => new au().LoadDataTemplate()));
+            BindableLayout.SetItemTemplate(steps, new DataTemplate(() => new StepTemplate().LoadDataTemplate()));
             steps.SetBinding(BindableLayout.ItemsSourceProperty, "ListaStepsDaVisualizzare");
 
             var indietro = new Button { Text = "<" };

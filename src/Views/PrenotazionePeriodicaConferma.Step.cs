@@ -4,7 +4,7 @@ namespace ObneLin.Views
 {
     public partial class PrenotazionePeriodicaConferma : ContentPage
     {
-        private sealed partial class au
+        private sealed partial class StepTemplate
         {
             /// <summary>
             /// Builds one step item: a 2-unit bar in row 0 over a caption in row 1. Its bindings

@@ -6,7 +6,7 @@ namespace ObneLin.Views
         /// The loader of the article rows that InitializeComponent hands to the list's
         /// DataTemplate: each row is the card of CreateArticoloItemView.
         /// </summary>
-        private sealed class ag
+        private sealed class ArticoloTemplate
         {
             internal object[] parentValues;
             internal ListinoArticoli root;

@@ -2,7 +2,7 @@ namespace ObneLin.Views
 {
     public partial class About : Xamarin.Forms.ContentPage
     {
-        sealed partial class q
+        sealed partial class CreditsAccessors
         {
             /// <summary>
             /// Null entry is ignored rather than throwing; callers get no signal the value was
