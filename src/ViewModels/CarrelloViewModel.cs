@@ -290,15 +290,15 @@ namespace ObneLin.ViewModels
                 return c;
             }).ToList();
 
-            List<ArticoloVerificato> articolikultrasage = await LeggiDisponibilitaArticoli1();
+            List<ArticoloVerificato> articoliVerificati = await LeggiDisponibilitaArticoli1();
 
             // A failed call (null) and an empty answer show the same message, and in both cases
             // every row stays unavailable.
-            if (articolikultrasage != null)
+            if (articoliVerificati != null)
             {
-                if (articolikultrasage.Count > 0)
+                if (articoliVerificati.Count > 0)
                 {
-                    foreach (var item in articolikultrasage)
+                    foreach (var item in articoliVerificati)
                     {
                         var riga = ListaDaVisualizzare.FirstOrDefault(j => j.ID_Articolo == item.ID);
                         

@@ -122,15 +122,15 @@ namespace ObneLin.ViewModels
         public void DoAdd()
         {
             // Text that doesn't parse yields 0 and falls into the below-one branch.
-            decimal.TryParse(Quantita, out decimal internQuanty);
+            decimal.TryParse(Quantita, out decimal quantitaScelta);
 
-            if (internQuanty < 1)
+            if (quantitaScelta < 1)
             {
-                internQuanty = 1;
+                quantitaScelta = 1;
 
                 ShakeCommandQ.Execute(null);
             }
-            else if (internQuanty > Disponibilita)
+            else if (quantitaScelta > Disponibilita)
             {
                 // Above stock, the field is clamped and the shake shown, but nothing is added. The
                 // user has to tap add again.
@@ -144,7 +144,7 @@ namespace ObneLin.ViewModels
                 // under ID_ArticoloAggiunto.
                 var paramGo = new NavigationParameters();
                 paramGo.Add("ID_ArticoloAggiunto", _id_Articolo);
-                paramGo.Add("QuantitaAggiunta", internQuanty);
+                paramGo.Add("QuantitaAggiunta", quantitaScelta);
 
                 _navigationService.GoBackAsync(paramGo);   
             }
@@ -152,37 +152,37 @@ namespace ObneLin.ViewModels
 
         public void DoMinus()
         {
-            int.TryParse(Quantita, out int internQuanty);
+            int.TryParse(Quantita, out int quantitaScelta);
 
-            internQuanty = internQuanty - 1;
+            quantitaScelta = quantitaScelta - 1;
 
             // The floor is 1. "1" minus one gives 0, which is reset to 1 with a shake.
-            if (internQuanty < 1)
+            if (quantitaScelta < 1)
             {
-                internQuanty = 1;
+                quantitaScelta = 1;
 
                 ShakeCommandQ.Execute(null);
             }
 
-            Quantita = internQuanty.ToString();
+            Quantita = quantitaScelta.ToString();
         }
 
         public void DoPlus()
         {
-            int.TryParse(Quantita, out int internQuanty);
+            int.TryParse(Quantita, out int quantitaScelta);
 
-            internQuanty = internQuanty + 1;
+            quantitaScelta = quantitaScelta + 1;
 
             // The ceiling is the stock. With Disponibilita 3, "3" plus one gives 4, which is
             // clamped back to 3.
-            if (internQuanty > Disponibilita)
+            if (quantitaScelta > Disponibilita)
             {
-                internQuanty = Disponibilita;
+                quantitaScelta = Disponibilita;
 
                 ShakeCommandQ.Execute(null);
             }
 
-            Quantita = internQuanty.ToString();
+            Quantita = quantitaScelta.ToString();
         }
 
 

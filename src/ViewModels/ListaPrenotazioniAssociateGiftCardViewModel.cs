@@ -275,10 +275,10 @@ namespace ObneLin.ViewModels
                     string URLWEBAPI = "https://functions.example/api/ListaPrenotazioniGiftCardAbbonamento";
                     var key = await LeggiInformazioniMancanti.RecuperaKey(URLWEBAPI);
                     client.DefaultRequestHeaders.Add("x-functions-key", key);
-                    var tbd = new System.Collections.Generic.Dictionary<string, string>();
-                    tbd.Add("id", id.ToString());
+                    var valori = new System.Collections.Generic.Dictionary<string, string>();
+                    valori.Add("id", id.ToString());
                     var stringcontent = new StringContent(
-                            JsonConvert.SerializeObject(tbd), Encoding.UTF8, "application/json");
+                            JsonConvert.SerializeObject(valori), Encoding.UTF8, "application/json");
                     HttpResponseMessage response = await client.PostAsync(string.Format(URLWEBAPI), stringcontent);
                     response.EnsureSuccessStatusCode();
                     risultato = await response.Content.ReadAsStringAsync();

@@ -440,8 +440,8 @@ namespace ObneLin.ViewModels
                         // Sort options are offered only when some service has been used more than
                         // once. Otherwise the ordering bar is hidden and the list stays in
                         // NProg/Descrizione order.
-                        var maseRicercato = ListaDaVisualizzare.Max(p => p.Numero);
-                        if (maseRicercato > 1)
+                        var numeroMassimo = ListaDaVisualizzare.Max(p => p.Numero);
+                        if (numeroMassimo > 1)
                         {
                             ListaOrdinamenti.Add(new Ordinamento()
                             {

@@ -1511,14 +1511,14 @@ namespace ObneLin.ViewModels
 
                 if (DateeOre.Length > 0)
                 {
-                    Int32.TryParse(DateeOre[0], out int giornoo);
-                    orarioMin = giornoo;
+                    Int32.TryParse(DateeOre[0], out int orarioMinLetto);
+                    orarioMin = orarioMinLetto;
                 }
 
                 if (DateeOre.Length > 1)
                 {
-                    Int32.TryParse(DateeOre[1], out int meseo);
-                    orarioMax = meseo;
+                    Int32.TryParse(DateeOre[1], out int orarioMaxLetto);
+                    orarioMax = orarioMaxLetto;
                 }
             }
 

@@ -890,8 +890,8 @@ namespace ObneLin.ViewModels
                 else
                 {
                     IsVisibleRileggi = false;
-                    ObservableCollection<FasciaConNPostazioni> ooo = JsonConvert.DeserializeObject<ObservableCollection<FasciaConNPostazioni>>(risultato);
-                    return ooo;
+                    ObservableCollection<FasciaConNPostazioni> fasce = JsonConvert.DeserializeObject<ObservableCollection<FasciaConNPostazioni>>(risultato);
+                    return fasce;
                 }
             }
         }

@@ -443,7 +443,7 @@ namespace ObneLin.ViewModels
 
             IsWaiting = true;
             string risultato = "";
-            Exception brutta = null;
+            Exception errore = null;
             try
             {
                 using (HttpClient client = new HttpClient())
@@ -492,10 +492,10 @@ namespace ObneLin.ViewModels
             }
             catch (Exception e)
             {
-                brutta = e;
+                errore = e;
             }
             IsWaiting = false;
-            if (brutta != null)
+            if (errore != null)
             {
                 Analytics.TrackEvent("PrenotaQuando | ChiediFasceDisponibili | KO");
                 return null;
@@ -583,7 +583,7 @@ namespace ObneLin.ViewModels
 
             IsWaiting = true;
             string risultato = "";
-            Exception brutta = null;
+            Exception errore = null;
             try
             {
                 using (HttpClient client = new HttpClient())
@@ -625,10 +625,10 @@ namespace ObneLin.ViewModels
             }
             catch (Exception e)
             {
-                brutta = e;
+                errore = e;
             }
             IsWaiting = false;
-            if (brutta != null)
+            if (errore != null)
             {
                 Analytics.TrackEvent("PrenotaQuando | LeggiFasceOccupate2 | KO");
                 return null;

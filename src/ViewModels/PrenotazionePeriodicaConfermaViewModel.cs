@@ -664,10 +664,10 @@ namespace ObneLin.ViewModels
 
 
                 bool _nuovoCalendarioTrovato = false;
-                int aa = 0;
+                int indiceCalendario = 0;
 
-                // aa ends up as the index of the calendar whose name matches. If no name matches,
-                // nothing is written.
+                // indiceCalendario ends up as the index of the calendar whose name matches. If no
+                // name matches, nothing is written.
                 foreach (Calendar c in _elencoCalendari)
                 {
                     if (NomeCalendarioScelto == c.Name)
@@ -675,7 +675,7 @@ namespace ObneLin.ViewModels
                         _nuovoCalendarioTrovato = true;
                         break;
                     }
-                    aa++;
+                    indiceCalendario++;
                 }
 
                 if (_nuovoCalendarioTrovato == true)
@@ -685,7 +685,7 @@ namespace ObneLin.ViewModels
                     {
                         // Failures to write an event are ignored, so one failing booking does not
                         // stop the rest of the series.
-                        await CrossCalendars.Current.AddOrUpdateEventAsync(_elencoCalendari[aa], _newCalendarEvent);
+                        await CrossCalendars.Current.AddOrUpdateEventAsync(_elencoCalendari[indiceCalendario], _newCalendarEvent);
                     }
                     catch (Exception _) { }
                 }
@@ -742,7 +742,7 @@ namespace ObneLin.ViewModels
                             return;
                         }
                         bool _calendarioTrovato = false;
-                        int wd = 0;
+                        int indiceCalendario = 0;
                         if (Settings.NomeCalendario != "")
                         {
                             //cerco il calendario
@@ -754,12 +754,12 @@ namespace ObneLin.ViewModels
                                     _calendarioTrovato = true;
                                     break;
                                 }
-                                wd++;
+                                indiceCalendario++;
                             }
                         }
                         if (_calendarioTrovato == true)
                         {
-                            this.NomeCalendarioScelto = _elencoCalendari[wd].Name;
+                            this.NomeCalendarioScelto = _elencoCalendari[indiceCalendario].Name;
                         }
                         else
                         {
