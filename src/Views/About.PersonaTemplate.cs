@@ -18,12 +18,12 @@ private sealed partial class PersonaTemplateLoader
 /// </summary>
 internal object LoadDataTemplate()
 {
-var label = new StackLayout
+var personaLayout = new StackLayout
 {
 Margin = new Thickness(0, 10, 0, 10)
 };
 
-var label1 = new SvgCachedImage
+var picture = new SvgCachedImage
 {
 Margin = new Thickness(0, 0, 0, 0),
 HorizontalOptions = LayoutOptions.Center,
@@ -31,9 +31,9 @@ VerticalOptions = LayoutOptions.Center
 };
 
 // Using nameof keeps the binding path in step with renames of Persona properties.
-label1.SetBinding(CachedImage.SourceProperty, nameof(Persona.Image));
-label.Children.Add(label1);
-var label2 = new Label
+picture.SetBinding(CachedImage.SourceProperty, nameof(Persona.Image));
+personaLayout.Children.Add(picture);
+var nameLabel = new Label
 {
 Margin = new Thickness(0, 0, 0, 0),
 HorizontalOptions = LayoutOptions.Center,
@@ -41,13 +41,13 @@ VerticalOptions = LayoutOptions.Center,
 HorizontalTextAlignment = TextAlignment.End
 };
 
-label2.FontFamily = (string)FindResource("HelveticaNeue");
+nameLabel.FontFamily = (string)FindResource("HelveticaNeue");
 // Passing the label sizes the font for a Label target.
-label2.FontSize = Device.GetNamedSize(NamedSize.Small, label2);
-label2.TextColor = (Color)FindResource("GrigioChiarissimo");
-label2.SetBinding(Label.TextProperty, nameof(Persona.Nome));
-label.Children.Add(label2);
-var label3 = new Label
+nameLabel.FontSize = Device.GetNamedSize(NamedSize.Small, nameLabel);
+nameLabel.TextColor = (Color)FindResource("GrigioChiarissimo");
+nameLabel.SetBinding(Label.TextProperty, nameof(Persona.Nome));
+personaLayout.Children.Add(nameLabel);
+var jobLabel = new Label
 {
 Margin = new Thickness(5, 0, 5, 0),
 HorizontalOptions = LayoutOptions.Center,
@@ -55,12 +55,12 @@ VerticalOptions = LayoutOptions.Center,
 HorizontalTextAlignment = TextAlignment.Center
 };
 
-label3.FontFamily = (string)FindResource("HelveticaNeue");
-label3.FontSize = Device.GetNamedSize(NamedSize.Small, label3);
-label3.TextColor = (Color)FindResource("GrigioChiarissimo");
-label3.SetBinding(Label.TextProperty, nameof(Persona.Lavoro));
-label.Children.Add(label3);
-return label;
+jobLabel.FontFamily = (string)FindResource("HelveticaNeue");
+jobLabel.FontSize = Device.GetNamedSize(NamedSize.Small, jobLabel);
+jobLabel.TextColor = (Color)FindResource("GrigioChiarissimo");
+jobLabel.SetBinding(Label.TextProperty, nameof(Persona.Lavoro));
+personaLayout.Children.Add(jobLabel);
+return personaLayout;
 }
 
 /// <summary>
