@@ -521,7 +521,7 @@ namespace ObneLin.ViewModels
                 //prova con primo ordine di PRESTAZIONI ESISTENTI
 
                 Toast(AppResources.StoCercandoLeOreLibereSecondoOrdinePredefinito);
-                _listaPrimoTentativo = await LeggiFasceDisponibiliPacchetto1(ElencoPrestazioni[0].ID, ElencoPrestazioni[0].ID_PostazionePerRiga, false) ?? new ObservableCollection<FasciaConNPostazioni>();
+                _listaPrimoTentativo = await LeggiFasceDisponibiliPacchetto1(ElencoPrestazioni[0].ID, ElencoPrestazioni[0].ID_PostazionePerRiga, false);
 
                 //Ripopolo Lista Vera Occorrenze per prima Prestazione (NON devo scartare nessuna Occorrenza perchè le Prestazioni Singole possono fare ORARIO SPEZZATO CON PAUSA e quindi non ci sono problemi è la Prestazione Singola che cercherà di prendere SOLO gli orari disponibili )
                 foreach (FasciaConNPostazioni itemF2 in _listaPrimoTentativo)
@@ -592,7 +592,7 @@ namespace ObneLin.ViewModels
                 // in the reverse order are also found. Both indices come from the original order.
                 ElencoPrestazioni[indiceB] = _tempT;
                 ElencoPrestazioni[indiceT] = _tempB;
-                _listaSecondoTentativo = await LeggiFasceDisponibiliPacchetto1(ElencoPrestazioni[0].ID, ElencoPrestazioni[0].ID_PostazionePerRiga, false) ?? new ObservableCollection<FasciaConNPostazioni>();
+                _listaSecondoTentativo = await LeggiFasceDisponibiliPacchetto1(ElencoPrestazioni[0].ID, ElencoPrestazioni[0].ID_PostazionePerRiga, false);
 
                 //Ripopolo Lista Vera Occorrenze per prima Prestazione (NON devo scartare nessuna Occorrenza perchè le Prestazioni Singole possono fare ORARIO SPEZZATO CON PAUSA e quindi non ci sono problemi è la Prestazione Singola che cercherà di prendere SOLO gli orari disponibili )
                 foreach (FasciaConNPostazioni itemF2 in _listaSecondoTentativo)
@@ -685,7 +685,7 @@ namespace ObneLin.ViewModels
                     if (itemrif != null) { indiceT = itemrif.ID; }
                 }
 
-                ListaDaVisualizzareCompleta = await LeggiFasceDisponibiliPacchetto1(indiceT, ElencoPrestazioni[0].ID_PostazionePerRiga, false) ?? new ObservableCollection<FasciaConNPostazioni>();
+                ListaDaVisualizzareCompleta = await LeggiFasceDisponibiliPacchetto1(indiceT, ElencoPrestazioni[0].ID_PostazionePerRiga, false);
 
                 //Ripopolo Lista Vera Occorrenze per prima Prestazione (NON devo scartare nessuna Occorrenza perchè le Prestazioni Singole possono fare ORARIO SPEZZATO CON PAUSA e quindi non ci sono problemi è la Prestazione Singola che cercherà di prendere SOLO gli orari disponibili )
                 foreach (FasciaConNPostazioni itemF2 in ListaDaVisualizzareCompleta)
