@@ -132,16 +132,7 @@ namespace ObneLin.Tests
         [Fact]
         public void LArticoloSuggeritoDopoLaPrenotazioneSiCompraConLaSuaQuantita()
         {
-            // Olio da barba is suggested with Regolazione barba.
-            S.Tap("Nuova prenotazione");
-            S.Tap("Regolazione barba");
-            S.Tap("Avanti");
-            S.Tap("Marco");
-            // The first day offered (the row under its list item) and its first free time.
-            S.Run("tap " + (int.Parse(Session.Number(S.Wait("In che giorno?"), "item:")) + 1));
-            S.Tap("Button: ");
-            S.Tap("Button: Conferma");
-            var pagina = S.WaitPage("ArticoloSuggerito");
+            var pagina = PrenotaLaBarba();
             Assert.Contains("Label: Perfetto dopo la rasatura.", pagina);
 
             S.Run("type " + Session.Number(pagina, "Entry") + " x");
@@ -159,7 +150,30 @@ namespace ObneLin.Tests
             Assert.Equal((2, 3m, true), (documento.Righe.Single().ID_Articolo, documento.Righe.Single().Quantita, documento.RitiroInNegozio));
         }
 
+        [Fact]
+        public void LArticoloSuggeritoSiCompraAncheSenzaPagamentoElettronicoNeRitiroInNegozio()
+        {
+            S.Server.State.Salone(2706).Impostazioni.RitiroInNegozio = false;
+            PrenotaLaBarba();
+            S.Run("tap Compra");
+            Assert.Contains("Ti abbiamo inviato una email di riepilogo", S.WaitPage("FineOrdine"));
+        }
+
         // ---- helpers ----
+
+        /// <summary>Books Regolazione barba, with which Olio da barba is suggested, on the first day and time offered.</summary>
+        string PrenotaLaBarba()
+        {
+            S.Tap("Nuova prenotazione");
+            S.Tap("Regolazione barba");
+            S.Tap("Avanti");
+            S.Tap("Marco");
+            // The first day offered (the row under its list item) and its first free time.
+            S.Run("tap " + (int.Parse(Session.Number(S.Wait("In che giorno?"), "item:")) + 1));
+            S.Tap("Button: ");
+            S.Tap("Button: Conferma");
+            return S.WaitPage("ArticoloSuggerito");
+        }
 
         /// <summary>From the list (opened from the home page when not shown), adds the article through its detail page.</summary>
         string Aggiungi(string articolo, params string[] tocchi)

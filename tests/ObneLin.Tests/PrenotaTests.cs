@@ -140,6 +140,17 @@ namespace ObneLin.Tests
             Assert.Single(prenotazioni.Select(x => x.ID_PrenotazionePacchetto).Distinct(), x => x > 0);
         }
 
+        /// <summary>The salon takes bookings until tomorrow only: the package's search for free days ends there.</summary>
+        [Fact]
+        public void UnPacchettoCercaIGiorniLiberiSoloFinoAllUltimoPrenotabile()
+        {
+            using var p = new Prova(prima: q => { q.Impostazioni.NGiorniPrenotabili = 1; q.Apri(DateTime.Today.AddDays(1)); });
+            p.S.Tap("Pacchetto sposo");
+            p.S.Tap("Avanti");
+            p.S.Run("answer Avanti");
+            Assert.Contains("Grid: Domani", p.S.Wait("Scegli un'altra data"));
+        }
+
         [Fact]
         public void IServiziPiuUsatiVengonoPrimaPoiIPiuRecenti()
         {

@@ -4,8 +4,8 @@ using Xunit;
 
 namespace ObneLin.Tests
 {
-    /// <summary>Job 4 of booking: the salon's countdown reloads the times, and sends the customer back to the days
-    /// when it runs out on the confirmation.</summary>
+    /// <summary>Job 4 of booking: the salon's countdown reloads the times, shows on the confirmation, and sends the
+    /// customer back to the days when it runs out there.</summary>
     public class PrenotaTimerTests
     {
         [Fact]
@@ -19,7 +19,8 @@ namespace ObneLin.Tests
             Thread.Sleep(2200);
             Assert.Single(p.S.Wait("Button: 09:00").Split('\n'), r => r.Contains("Grid: Tutte"));
             p.S.Tap("Button: 09:00");
-            p.S.WaitPage("PrenotaConferma");
+            // The confirmation shows its countdown to the last second.
+            Assert.StartsWith("PrenotaConferma", p.S.Wait("Label: 1", r => r.EndsWith(" Label: 1")));
             p.S.WaitPage("PrenotaData");
             Assert.Empty(p.Nuove);
         }
