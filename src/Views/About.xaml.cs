@@ -227,7 +227,7 @@ namespace ObneLin.Views {
         /// ProvideValue gets a null service provider here.
         /// </summary>
         private static BindingBase Translate(string key) {
-            return ((IMarkupExtension<BindingBase>)new TranslateExtension { Text = key }).ProvideValue(null);
+            return new TranslateExtension { Text = key }.ProvideValue(null);
         }
 
         private static ImageSource SvgSource(string path) {

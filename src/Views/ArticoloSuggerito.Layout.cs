@@ -125,7 +125,7 @@ namespace ObneLin.Views
 
         private static BindingBase Traduci(string chiave)
         {
-            return ((IMarkupExtension<BindingBase>)new TranslateExtension { Text = chiave }).ProvideValue(null);
+            return new TranslateExtension { Text = chiave }.ProvideValue(null);
         }
     }
 }

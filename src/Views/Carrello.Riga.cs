@@ -13,7 +13,7 @@ namespace ObneLin.Views
         private object CreaRigaCarrello()
         {
             var cancella = new SwipeItem { BackgroundColor = Color.Red };
-            cancella.SetBinding(MenuItem.TextProperty, ((IMarkupExtension<BindingBase>)new TranslateExtension { Text = "CancellaRiga" }).ProvideValue(null));
+            cancella.SetBinding(MenuItem.TextProperty, new TranslateExtension { Text = "CancellaRiga" }.ProvideValue(null));
             cancella.SetBinding(MenuItem.CommandProperty, new Binding("BindingContext.DeleteRowCommand", source: this));
             cancella.SetBinding(MenuItem.CommandParameterProperty, new Binding("."));
 

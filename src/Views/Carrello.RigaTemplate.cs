@@ -199,7 +199,7 @@ namespace ObneLin.Views
             {
                 // No service provider is given (null). The extension is expected to build its
                 // binding from Text alone.
-                return ((IMarkupExtension<BindingBase>)new TranslateExtension { Text = chiave }).ProvideValue(null);
+                return new TranslateExtension { Text = chiave }.ProvideValue(null);
             }
         }
     }

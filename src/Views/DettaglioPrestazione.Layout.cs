@@ -257,7 +257,7 @@ namespace ObneLin.Views
         private static BindingBase Traduci(string chiave)
         {
             // Passes a null service provider, so the extension must not depend on one.
-            return ((IMarkupExtension<BindingBase>)new TranslateExtension { Text = chiave }).ProvideValue(null);
+            return new TranslateExtension { Text = chiave }.ProvideValue(null);
         }
     }
 }

@@ -81,7 +81,7 @@ namespace ObneLin.Views
 
             var title = new Label { Style = (Style)resources["Titolo"] };
             Grid.SetColumn(title, 1);
-            title.SetBinding(Label.TextProperty, ((IMarkupExtension<BindingBase>)new TranslateExtension { Text = "Abbonamenti" }).ProvideValue(null));
+            title.SetBinding(Label.TextProperty, new TranslateExtension { Text = "Abbonamenti" }.ProvideValue(null));
             header.Children.Add(title);
             content.Children.Add(header);
 
@@ -105,7 +105,7 @@ namespace ObneLin.Views
                 PlaceholderColor = Color.FromHex("#9A9C9C"),
                 TextColor = Device.RuntimePlatform == Device.iOS ? Color.FromHex("#9A9C9C") : Color.FromHex("#232b2b")
             };
-            searchBar.SetBinding(SearchBar.PlaceholderProperty, ((IMarkupExtension<BindingBase>)new TranslateExtension { Text = "Cerca" }).ProvideValue(null));
+            searchBar.SetBinding(SearchBar.PlaceholderProperty, new TranslateExtension { Text = "Cerca" }.ProvideValue(null));
             searchBar.SetBinding(SearchBar.TextProperty, "TestoRicerca");
             var filterBehavior = new EventToCommandBehavior();
             filterBehavior.SetValue(EventToCommandBehavior.EventNameProperty, "TextChanged");

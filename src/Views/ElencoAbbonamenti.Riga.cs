@@ -69,7 +69,7 @@ namespace ObneLin.Views
                 Label totaleLabel = new Label { Margin = new Thickness(0, 10, 10, 0), HorizontalTextAlignment = TextAlignment.Start, FontFamily = (string)Application.Current.Resources["HelveticaNeue"], FontSize = (double)new FontSizeConverter().ConvertFromInvariantString("Micro"), Opacity = 0.8, TextColor = (Color)Application.Current.Resources["PrimaryColor"] };
                 // ProvideValue is called with a null service provider and returns a BindingBase,
                 // which is why the label text is set through SetBinding rather than assigned.
-                totaleLabel.SetBinding(Label.TextProperty, ((IMarkupExtension<BindingBase>)new TranslateExtension { Text = "Totale" }).ProvideValue(null));
+                totaleLabel.SetBinding(Label.TextProperty, new TranslateExtension { Text = "Totale" }.ProvideValue(null));
                 grid.Children.Add(totaleLabel, 1, 0);
 
                 Label quantitaLabel = new Label { Margin = new Thickness(0, 0, 10, 5), HorizontalOptions = LayoutOptions.CenterAndExpand, VerticalTextAlignment = TextAlignment.Center, FontFamily = (string)Application.Current.Resources["HelveticaNeue"], TextColor = (Color)Application.Current.Resources["ColoreTesto"] };
@@ -77,7 +77,7 @@ namespace ObneLin.Views
                 grid.Children.Add(quantitaLabel, 1, 1);
 
                 Label utilizzatoLabel = new Label { Margin = new Thickness(0, 10, 10, 0), HorizontalTextAlignment = TextAlignment.Start, FontFamily = (string)Application.Current.Resources["HelveticaNeue"], FontSize = (double)new FontSizeConverter().ConvertFromInvariantString("Micro"), Opacity = 0.8, TextColor = (Color)Application.Current.Resources["PrimaryColor"] };
-                utilizzatoLabel.SetBinding(Label.TextProperty, ((IMarkupExtension<BindingBase>)new TranslateExtension { Text = "Utilizzato" }).ProvideValue(null));
+                utilizzatoLabel.SetBinding(Label.TextProperty, new TranslateExtension { Text = "Utilizzato" }.ProvideValue(null));
                 grid.Children.Add(utilizzatoLabel, 2, 0);
 
                 Label quantitaConsumataLabel = new Label { Margin = new Thickness(0, 0, 10, 5), HorizontalOptions = LayoutOptions.CenterAndExpand, VerticalTextAlignment = TextAlignment.Center, FontFamily = (string)Application.Current.Resources["HelveticaNeue"], TextColor = (Color)Application.Current.Resources["ColoreTesto"] };

@@ -93,7 +93,7 @@ namespace ObneLin.Views
             // The title text comes through the translation extension, so the given text is a
             // translation key rather than the shown label. The extension gets a null service
             // provider here.
-            etichetta.SetBinding(Label.TextProperty, ((IMarkupExtension<BindingBase>)new TranslateExtension { Text = testo }).ProvideValue(null));
+            etichetta.SetBinding(Label.TextProperty, new TranslateExtension { Text = testo }.ProvideValue(null));
             return etichetta;
         }
 

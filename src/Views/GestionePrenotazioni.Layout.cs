@@ -268,7 +268,7 @@ namespace ObneLin.Views
         /// property is a label's Text.
         /// </summary>
         private static BindingBase Traduci(string chiave, BindableObject destinazione) =>
-            ((IMarkupExtension<BindingBase>)new TranslateExtension { Text = chiave })
+            new TranslateExtension { Text = chiave }
                 .ProvideValue(new DestinazioneValore(destinazione, Label.TextProperty));
 
         private sealed class DestinazioneValore : IServiceProvider, IProvideValueTarget

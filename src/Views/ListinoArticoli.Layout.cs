@@ -57,7 +57,7 @@ namespace ObneLin.Views
 
             var titleLabel = new Label { Style = (Style)FindStaticResource("Titolo") };
             Grid.SetColumn(titleLabel, 1);
-            titleLabel.SetBinding(Label.TextProperty, ((IMarkupExtension<BindingBase>)new TranslateExtension { Text = "Articoli" }).ProvideValue(null));
+            titleLabel.SetBinding(Label.TextProperty, new TranslateExtension { Text = "Articoli" }.ProvideValue(null));
 
             var emptyCartImage = new SvgCachedImage
             {

@@ -64,7 +64,7 @@ namespace ObneLin.Views
                 Style = (Style)appResources["Titolo"]
             };
             Grid.SetColumn(titleLabel, 1);
-            titleLabel.SetBinding(Label.TextProperty, ((IMarkupExtension<BindingBase>)new TranslateExtension { Text = "Listino" }).ProvideValue(null));
+            titleLabel.SetBinding(Label.TextProperty, new TranslateExtension { Text = "Listino" }.ProvideValue(null));
             headerGrid.Children.Add(titleLabel);
             contentGrid.Children.Add(headerGrid);
 

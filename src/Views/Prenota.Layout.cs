@@ -23,7 +23,7 @@ namespace ObneLin.Views
             resources.Add("DecimalToCurrency", new DecimalToCurrencyConverter());
             resources.Add("DecimalToIntPart", new DecimalToIntPartConverter());
             resources.Add("DecimalToDecimalPart", new DecimalToDecimalPartConverter());
-            resources.Add("NotEmptyStringToBool", ((IMarkupExtension)new NotEmptyStringToBoolConverter()).ProvideValue(null));
+            resources.Add("NotEmptyStringToBool", new NotEmptyStringToBoolConverter().ProvideValue(null));
 
             BackgroundColor = (Color)Application.Current.Resources["Nero"];
             SetValue(Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.UseSafeAreaProperty, true);
@@ -79,7 +79,7 @@ namespace ObneLin.Views
             {
                 Style = (Style)Application.Current.Resources["Titolo"]
             };
-            titleLabel.SetBinding(Label.TextProperty, ((IMarkupExtension<BindingBase>)new TranslateExtension { Text = "CosaVuoiFare" }).ProvideValue(null));
+            titleLabel.SetBinding(Label.TextProperty, new TranslateExtension { Text = "CosaVuoiFare" }.ProvideValue(null));
             titleStack.Children.Add(titleLabel);
             headerGrid.Children.Add(titleStack);
             mainGrid.Children.Add(headerGrid);

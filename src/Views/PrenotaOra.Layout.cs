@@ -27,7 +27,7 @@ namespace ObneLin.Views {
             }
 
             BindingBase Translate(string key) {
-                return ((IMarkupExtension<BindingBase>)new TranslateExtension { Text = key }).ProvideValue(null);
+                return new TranslateExtension { Text = key }.ProvideValue(null);
             }
 
             var rootGrid = new Grid();

@@ -313,7 +313,7 @@ namespace ObneLin.Views
         private static BindingBase Translate(string key)
         {
             // Runs the XAML translate extension from code to get a binding for the given text key.
-            return ((IMarkupExtension<BindingBase>)new TranslateExtension() { Text = key }).ProvideValue(null);
+            return new TranslateExtension() { Text = key }.ProvideValue(null);
         }
     }
 }

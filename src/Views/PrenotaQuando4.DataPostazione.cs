@@ -127,7 +127,7 @@ namespace ObneLin.Views
             // The translated text is bound rather than set once, so the label follows whatever the
             // TranslateExtension binding provides.
             seSiLiberaLabel.SetBinding(Label.TextProperty,
-                ((IMarkupExtension<BindingBase>)new TranslateExtension { Text = "SeSiLibera2" }).ProvideValue(null));
+                new TranslateExtension { Text = "SeSiLibera2" }.ProvideValue(null));
 
             var seSiLiberaTap = new TapGestureRecognizer();
             // The binding goes to the page view model like the chip command. The parameter "."

@@ -102,7 +102,7 @@ namespace ObneLin.Views
 
             var titolo = new Label { Style = (Style)Risorsa("Titolo") };
             Grid.SetColumn(titolo, 1);
-            titolo.SetBinding(Label.TextProperty, ((IMarkupExtension<BindingBase>)new TranslateExtension { Text = "Quando" }).ProvideValue(null));
+            titolo.SetBinding(Label.TextProperty, new TranslateExtension { Text = "Quando" }.ProvideValue(null));
             intestazione.Children.Add(titolo);
 
             var connessioneNonVisibile = new BoxView
