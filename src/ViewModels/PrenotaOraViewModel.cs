@@ -243,7 +243,6 @@ namespace ObneLin.ViewModels
             if (e.Message.TypeInfo.Name == "SimpleTextMessage")
             {
                 var mexRif = (SimpleTextMessage)e.Message;
-                var text = $"{mexRif.Sender}: {mexRif.Text}";
                 ItemGriglia2 itemGriglia = JsonConvert.DeserializeObject<ItemGriglia2>(mexRif.Text);
                 // Only items of type NP or CP cause a reload. Every other message is ignored.
                 if (itemGriglia.TipologiaItem == "NP" || itemGriglia.TipologiaItem == "CP")

@@ -586,9 +586,6 @@ namespace ObneLin.ViewModels
             {
                 var simpleTextMessage = e.Message as SimpleTextMessage;
 
-                var msg = simpleTextMessage.Sender + ": " + simpleTextMessage.Text;
-
-
                 // The message text is expected to be JSON for an ItemGriglia2. Only the two item
                 // types checked here cause all three days to be reloaded.
                 ItemGriglia2 messageChat = JsonConvert.DeserializeObject<ItemGriglia2>(simpleTextMessage.Text);

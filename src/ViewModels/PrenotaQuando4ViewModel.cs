@@ -197,7 +197,6 @@ namespace ObneLin.ViewModels
                 {
                     case "SimpleTextMessage":
                         var msg = e.Message as TheChat.Messages.SimpleTextMessage;
-                        string mess = msg.Sender + ": " + msg.Text;
                         // The text body is expected to be JSON for ItemGriglia2. Only new-booking
                         // ("NP") and cancel-booking ("CP") items cause a reread.
                         ItemGriglia2 App2 = JsonConvert.DeserializeObject<ItemGriglia2>(msg.Text);

@@ -36,8 +36,6 @@ namespace ObneLin.Views
         {
             InitializeComponent();
 
-            var Vm = this.BindingContext;
-
             Execute = true;
 
             // These thirteen controls must match the list in both close handlers. A control left
@@ -60,8 +58,6 @@ namespace ObneLin.Views
         protected override void OnAppearing()
 
         {
-            var Vm = this.BindingContext;
-
             // Every control is re-enabled on return, so one disabled before leaving the page can
             // be tapped again.
             ClosePopupSocial_Tapped(this, EventArgs.Empty);
