@@ -3,7 +3,7 @@ using Xunit;
 
 namespace ObneLin.Tests
 {
-    /// <summary>Job 2 of booking: the phone number, the name of an Apple account and the tax code where the salon
+    /// <summary>Booking asks for the phone number, the name of an Apple account and the tax code where the salon
     /// issues electronic invoices, each asked until it is valid.</summary>
     public class PrenotaDatiClienteTests
     {

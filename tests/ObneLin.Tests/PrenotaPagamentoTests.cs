@@ -4,7 +4,7 @@ using Xunit;
 
 namespace ObneLin.Tests
 {
-    /// <summary>Job 3 of booking: "Conferma e paga" with PayPal, whose stand-in answers unpaid unless a test pays.</summary>
+    /// <summary>Booking paid through "Conferma e paga" with PayPal, whose stand-in answers unpaid unless a test pays.</summary>
     public class PrenotaPagamentoTests
     {
         [Fact]

@@ -68,7 +68,7 @@ namespace ObneLin.Tests
         public void Dispose() => S.Dispose();
     }
 
-    /// <summary>Job 1: booking with the salon's default order, service → station → day → time → confirmation.</summary>
+    /// <summary>Booking with the salon's default order, service → station → day → time → confirmation.</summary>
     public class PrenotaTests
     {
         static readonly CultureInfo Italiano = new CultureInfo("it-IT");

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace ObneLin.Tests
 {
-    /// <summary>Job 4 of booking: the salon's countdown reloads the times, shows on the confirmation, and sends the
+    /// <summary>Booking against the salon's countdown: it reloads the times, shows on the confirmation, and sends the
     /// customer back to the days when it runs out there.</summary>
     public class PrenotaTimerTests
     {

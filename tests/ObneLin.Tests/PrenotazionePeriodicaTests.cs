@@ -7,7 +7,7 @@ using Xunit;
 namespace ObneLin.Tests
 {
     /// <summary>
-    /// Job 7: a recurring booking from the home page's "Prenotazione periodica": service → station → frequency and
+    /// A recurring booking from the home page's "Prenotazione periodica": service → station → frequency and
     /// weekday → time → period → confirmation.
     /// </summary>
     public class PrenotazionePeriodicaTests
