@@ -539,17 +539,18 @@ namespace ObneLin.ViewModels
 
             // Up to five retries, waiting 2, 4, 8, 16 and 32 seconds: 62 seconds of waiting at
             // most.
-            return await Policy
+            return (await Policy
               .Handle<WebException>()
               .Or<HttpRequestException>()
               .Or<TimeoutException>() //  
               .WaitAndRetryAsync(5, retryAttempt =>
                               TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)) //exponential back off   
-              ).ExecuteAsync(async () => await LeggiDateDisponibili2());
+              ).ExecuteAndCaptureAsync(async () => await LeggiDateDisponibili2())).Result ?? "";
         }
 
         /// <summary>
         /// Returns the raw tagged text from the server, or an empty string if the call throws.
+        /// Network and timeout failures are thrown again so the retry policy sees them.
         /// </summary>
         private async Task<string> LeggiDateDisponibili2()
         {
@@ -631,6 +632,8 @@ namespace ObneLin.ViewModels
             if (error != null)
             {
                 Analytics.TrackEvent("PrenotaData | ChiediDateDisponibili | KO");
+                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
+                    throw error;
                 return "";
             }
 
@@ -960,13 +963,13 @@ namespace ObneLin.ViewModels
                 return MonkeyCache.FileStore.Barrel.Current.Get<ObservableCollection<FasciaConNPostazioni>>(Key);
             }
 
-            risultato = await Policy
+            risultato = (await Policy
               .Handle<WebException>()
               .Or<HttpRequestException>()
               .Or<TimeoutException>() //  
               .WaitAndRetryAsync(5, retryAttempt =>
                               TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)) //exponential back off   
-              ).ExecuteAsync(async () => await LeggiFasceDisponibiliPacchetto2(id_prestazione, id_postazione, Data, mostratutto));
+              ).ExecuteAndCaptureAsync(async () => await LeggiFasceDisponibiliPacchetto2(id_prestazione, id_postazione, Data, mostratutto))).Result;
 
             if (risultato != null)
             {
@@ -1036,6 +1039,8 @@ namespace ObneLin.ViewModels
             if (error != null)
             {
                 Analytics.TrackEvent("PrenotaOra | ChiediFasceDisponibili | KO");
+                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
+                    throw error;
                 return null;
             }
 
@@ -1150,13 +1155,13 @@ namespace ObneLin.ViewModels
         {
             Analytics.TrackEvent("PrenotaOra | LeggiFasceOccupate");
 
-            return await Policy
+            return (await Policy
               .Handle<WebException>()
               .Or<HttpRequestException>()
               .Or<TimeoutException>() //  
               .WaitAndRetryAsync(5, retryAttempt =>
                               TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)) //exponential back off   
-              ).ExecuteAsync(async () => await LeggiFasceOccupate2(giornoscelto));
+              ).ExecuteAndCaptureAsync(async () => await LeggiFasceOccupate2(giornoscelto))).Result;
         }
 
         private async Task<ObservableCollection<FasciaConNPostazioni>> LeggiFasceOccupate2(DateTime giornoscelto)
@@ -1232,6 +1237,8 @@ namespace ObneLin.ViewModels
             if (error != null)
             {
                 Analytics.TrackEvent("PrenotaOra | LeggiFasceOccupate2 | KO");
+                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
+                    throw error;
                 return null;
             }
 
@@ -1244,13 +1251,13 @@ namespace ObneLin.ViewModels
         {
             Analytics.TrackEvent("Prenota | LeggiPrestazioni");
 
-            return await Policy
+            return (await Policy
               .Handle<WebException>()
               .Or<HttpRequestException>()
               .Or<TimeoutException>() //  
               .WaitAndRetryAsync(5, retryAttempt =>
                               TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)) //exponential back off   
-              ).ExecuteAsync(async () => await LeggiPrestazioni2(id_PrestazioneSingola, ancheUsoInterno));
+              ).ExecuteAndCaptureAsync(async () => await LeggiPrestazioni2(id_PrestazioneSingola, ancheUsoInterno))).Result;
         }
 
         public async Task<ObservableCollection<Prestazione>> LeggiPrestazioni2(int id_PrestazioneSingola, bool ancheUsoInterno)
@@ -1306,6 +1313,8 @@ namespace ObneLin.ViewModels
             if (error != null)
             {
                 Analytics.TrackEvent("Prenota | CreateList | KO");
+                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
+                    throw error;
                 return null;
             }
             return JsonConvert.DeserializeObject<ObservableCollection<Prestazione>>(risultato);
@@ -1317,13 +1326,13 @@ namespace ObneLin.ViewModels
         {
             Analytics.TrackEvent("PrenotaOra | LeggiFasceDisponibili");
 
-            return await Policy
+            return (await Policy
               .Handle<WebException>()
               .Or<HttpRequestException>()
               .Or<TimeoutException>() //  
               .WaitAndRetryAsync(5, retryAttempt =>
                               TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)) //exponential back off   
-              ).ExecuteAsync(async () => await LeggiFasceDisponibili2(DataDaVerificare));
+              ).ExecuteAndCaptureAsync(async () => await LeggiFasceDisponibili2(DataDaVerificare))).Result;
         }
 
         private async Task<ObservableCollection<FasciaConNPostazioni>> LeggiFasceDisponibili2(DateTime DataDaVerificare)
@@ -1409,6 +1418,8 @@ namespace ObneLin.ViewModels
             if (error != null)
             {
                 Analytics.TrackEvent("PrenotaOra | ChiediFasceDisponibili | KO");
+                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
+                    throw error;
                 return null;
             }
 
