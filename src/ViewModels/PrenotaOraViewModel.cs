@@ -442,8 +442,8 @@ namespace ObneLin.ViewModels
             ObservableCollection<FasciaConNPostazioni> _listaDiDaRitornare = new ObservableCollection<FasciaConNPostazioni>();
             // Each read is retried up to 5 times on WebException, HttpRequestException or
             // TimeoutException. The wait before retry n is 2^n seconds, so the waits are 2, 4, 8,
-            // 16 and 32 s, about 62 s in all before the last exception is passed on.
-            return await Policy.Handle<System.Net.WebException>().Or<HttpRequestException>().Or<TimeoutException>().WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt))).ExecuteAsync(async () => await LeggiFasceDisponibili2(mostratutto));
+            // 16 and 32 s, about 62 s in all before null is returned.
+            return (await Policy.Handle<System.Net.WebException>().Or<HttpRequestException>().Or<TimeoutException>().WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt))).ExecuteAndCaptureAsync(async () => await LeggiFasceDisponibili2(mostratutto))).Result;
         }
 
         private async Task<ObservableCollection<FasciaConNPostazioni>> LeggiFasceDisponibili2(bool mostratutto)
@@ -493,6 +493,8 @@ namespace ObneLin.ViewModels
             {
                 Analytics.TrackEvent("PrenotaOra | ChiediFasceDisponibili | KO");
                 IsVisibleRileggi = true;
+                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
+                    throw error;
                 return null;
             }
             else
@@ -826,7 +828,7 @@ namespace ObneLin.ViewModels
                     return MonkeyCache.FileStore.Barrel.Current.Get<ObservableCollection<FasciaConNPostazioni>>(key);
                 }
             }
-            _listaDiDaRitornare = await Policy.Handle<System.Net.WebException>().Or<HttpRequestException>().Or<TimeoutException>().WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt))).ExecuteAsync(async () => await LeggiFasceDisponibiliPacchetto2(id_prestazione, id_postazione, mostratutto));
+            _listaDiDaRitornare = (await Policy.Handle<System.Net.WebException>().Or<HttpRequestException>().Or<TimeoutException>().WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt))).ExecuteAndCaptureAsync(async () => await LeggiFasceDisponibiliPacchetto2(id_prestazione, id_postazione, mostratutto))).Result;
             if (_listaDiDaRitornare != null)
             {
                 if (_listaDiDaRitornare.Count > 0)
@@ -881,6 +883,8 @@ namespace ObneLin.ViewModels
             {
                 Analytics.TrackEvent("PrenotaOra | ChiediFasceDisponibili | KO");
                 IsVisibleRileggi = true;
+                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
+                    throw error;
                 return null;
             }
             else
@@ -899,7 +903,7 @@ namespace ObneLin.ViewModels
         {
             Analytics.TrackEvent("Prenota | LeggiPrestazioni");
             ObservableCollection<Prestazione> _listaDaRitornare = new ObservableCollection<Prestazione>();
-            return await Policy.Handle<System.Net.WebException>().Or<HttpRequestException>().Or<TimeoutException>().WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt))).ExecuteAsync(async () => await LeggiPrestazioni2(id_PrestazioneSingola, ancheUsoInterno));
+            return (await Policy.Handle<System.Net.WebException>().Or<HttpRequestException>().Or<TimeoutException>().WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt))).ExecuteAndCaptureAsync(async () => await LeggiPrestazioni2(id_PrestazioneSingola, ancheUsoInterno))).Result;
         }
 
         public async Task<ObservableCollection<Prestazione>> LeggiPrestazioni2(int id_PrestazioneSingola, bool ancheUsoInterno)
@@ -941,6 +945,8 @@ namespace ObneLin.ViewModels
             if (error != null)
             {
                 Analytics.TrackEvent("Prenota | CreateList | KO");
+                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
+                    throw error;
                 return null;
             }
             else
@@ -993,7 +999,7 @@ namespace ObneLin.ViewModels
         {
             Analytics.TrackEvent("PrenotaOra | LeggiFasceOccupate");
             ObservableCollection<FasciaConNPostazioni> _listaDaRitornare = new ObservableCollection<FasciaConNPostazioni>();
-            return await Policy.Handle<System.Net.WebException>().Or<HttpRequestException>().Or<TimeoutException>().WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt))).ExecuteAsync(async () => await LeggiFasceOccupate2());
+            return (await Policy.Handle<System.Net.WebException>().Or<HttpRequestException>().Or<TimeoutException>().WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt))).ExecuteAndCaptureAsync(async () => await LeggiFasceOccupate2())).Result;
         }
 
         private async Task<ObservableCollection<FasciaConNPostazioni>> LeggiFasceOccupate2()
@@ -1042,6 +1048,8 @@ namespace ObneLin.ViewModels
             if (error != null)
             {
                 Analytics.TrackEvent("PrenotaOra | LeggiFasceOccupate2 | KO");
+                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
+                    throw error;
                 return null;
             }
             else
