@@ -1017,11 +1017,11 @@ namespace ObneLin.ViewModels
         {
             Analytics.TrackEvent("PrenotaConferma | ScriviConferma");
 
-            return await Policy.Handle<System.Net.WebException>()
+            return (await Policy.Handle<System.Net.WebException>()
                 .Or<HttpRequestException>()
                 .Or<TimeoutException>()
                 .WaitAndRetryAsync(retryCount: 5, sleepDurationProvider: retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
-                .ExecuteAsync(async () => await ScriviConferma2(nomeChiave, valoreCampo, elencoDisponibilita, InizioMezzaFascia, ID_PrenotazionePacchetto));
+                .ExecuteAndCaptureAsync(async () => await ScriviConferma2(nomeChiave, valoreCampo, elencoDisponibilita, InizioMezzaFascia, ID_PrenotazionePacchetto))).Result ?? "";
         }
         private async Task<string> ScriviConferma2(string nomeChiave, string valoreCampo, string elencoDisponibilita, bool inizioMezzaFascia, int ID_PrenotazionePacchetto)
         {
@@ -1087,6 +1087,8 @@ namespace ObneLin.ViewModels
             if (error != null)
             {
                 Analytics.TrackEvent("PrenotaConferma | Conferma | KO");
+                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
+                    throw error;
                 return "";
             }
             else
@@ -1098,11 +1100,11 @@ namespace ObneLin.ViewModels
         {
             Analytics.TrackEvent("PrenotaConferma | ScriviPrenotazionePacchetto");
 
-            return await Policy.Handle<System.Net.WebException>()
+            return (await Policy.Handle<System.Net.WebException>()
                 .Or<HttpRequestException>()
                 .Or<TimeoutException>()
                 .WaitAndRetryAsync(retryCount: 5, sleepDurationProvider: retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
-                .ExecuteAsync(async () => await ScriviPrenotazionePacchetto2(ID_PrestazionePacchetto));
+                .ExecuteAndCaptureAsync(async () => await ScriviPrenotazionePacchetto2(ID_PrestazionePacchetto))).Result ?? "";
         }
         private async Task<string> ScriviPrenotazionePacchetto2(int ID_PrestazionePacchetto)
         {
@@ -1147,6 +1149,8 @@ namespace ObneLin.ViewModels
             if (error != null)
             {
                 Analytics.TrackEvent("PrenotaConferma | ScriviPrenotazionePacchetto2 | KO");
+                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
+                    throw error;
                 return "";
             }
             else
@@ -1170,11 +1174,11 @@ namespace ObneLin.ViewModels
         {
             Analytics.TrackEvent("PrenotaConferma | ScriviPrenotazionePagata");
 
-            return await Policy.Handle<System.Net.WebException>()
+            return (await Policy.Handle<System.Net.WebException>()
                 .Or<HttpRequestException>()
                 .Or<TimeoutException>()
                 .WaitAndRetryAsync(retryCount: 5, sleepDurationProvider: retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
-                .ExecuteAsync(async () => await ScriviPrenotazionePagata2());
+                .ExecuteAndCaptureAsync(async () => await ScriviPrenotazionePagata2())).Result ?? "";
         }
         private async Task<string> ScriviPrenotazionePagata2()
         {
@@ -1213,6 +1217,8 @@ namespace ObneLin.ViewModels
             if (error != null)
             {
                 Analytics.TrackEvent("PrenotaConferma | PrenotazionePagata | KO");
+                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
+                    throw error;
                 return "";
             }
             else
@@ -1402,11 +1408,14 @@ namespace ObneLin.ViewModels
         {
             Analytics.TrackEvent("PrenotaConferma | VerificaNCellularePresente1");
 
-            return await Policy.Handle<System.Net.WebException>()
+            var res = await Policy.Handle<System.Net.WebException>()
                 .Or<HttpRequestException>()
                 .Or<TimeoutException>()
                 .WaitAndRetryAsync(retryCount: 5, sleepDurationProvider: retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
-                .ExecuteAsync(async () => await VerificaNCellularePresente2());
+                .ExecuteAndCaptureAsync(async () => await VerificaNCellularePresente2());
+            if (res.Outcome == OutcomeType.Failure)
+                await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(AppResources.AssociaCliente,AppResources.AssociaClienteMsg, AppResources.AlertOK);
+            return res.Result ?? "";
         }
         private async Task<string> VerificaNCellularePresente2()
         {
@@ -1442,6 +1451,8 @@ namespace ObneLin.ViewModels
             if (error != null)
             {
                 Analytics.TrackEvent("PrenotaConferma | VerificaNCellularePresente2 | KO");
+                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
+                    throw error;
                 await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(AppResources.AssociaCliente,AppResources.AssociaClienteMsg, AppResources.AlertOK);
                 return "";
             }
@@ -1459,7 +1470,7 @@ namespace ObneLin.ViewModels
                 .Or<HttpRequestException>()
                 .Or<TimeoutException>()
                 .WaitAndRetryAsync(retryCount: 5, sleepDurationProvider: retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
-                .ExecuteAsync(async () => await ScriviDatiCliente2(ncellulare));
+                .ExecuteAndCaptureAsync(async () => await ScriviDatiCliente2(ncellulare));
         }
         private async Task<string> ScriviDatiCliente2(string ncellulare)
         {
@@ -1498,6 +1509,8 @@ namespace ObneLin.ViewModels
             if (error != null)
             {
                 Analytics.TrackEvent("PrenotaConferma | ScriviDatiCliente2 | KO");
+                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
+                    throw error;
                 return "";
             }
             else
@@ -1514,7 +1527,7 @@ namespace ObneLin.ViewModels
                 .Or<HttpRequestException>()
                 .Or<TimeoutException>()
                 .WaitAndRetryAsync(retryCount: 5, sleepDurationProvider: retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
-                .ExecuteAsync(async () => await ScriviPasswordCliente2(password));
+                .ExecuteAndCaptureAsync(async () => await ScriviPasswordCliente2(password));
         }
         private async Task<string> ScriviPasswordCliente2(string password)
         {
@@ -1552,6 +1565,8 @@ namespace ObneLin.ViewModels
             if (error != null)
             {
                 Analytics.TrackEvent("PrenotaConferma | ScriviPasswordCliente2 | KO");
+                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
+                    throw error;
                 return "";
             }
             else
@@ -1568,11 +1583,11 @@ namespace ObneLin.ViewModels
         {
             Analytics.TrackEvent("PrenotaConferma | LeggiIDPostazioneDaIDDisponibilita");
 
-            return await Policy.Handle<System.Net.WebException>()
+            return (await Policy.Handle<System.Net.WebException>()
                 .Or<HttpRequestException>()
                 .Or<TimeoutException>()
                 .WaitAndRetryAsync(retryCount: 5, sleepDurationProvider: retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
-                .ExecuteAsync(async () => await LeggiIDPostazioneDaIDDisponibilita2(ID_Disponibilita));
+                .ExecuteAndCaptureAsync(async () => await LeggiIDPostazioneDaIDDisponibilita2(ID_Disponibilita))).Result;
         }
 
         private async Task<int> LeggiIDPostazioneDaIDDisponibilita2(int ID_Disponibilita)
@@ -1610,6 +1625,8 @@ namespace ObneLin.ViewModels
             if (error != null)
             {
                 Analytics.TrackEvent("PrenotaConferma | LeggiIDPostazioneDaIDDisponibilita2 | KO");
+                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
+                    throw error;
                 return 0;
             }
             else
@@ -1941,7 +1958,7 @@ namespace ObneLin.ViewModels
 				.Or<HttpRequestException>()
 				.Or<TimeoutException>()
 				.WaitAndRetryAsync(retryCount: 5, sleepDurationProvider: retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
-				.ExecuteAsync(async () => await ScriviDatiCliente2());
+				.ExecuteAndCaptureAsync(async () => await ScriviDatiCliente2());
 		}
 		private async Task<string> ScriviDatiCliente2()
 		{
@@ -1979,6 +1996,8 @@ namespace ObneLin.ViewModels
 			if (error != null)
 			{
 				Analytics.TrackEvent("PrenotaConferma | ScriviDatiCliente2 | KO");
+				if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
+					throw error;
 				return "";
 			}
 			else
