@@ -142,19 +142,22 @@ namespace ObneLin.ViewModels
         private async Task<string> ScriviDati()
         {
             Analytics.TrackEvent("Feedback | ScriviDati");
-            return await Policy
+            var res = await Policy
                 .Handle<System.Net.WebException>()
                 .Or<HttpRequestException>()
                 .Or<TimeoutException>()
                 .WaitAndRetryAsync(retryCount: 5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
-                .ExecuteAsync(async () =>
+                .ExecuteAndCaptureAsync(async () =>
                 {
                     return await ScriviDati2();
                 });
+            if (res.Outcome == OutcomeType.Failure)
+                await Application.Current.MainPage.DisplayAlert(AppResources.Invio + _tipo, AppResources.InvioNonRiuscito, AppResources.AlertOK);
+            return res.Result ?? "";
         }
         /// <summary>
-        /// Every exception is caught inside this method, so the retry policy above never sees one.
-        /// A failure shows an alert and returns "" instead of being retried.
+        /// Network, HTTP and timeout exceptions are thrown again for the retry policy above. Any
+        /// other failure shows an alert and returns "".
         /// </summary>
         private async Task<string> ScriviDati2()
         {
@@ -200,6 +203,8 @@ namespace ObneLin.ViewModels
             if (error != null)
             {
                 Analytics.TrackEvent("Feedback | Invia | KO");
+                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
+                    throw error;
                 await Application.Current.MainPage.DisplayAlert(AppResources.Invio + _tipo, AppResources.InvioNonRiuscito, AppResources.AlertOK);
                 return "";
             }
