@@ -390,14 +390,14 @@ namespace ObneLin.ViewModels
                 }
                 else
                 {
-                    lista = await Policy.Handle<WebException>()
+                    lista = (await Policy.Handle<WebException>()
                        .Or<HttpRequestException>()
                        .Or<TimeoutException>()
                        .WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
-                       .ExecuteAsync(async () =>
+                       .ExecuteAndCaptureAsync(async () =>
                        {
                            return await LeggiProssimoR2();
-                       });
+                       })).Result;
                     // Only non-empty results are cached for one hour, so an empty or failed read
                     // is retried on the next visit.
                     if (lista != null && lista.Count > 0)
@@ -456,7 +456,9 @@ namespace ObneLin.ViewModels
             if (error != null)
             {
                 Analytics.TrackEvent("RatingPrenotazione | LeggiProssimoR2 | KO");
-                // Returning null on any exception makes LeggiProssimoRating navigate home.
+                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
+                    throw error;
+                // Null, here or once the retries run out, makes LeggiProssimoRating navigate home.
                 return null;
             }
             else
