@@ -542,17 +542,16 @@ namespace ObneLin.ViewModels
 
             // Retries only on network-type exceptions, up to 5 times after the first try, waiting
             // 2^attempt seconds: 2, 4, 8, 16, 32, so about 62 seconds of waiting at most.
-            // LeggiPrestazioni2 catches every exception itself and returns null, so in practice
-            // the policy sees no exception and the null result is returned without retrying.
-            Lista = await Policy
+            // LeggiPrestazioni2 throws these again, and once the retries run out Lista is null.
+            Lista = (await Policy
                   .Handle<WebException>()
                   .Or<HttpRequestException>()
                   .Or<TimeoutException>()
                   .WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
-                  .ExecuteAsync(async () =>
+                  .ExecuteAndCaptureAsync(async () =>
                   {
                       return await LeggiPrestazioni2();
-                  });
+                  })).Result;
 
             if (Lista != null)
             {
@@ -617,11 +616,14 @@ namespace ObneLin.ViewModels
                 error = err;
             }
 
-            // Any failure, including a non-JSON body, is reported as null. Callers treat null like
-            // an empty price list. IsWaiting stays true on this path.
+            // Network and timeout failures are thrown again so the retry policy sees them. Any
+            // other failure, including a non-JSON body, is reported as null. Callers treat null
+            // like an empty price list. IsWaiting stays true on this path.
             if (error != null)
             {
                 Analytics.TrackEvent("ListinoPrestazioni | CreateList | KO");
+                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
+                    throw error;
                 return null;
             }
 
