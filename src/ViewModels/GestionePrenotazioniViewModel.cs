@@ -393,7 +393,7 @@ namespace ObneLin.ViewModels
                     .WaitAndRetryAsync(5, retryAttempt =>
                     TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)));
 
-            return await _policy.ExecuteAsync(async () => await CancellaPrenotazione2(ID));
+            return (await _policy.ExecuteAndCaptureAsync(async () => await CancellaPrenotazione2(ID))).Result ?? "";
         }
 
         async Task<String> CancellaPrenotazione2(Int32 ID)
@@ -437,9 +437,11 @@ namespace ObneLin.ViewModels
 
             if (error != null)
             {
-                // Any exception is reduced to an empty result, which callers treat as "not
-                // cancelled".
+                // Network, HTTP and timeout exceptions go to the retry policy; any other is
+                // reduced to an empty result, which callers treat as "not cancelled".
                 Microsoft.AppCenter.Analytics.Analytics.TrackEvent("GestionePrenotazioni | ScriviDati | KO");
+                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
+                    throw error;
 
                 return "";
             }
@@ -459,7 +461,7 @@ namespace ObneLin.ViewModels
                     .WaitAndRetryAsync(5, retryAttempt =>
                     TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)));
 
-            return await _policy.ExecuteAsync(async () => await CancellaPacchetto2(ID));
+            return (await _policy.ExecuteAndCaptureAsync(async () => await CancellaPacchetto2(ID))).Result ?? "";
         }
 
         async Task<String> CancellaPacchetto2(Int32 ID)
@@ -502,6 +504,8 @@ namespace ObneLin.ViewModels
             if (error != null)
             {
                 Microsoft.AppCenter.Analytics.Analytics.TrackEvent("GestionePrenotazioni | CancellaPacchetto2 | KO");
+                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
+                    throw error;
                 return "";
             }
 
@@ -576,7 +580,7 @@ namespace ObneLin.ViewModels
                     .WaitAndRetryAsync(5, retryAttempt =>
                     TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)));
 
-            return await _policy.ExecuteAsync(async () => await LeggiPrenotazioni2());
+            return (await _policy.ExecuteAndCaptureAsync(async () => await LeggiPrenotazioni2())).Result;
         }
 
         async Task<List<PrenotazioneInChiaro>> LeggiPrenotazioni2()
@@ -642,6 +646,8 @@ namespace ObneLin.ViewModels
             if (error != null)
             {
                 Microsoft.AppCenter.Analytics.Analytics.TrackEvent("GestionePrenotazioni | CreateList | KO");
+                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
+                    throw error;
                 // Null signals a failed read. CreateList turns it into an empty list and shows the
                 // empty state.
                 return null;
