@@ -259,7 +259,7 @@ namespace ObneLin.ViewModels
             
             // Polly waits 2, 4, 8, 16 and 32 seconds between attempts, up to 62 seconds in total,
             // but only for the listed exception types.
-            risultato = await Policy.Handle<System.Net.WebException>().Or<System.Net.Http.HttpRequestException>().Or<System.TimeoutException>().WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt))).ExecuteAsync(async () => await LeggiPrePos2());
+            risultato = (await Policy.Handle<System.Net.WebException>().Or<System.Net.Http.HttpRequestException>().Or<System.TimeoutException>().WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt))).ExecuteAndCaptureAsync(async () => await LeggiPrePos2())).Result;
             // Null and empty results are not cached, so the next call queries the backend again.
             if (risultato != null)
             {
@@ -324,6 +324,8 @@ namespace ObneLin.ViewModels
             if (error != null)
             {
                 Microsoft.AppCenter.Analytics.Analytics.TrackEvent("Prenota | LeggiPrePos2 | KO");
+                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
+                    throw error;
                 return null;
             }
             // The body is deserialized only after a success status. A success body that is not
@@ -352,7 +354,10 @@ namespace ObneLin.ViewModels
                     return Barrel.Current.Get<ObservableCollection<PostazionePrestazione>>(key: cachekey);
                 }
             }
-            risultato = await Policy.Handle<System.Net.WebException>().Or<System.Net.Http.HttpRequestException>().Or<System.TimeoutException>().WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt))).ExecuteAsync(async () => await LeggiPrePosPacchetto2(id_Prestazione));
+            var res = await Policy.Handle<System.Net.WebException>().Or<System.Net.Http.HttpRequestException>().Or<System.TimeoutException>().WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt))).ExecuteAndCaptureAsync(async () => await LeggiPrePosPacchetto2(id_Prestazione));
+            if (res.Outcome == OutcomeType.Failure)
+                await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(AppResources.LeggiPostazioniPerPrestazione, AppResources.ElencoPosizioniMsg, AppResources.AlertOK);
+            risultato = res.Result;
 
             if (risultato != null)
             {
@@ -398,8 +403,10 @@ namespace ObneLin.ViewModels
             if (error != null)
             {
                 Microsoft.AppCenter.Analytics.Analytics.TrackEvent("Prenota | LeggiPrePosPacchetto2 | KO");
+                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
+                    throw error;
                 // Unlike LeggiPrePos2, this variant tells the user about the failure before
-                // returning null.
+                // returning null; LeggiPrePosPacchetto does so once the retries run out.
                 await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(AppResources.LeggiPostazioniPerPrestazione, AppResources.ElencoPosizioniMsg, AppResources.AlertOK);
                 return null;
             }
@@ -652,7 +659,7 @@ namespace ObneLin.ViewModels
             Microsoft.AppCenter.Analytics.Analytics.TrackEvent("Prenota | LeggiPrestazioni");
             ObservableCollection<Prestazione> listadavisualizzare = new ObservableCollection<Prestazione>();
 
-            return await Policy.Handle<System.Net.WebException>().Or<System.Net.Http.HttpRequestException>().Or<System.TimeoutException>().WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt))).ExecuteAsync(async () => await LeggiPrestazioni2(id_PrestazioneSingola, ancheUsoInterno));
+            return (await Policy.Handle<System.Net.WebException>().Or<System.Net.Http.HttpRequestException>().Or<System.TimeoutException>().WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt))).ExecuteAndCaptureAsync(async () => await LeggiPrestazioni2(id_PrestazioneSingola, ancheUsoInterno))).Result;
 
         }
 
@@ -712,6 +719,8 @@ namespace ObneLin.ViewModels
             if (error != null)
             {
                 Microsoft.AppCenter.Analytics.Analytics.TrackEvent("Prenota | CreateList | KO");
+                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
+                    throw error;
                 return null;
             }
             else
@@ -1683,7 +1692,7 @@ namespace ObneLin.ViewModels
 
 
             //C'è bisogno di recuperarla
-            risultato = await Policy.Handle<System.Net.WebException>().Or<System.Net.Http.HttpRequestException>().Or<System.TimeoutException>().WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt))).ExecuteAsync(async () => await ChiediSceltaPostazioneBarbiere2());
+            risultato = (await Policy.Handle<System.Net.WebException>().Or<System.Net.Http.HttpRequestException>().Or<System.TimeoutException>().WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt))).ExecuteAndCaptureAsync(async () => await ChiediSceltaPostazioneBarbiere2())).Result ?? "";
             
             if (!String.IsNullOrEmpty(risultato))
             {
@@ -1722,7 +1731,9 @@ namespace ObneLin.ViewModels
             if (error != null)
             {
                 Microsoft.AppCenter.Analytics.Analytics.TrackEvent("Prenota | ChiediSceltaPostazioneBarbiere | KO");
-                // Failures return "" rather than throwing, so callers see "not True".
+                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
+                    throw error;
+                // Failures return "" (network ones once the retries run out), so callers see "not True".
                 return "";
             }
             return risultato;
