@@ -421,21 +421,19 @@ namespace ObneLin.ViewModels
             Analytics.TrackEvent("PrenotaQuando | LeggiFasceDisponibili");
 
             // Retries only on transport errors and timeouts, up to 5 times, waiting 2^attempt
-            // seconds: 2, 4, 8, 16, 32, so about 62 seconds of waiting before the last error
-            // propagates. Other exception types are never retried.
-            return await Policy
+            // seconds: 2, 4, 8, 16, 32, so about 62 seconds of waiting before the caller gets
+            // null. Other exception types are never retried.
+            return (await Policy
                    .Handle<System.Net.WebException>()
                    .Or<System.Net.Http.HttpRequestException>()
                    .Or<System.TimeoutException>()
                    .WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
-                   .ExecuteAsync(async () =>
+                   .ExecuteAndCaptureAsync(async () =>
                    {
-                       // LeggiFasceDisponibili2 catches every exception and returns null, so the
-                       // retry policy above only ever sees an exception raised outside that try
-                       // block; a failed request comes back as null and is not retried.
+                       // LeggiFasceDisponibili2 throws network failures again so they are retried.
                        return await LeggiFasceDisponibili2();
                    }
-                   );
+                   )).Result;
         }
         private async Task<ObservableCollection<FasciaConNPostazioni>> LeggiFasceDisponibili2()
         {
@@ -498,6 +496,8 @@ namespace ObneLin.ViewModels
             if (errore != null)
             {
                 Analytics.TrackEvent("PrenotaQuando | ChiediFasceDisponibili | KO");
+                if (errore is System.Net.WebException || errore is HttpRequestException || errore is TimeoutException)
+                    throw errore;
                 return null;
             }
             else
@@ -564,18 +564,18 @@ namespace ObneLin.ViewModels
 
             // Same policy as LeggiFasceDisponibili: 5 retries at 2, 4, 8, 16 and 32 seconds, on
             // transport errors and timeouts only.
-            return await Policy
+            return (await Policy
                    .Handle<System.Net.WebException>()
                    .Or<System.Net.Http.HttpRequestException>()
                    .Or<System.TimeoutException>()
                    .WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
-                   .ExecuteAsync(async () =>
+                   .ExecuteAndCaptureAsync(async () =>
                    {
-                       // LeggiFasceOccupate2 swallows its own exceptions and returns null, so a
-                       // failed call reaches the caller as null rather than triggering a retry.
+                       // LeggiFasceOccupate2 throws network failures again so they are retried;
+                       // once the retries run out the caller gets null.
                        return await LeggiFasceOccupate2();
                    }
-                   );
+                   )).Result;
         }
         private async Task<ObservableCollection<FasciaConNPostazioni>> LeggiFasceOccupate2()
         {
@@ -631,12 +631,14 @@ namespace ObneLin.ViewModels
             if (errore != null)
             {
                 Analytics.TrackEvent("PrenotaQuando | LeggiFasceOccupate2 | KO");
+                if (errore is System.Net.WebException || errore is HttpRequestException || errore is TimeoutException)
+                    throw errore;
                 return null;
             }
             else
             {
                 // Unlike the free-slot request, a problem message in the body is not filtered
-                // here, so a non-JSON success body makes DeserializeObject throw to the caller.
+                // here, so a non-JSON success body makes DeserializeObject throw, and the caller gets null.
                 return JsonConvert.DeserializeObject<ObservableCollection<FasciaConNPostazioni>>(risultato);
             }
         }
