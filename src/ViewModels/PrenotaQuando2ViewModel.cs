@@ -1271,13 +1271,13 @@ namespace ObneLin.ViewModels
             var ListaDaVisualizzareCompleta = new ObservableCollection<FasciaConNPostazioni>();
 
             // Polly retries only on network and timeout exceptions, up to five times with waits of
-            // 2, 4, 8, 16 and 32 seconds. LeggiFasceDisponibili2 catches every exception itself
-            // and returns null, so failures inside it do not reach this policy.
-            ListaDaVisualizzareCompleta = await Policy.Handle<System.Net.WebException>()
+            // 2, 4, 8, 16 and 32 seconds. LeggiFasceDisponibili2 throws network failures again so
+            // they reach this policy; once the retries run out the result is null.
+            ListaDaVisualizzareCompleta = (await Policy.Handle<System.Net.WebException>()
                 .Or<System.Net.Http.HttpRequestException>()
                 .Or<TimeoutException>()
                 .WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt))) // 2, 4, 8, 16 etc
-                .ExecuteAsync(async () => await LeggiFasceDisponibili2(Data));
+                .ExecuteAndCaptureAsync(async () => await LeggiFasceDisponibili2(Data))).Result;
 
             return ListaDaVisualizzareCompleta;
         }
@@ -1354,6 +1354,8 @@ namespace ObneLin.ViewModels
             if (error != null)
             {
                 Analytics.TrackEvent("PrenotaQuando2 | ChiediFasceDisponibili | KO"); // appCenter
+                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
+                    throw error;
                 // Null means failure. ChiediFasceDisponibili handles null by hiding that day's
                 // list and showing one of the two empty-state messages.
                 return null; // In caso di KO
@@ -1647,11 +1649,11 @@ namespace ObneLin.ViewModels
                 return Barrel.Current.Get<ObservableCollection<FasciaConNPostazioni>>(key);
             }
 
-            listaDaRestituire = await Policy.Handle<System.Net.WebException>()
+            listaDaRestituire = (await Policy.Handle<System.Net.WebException>()
                                         .Or<System.Net.Http.HttpRequestException>()
                                         .Or<TimeoutException>()
                                         .WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt))) // 2, 4, 8, 16 etc
-                                        .ExecuteAsync(async () => await LeggiFasceDisponibiliPacchetto2(id_prestazione, id_postazione, Data));
+                                        .ExecuteAndCaptureAsync(async () => await LeggiFasceDisponibiliPacchetto2(id_prestazione, id_postazione, Data))).Result;
 
             // Only non-empty results are cached. A null or empty answer is refetched on the next
             // call.
@@ -1719,6 +1721,8 @@ namespace ObneLin.ViewModels
             if (error != null)
             {
                 Analytics.TrackEvent("PrenotaQuando2 | ChiediFasceDisponibili | KO"); // appCenter
+                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
+                    throw error;
                 return null; // In caso di KO
             }
             else
@@ -1740,11 +1744,11 @@ namespace ObneLin.ViewModels
 
             var ListaDaVisualizzareCompleta = new ObservableCollection<FasciaConNPostazioni>();
 
-            ListaDaVisualizzareCompleta = await Policy.Handle<System.Net.WebException>()
+            ListaDaVisualizzareCompleta = (await Policy.Handle<System.Net.WebException>()
                 .Or<System.Net.Http.HttpRequestException>()
                 .Or<TimeoutException>()
                 .WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt))) // 2, 4, 8, 16 etc
-                .ExecuteAsync(async () => await LeggiFasceOccupate2(Data));
+                .ExecuteAndCaptureAsync(async () => await LeggiFasceOccupate2(Data))).Result;
 
             return ListaDaVisualizzareCompleta;
         }
@@ -1808,6 +1812,8 @@ namespace ObneLin.ViewModels
             if (error != null)
             {
                 Analytics.TrackEvent("PrenotaQuando2 | LeggiFasceOccupate2 | KO"); // appCenter
+                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
+                    throw error;
                 return null; // In caso di KO
             }
             else
