@@ -552,24 +552,25 @@ namespace ObneLin.ViewModels
             #region PROVE A RILEGGERE 2
             // Retries only when one of these exceptions reaches the policy. The waits are 2, 4, 8,
             // 16 and 32 seconds, which adds up to 62 s before the final failure.
-            ListaDaVisualizzare = await Policy
+            ListaDaVisualizzare = (await Policy
                 .Handle<WebException>()
                 .Or<HttpRequestException>()
                 .Or<TimeoutException>()
                 .WaitAndRetryAsync(5, // 5 attempts
                     retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)) // exponential backoff
                 )
-                .ExecuteAsync(async () =>
+                .ExecuteAndCaptureAsync(async () =>
                 {
                     return await LeggiFasceDisponibili2(Data, postazione);
-                });
+                })).Result;
             #endregion
 
             return ListaDaVisualizzare;
         }
         /// <summary>
-        /// Posts the slot query for one day and one workstation. It returns null on any exception
-        /// or when the server's error text comes back, and the caller treats null like a full day.
+        /// Posts the slot query for one day and one workstation. Network failures are thrown again
+        /// for the retry policy; it returns null on any other exception or when the server's error
+        /// text comes back, and the caller treats null like a full day.
         /// </summary>
         private async Task<ObservableCollection<FasciaConNPostazioni>> LeggiFasceDisponibili2(DateTime Data, Postazione postazione)
         {
@@ -629,6 +630,8 @@ namespace ObneLin.ViewModels
             if (error != null)
             {
                 Microsoft.AppCenter.Analytics.Analytics.TrackEvent("PrenotaQuando4 | ChiediFasceDisponibili | KO");
+                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
+                    throw error;
                 return null;
             }
             else
@@ -887,18 +890,18 @@ namespace ObneLin.ViewModels
                 }
                 else
                 {
-                    _lista = await Policy
+                    _lista = (await Policy
                         .Handle<WebException>()
                         .Or<HttpRequestException>()
                         .Or<TimeoutException>()
                         .WaitAndRetryAsync(5, // 5 attempts
                             retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)) // exponential backoff
                         )
-                        .ExecuteAsync(async () =>
+                        .ExecuteAndCaptureAsync(async () =>
                         {
                             return await LeggiFasceDisponibiliPacchetto2(id_prestazione, id_postazione, Data);
 
-                        });
+                        })).Result;
 
                     // Only non-empty results are cached, for five minutes. A null or empty reply
                     // is always asked for again next time.
@@ -963,6 +966,8 @@ namespace ObneLin.ViewModels
             if (error != null)
             {
                 Microsoft.AppCenter.Analytics.Analytics.TrackEvent("PrenotaQuando4 | ChiediFasceDisponibili | KO");
+                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
+                    throw error;
                 return null;
             }
             else
@@ -990,17 +995,17 @@ namespace ObneLin.ViewModels
             ObservableCollection<FasciaConNPostazioni> ListaDaVisualizzare = new ObservableCollection<FasciaConNPostazioni>();
 
             #region PROVE A RILEGGERE 2
-            ListaDaVisualizzare = await Policy
+            ListaDaVisualizzare = (await Policy
                 .Handle<WebException>()
                 .Or<HttpRequestException>()
                 .Or<TimeoutException>()
                 .WaitAndRetryAsync(5, // 5 attempts
                     retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)) // exponential backoff
                 )
-                .ExecuteAsync(async () =>
+                .ExecuteAndCaptureAsync(async () =>
                 {
                     return await LeggiFasceOccupate2(Data);
-                });
+                })).Result;
             #endregion
 
             return ListaDaVisualizzare;
@@ -1053,6 +1058,8 @@ namespace ObneLin.ViewModels
             if (error != null)
             {
                 Microsoft.AppCenter.Analytics.Analytics.TrackEvent("PrenotaQuando4 | LeggiFasceOccupate2 | KO");
+                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
+                    throw error;
                 return null;
             }
             else
