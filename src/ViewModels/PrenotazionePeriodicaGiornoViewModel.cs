@@ -281,7 +281,7 @@ namespace ObneLin.ViewModels
 
             this.impostazioni = await ChiediOrari();
 
-            // A null result here comes from ChiediOrari2 after it has already shown an alert; the
+            // A null result here comes after an alert has already been shown; the
             // screen then steps back instead of showing an empty day list.
             if (impostazioni != null)
             {
@@ -470,12 +470,15 @@ namespace ObneLin.ViewModels
 
             // Up to 5 retries after the first attempt, waiting 2^n seconds before retry n: 2, 4,
             // 8, 16 and 32 seconds, about a minute in total. Only WebException,
-            // HttpRequestException and TimeoutException trigger a retry; ChiediOrari2 catches
-            // every exception itself and returns null, so errors it swallows reach this policy as
-            // a null result, not a fault.
-            model = await Policy.Handle<WebException>().Or<HttpRequestException>().Or<TimeoutException>().WaitAndRetryAsync(
+            // HttpRequestException and TimeoutException trigger a retry; ChiediOrari2 throws them
+            // again for this policy, and once the retries run out the alert is shown here and the
+            // result is null.
+            var res = await Policy.Handle<WebException>().Or<HttpRequestException>().Or<TimeoutException>().WaitAndRetryAsync(
                     5, // quante volte
-                    (retryAttempt) => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt))).ExecuteAsync(async () => await ChiediOrari2());
+                    (retryAttempt) => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt))).ExecuteAndCaptureAsync(async () => await ChiediOrari2());
+            if (res.Outcome == OutcomeType.Failure)
+                await Prism.PrismApplicationBase.Current.MainPage.DisplayAlert(AppResources.LetturaImpostazioni, AppResources.AssociaClienteMsg, AppResources.AlertOK);
+            model = res.Result;
 
             // Only a non-null result is cached, so a failed read never overwrites an earlier good
             // copy.
@@ -496,8 +499,9 @@ namespace ObneLin.ViewModels
             Exception error = null;
             try
             {
-                // Any failure, including a failure to get the key or a network error, is caught
-                // below and becomes a null result after an alert.
+                // Any failure, including a failure to get the key, is caught below; network,
+                // HTTP and timeout errors are thrown again for the retry policy, any other
+                // becomes a null result after an alert.
                 using (var client = new HttpClient())
                 {
                     var url = "https://booking-functions.example/api/LeggiBarbiereOrari";
@@ -527,6 +531,8 @@ namespace ObneLin.ViewModels
             if (error != null)
             {
                 Analytics.TrackEvent("PrenotazionePeriodicaGiorno | ChiediOrari2 | KO");
+                if (error is WebException || error is HttpRequestException || error is TimeoutException)
+                    throw error;
 
                 await Prism.PrismApplicationBase.Current.MainPage.DisplayAlert(AppResources.LetturaImpostazioni, AppResources.AssociaClienteMsg, AppResources.AlertOK);
                 return null;
