@@ -384,29 +384,30 @@ namespace ObneLin.ViewModels
 
         /// <summary>
         /// Retries up to 5 times, waiting 2, 4, 8, 16 and 32 seconds, but only on network or
-        /// timeout exceptions. CreaPrenotazioni2 catches every exception itself and returns null,
-        /// so in practice these retries do not fire from inside it.
+        /// timeout exceptions, which CreaPrenotazioni2 throws again. Once the retries run out the
+        /// result is null.
         /// </summary>
         async Task<List<PrenotazioneSemplice>> CreaPrenotazioni()
         {
             Analytics.TrackEvent("PrenotazionePeriodicaConferma | CreaPrenotazioni");
             //metodo con Polly - Inizio
-            return await Policy
+            return (await Policy
                 .Handle<System.Net.WebException>()
                 .Or<System.Net.Http.HttpRequestException>()
                 .Or<TimeoutException>()
                 .WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
-                .ExecuteAsync(async () =>
+                .ExecuteAndCaptureAsync(async () =>
                 {
 
                     return await CreaPrenotazioni2();
 
-                });
+                })).Result;
             //metodo con Polly - Fine
         }
         /// <summary>
         /// Sends the series parameters and returns the bookings the server created, or null if the
-        /// call threw or the reply is not valid JSON. An HTTP error status is not treated as a
+        /// call threw or the reply is not valid JSON; network, HTTP and timeout exceptions are
+        /// thrown again for the retry policy. An HTTP error status is not treated as a
         /// failure here; its body goes straight to deserialization.
         /// </summary>
         async Task<List<PrenotazioneSemplice>> CreaPrenotazioni2()
@@ -488,6 +489,8 @@ namespace ObneLin.ViewModels
             if (error is not null)
             {
                 Analytics.TrackEvent("PrenotazionePeriodicaConferma | CreaPrenotazioni2 | KO");
+                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
+                    throw error;
                 return null;
             }
 
@@ -528,24 +531,24 @@ namespace ObneLin.ViewModels
         {
             Analytics.TrackEvent("PrenotazionePeriodicaConferma | LeggiPossibiliPrenotazioni");
             //metodo con Polly - Inizio
-            return await Policy
+            return (await Policy
                 .Handle<System.Net.WebException>()
                 .Or<System.Net.Http.HttpRequestException>()
                 .Or<TimeoutException>()
                 .WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
-                .ExecuteAsync(async () =>
+                .ExecuteAndCaptureAsync(async () =>
                 {
 
                     return await LeggiPossibiliPrenotazioni2();
 
-                });
+                })).Result ?? "";
             //metodo con Polly - Fine
         }
 
         /// <summary>
         /// Uses the same request fields as CreaPrenotazioni2, without creatoda and note, so the
-        /// count matches what creation would attempt. An exception returns an empty string instead
-        /// of throwing.
+        /// count matches what creation would attempt. Network, HTTP and timeout exceptions are
+        /// thrown again for the retry policy; any other returns an empty string.
         /// </summary>
         async Task<string> LeggiPossibiliPrenotazioni2()
         {
@@ -611,6 +614,8 @@ namespace ObneLin.ViewModels
             if (error is not null)
             {
                 Analytics.TrackEvent("PrenotazionePeriodicaConferma | LeggiPossibiliPrenotazioni2 | KO");
+                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
+                    throw error;
                 return "";
             }
 
@@ -808,16 +813,19 @@ namespace ObneLin.ViewModels
             Analytics.TrackEvent("PrenotaConferma | VerificaNCellularePresente1");
             
             //metodo con Polly - Inizio
-            return await Policy
+            var res = await Policy
                 .Handle<System.Net.WebException>()
                 .Or<System.Net.Http.HttpRequestException>()
                 .Or<TimeoutException>()
                 .WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
-                .ExecuteAsync(async () =>
+                .ExecuteAndCaptureAsync(async () =>
                 {
                     return await VerificaNCellularePresente2();
 
                 });
+            if (res.Outcome == OutcomeType.Failure)
+                await Application.Current.MainPage.DisplayAlert(AppResources.AssociaCliente, AppResources.AssociaClienteMsg, AppResources.AlertOK);
+            return res.Result ?? "";
             //metodo con Polly - Fine
 
             
@@ -857,8 +865,10 @@ namespace ObneLin.ViewModels
             if (error != null)
             {
                 Analytics.TrackEvent("PrenotaConferma | VerificaNCellularePresente2 | KO");
-                // The alert appears after the retry wrapper has already accepted the result, so it
-                // is shown once per failed call.
+                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
+                    throw error;
+                // Network failures are thrown above for the retry policy, and
+                // VerificaNCellularePresente1 shows this alert once the retries run out.
                 await Application.Current.MainPage.DisplayAlert(AppResources.AssociaCliente, AppResources.AssociaClienteMsg, AppResources.AlertOK);
                 return "";
             }
@@ -877,7 +887,7 @@ namespace ObneLin.ViewModels
                 .Or<System.Net.Http.HttpRequestException>()
                 .Or<TimeoutException>()
                 .WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
-                .ExecuteAsync(async () =>
+                .ExecuteAndCaptureAsync(async () =>
                 {
                     return await ScriviDatiCliente2(ncellulare);
 
@@ -926,6 +936,8 @@ namespace ObneLin.ViewModels
             if (error is not null)
             {
                 Analytics.TrackEvent("PrenotaConferma | ScriviDatiCliente2 | KO");
+                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
+                    throw error;
                 return "";
             }
 
