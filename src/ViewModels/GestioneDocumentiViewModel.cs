@@ -150,9 +150,11 @@ namespace ObneLin.ViewModels
                 .WaitAndRetryAsync(5,
                     retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)));
 
-            var res = await retryPolicy.ExecuteAsync(async () => await LeggiDocumenti2());
+            var res = await retryPolicy.ExecuteAndCaptureAsync(async () => await LeggiDocumenti2());
+            if (res.Outcome == OutcomeType.Failure)
+                await Application.Current.MainPage.DisplayAlert(AppResources.Documenti, AppResources.ElencoPosizioniMsg, AppResources.AlertOK);
 
-            return res;
+            return res.Result;
         }
 
         private async System.Threading.Tasks.Task<ObservableCollection<DocumentoPerElenco>> LeggiDocumenti2()
@@ -200,6 +202,8 @@ namespace ObneLin.ViewModels
             if (error != null)
             {
                 Analytics.TrackEvent("GestioneDocumenti | LeggiDocumenti2 | KO");
+                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
+                    throw error;
                 await Application.Current.MainPage.DisplayAlert(AppResources.Documenti, AppResources.ElencoPosizioniMsg, AppResources.AlertOK);
                 return null;
             }
