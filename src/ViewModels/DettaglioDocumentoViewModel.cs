@@ -109,7 +109,7 @@ namespace ObneLin.ViewModels
             Analytics.TrackEvent("DettaglioDocumento | LeggiRigaDocumento");
 
             // Up to 5 retries waiting 2^n seconds: 2, 4, 8, 16 and 32 s, 62 s in all before the
-            // last exception surfaces.
+            // alert below.
             var retryPolicy = Policy
                 .Handle<System.Net.WebException>()
                 .Or<System.Net.Http.HttpRequestException>()
@@ -117,11 +117,12 @@ namespace ObneLin.ViewModels
                 .WaitAndRetryAsync(5,
                     retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)));
 
-            // The inner method catches every exception itself, so in practice the policy sees none
-            // of the listed types and no retry happens.
-            var res = await retryPolicy.ExecuteAsync(async () => await LeggiRigaDocumento2());
+            // The inner method throws the listed types again, so the policy retries them.
+            var res = await retryPolicy.ExecuteAndCaptureAsync(async () => await LeggiRigaDocumento2());
+            if (res.Outcome == OutcomeType.Failure)
+                await Application.Current.MainPage.DisplayAlert(AppResources.Documenti, AppResources.ElencoPosizioniMsg, AppResources.AlertOK);
 
-            return res;
+            return res.Result;
 
         }
         private async Task<ObservableCollection<RigaDocumento>> LeggiRigaDocumento2()
@@ -157,6 +158,8 @@ namespace ObneLin.ViewModels
             if (error != null)
             {
                 Analytics.TrackEvent("GestioneDocumenti | LeggiDocumenti2 | KO");
+                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
+                    throw error;
                 await Application.Current.MainPage.DisplayAlert(AppResources.Documenti, AppResources.ElencoPosizioniMsg, AppResources.AlertOK);
                 return null;
             }
