@@ -392,11 +392,15 @@ namespace ObneLin.ViewModels
             // Up to 5 retries after the first attempt, waiting 2^attempt seconds between tries: 2,
             // 4, 8, 16 and 32 s, 62 s of waiting at most. Only the listed network exception types
             // trigger a retry.
-            ListaAbbonamenti = await Policy.Handle<System.Net.WebException>().Or<HttpRequestException>().Or<TimeoutException>()
+            var res = await Policy.Handle<System.Net.WebException>().Or<HttpRequestException>().Or<TimeoutException>()
                 .WaitAndRetryAsync(
                     retryCount: 5,
                     sleepDurationProvider: retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
-                .ExecuteAsync(async () => { return await LeggiListaGiftCards2(); });
+                .ExecuteAndCaptureAsync(async () => { return await LeggiListaGiftCards2(); });
+            if (res.Outcome == OutcomeType.Failure)
+                await Application.Current.MainPage.DisplayAlert("Elenco Gift Cards Cliente", "Ci sono stati dei problemi con la creazione " +
+                    "dell'elenco delle gift cards per il cliente scelto.", "OK");
+            ListaAbbonamenti = res.Result;
 
             if (ListaAbbonamenti != null)
             {
@@ -412,8 +416,9 @@ namespace ObneLin.ViewModels
         }
 
         /// <summary>
-        /// Posts the business and client ids as JSON and deserializes the reply. Any exception
-        /// shows an alert and returns null, which the caller treats as "no cards".
+        /// Posts the business and client ids as JSON and deserializes the reply. Network, HTTP and
+        /// timeout exceptions are thrown again for the retry policy; any other shows an alert and
+        /// returns null, which the caller treats as "no cards".
         /// </summary>
         private async Task<ObservableCollection<AbbonamentiGiftCardCliente>> LeggiListaGiftCards2()
         {
@@ -464,6 +469,8 @@ namespace ObneLin.ViewModels
             if (error != null)
             {
                 Analytics.TrackEvent("ElencoGiftCards | LeggiListaGiftCards2 | KO");
+                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
+                    throw error;
                 await Application.Current.MainPage.DisplayAlert("Elenco Gift Cards Cliente", "Ci sono stati dei problemi con la creazione " +
                     "dell'elenco delle gift cards per il cliente scelto.", "OK");
                 return null;
