@@ -353,16 +353,20 @@ namespace ObneLin.ViewModels
                     // Up to five retries after the first attempt, waiting 2^n seconds each time
                     // (2, 4, 8, 16, 32), so a failing call can hold the screen about 62 seconds.
                     // Only WebException, HttpRequestException and TimeoutException trigger a
-                    // retry; any other exception goes straight to the caller.
-                    ListaInformazioni = await Policy
+                    // retry; once the retries run out the alert is shown here and the result is
+                    // null.
+                    var res = await Policy
                     .Handle<WebException>()
                     .Or<HttpRequestException>()
                     .Or<TimeoutException>()
                     .WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
-                    .ExecuteAsync(async () =>
+                    .ExecuteAndCaptureAsync(async () =>
                     {
                         return await LeggiListaAbbonamenti2();
                     });
+                    if (res.Outcome == OutcomeType.Failure)
+                        await Application.Current.MainPage.DisplayAlert("Elenco Abbonamenti", "Ci sono stati dei problemi con la creazione dell'elenco degli abbonamenti.", "OK");
+                    ListaInformazioni = res.Result;
 
                     if (ListaInformazioni != null)
                     {
@@ -423,6 +427,8 @@ namespace ObneLin.ViewModels
             if (excc != null)
             {
                 Microsoft.AppCenter.Analytics.Analytics.TrackEvent($"ElencoAbbonamenti | LeggiListaAbbonamenti2 | KO");
+                if (excc is WebException || excc is HttpRequestException || excc is TimeoutException)
+                    throw excc;
                 await Application.Current.MainPage.DisplayAlert("Elenco Abbonamenti", "Ci sono stati dei problemi con la creazione dell'elenco degli abbonamenti.", "OK");
                 return null;
             }
