@@ -237,17 +237,20 @@ namespace ObneLin.ViewModels
             string key = "LeggiListaPrenotazioniAssociateGiftCard" + "|" + App.ID_Barbiere.ToString();
             ObservableCollection<PrenotazioniAssociateAbbonamentoGiftCard> lista = new ObservableCollection<PrenotazioniAssociateAbbonamentoGiftCard>();
             // Up to 5 retries after the first attempt, waiting 2, 4, 8, 16 and 32 seconds, which
-            // is 62 seconds at most. LeggiListaPrenotazioniAssociateGiftCard2 catches every
-            // exception itself, though, so these handlers only fire if an exception escapes it.
-            lista = await Policy
+            // is 62 seconds at most. LeggiListaPrenotazioniAssociateGiftCard2 throws these types
+            // again; once the retries run out the alert is shown here and the result is null.
+            var res = await Policy
             .Handle<WebException>()
             .Or<HttpRequestException>()
             .Or<TimeoutException>()
             .WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt))) // exponential back-off: 2, 4, 8 etc
-            .ExecuteAsync(async () =>
+            .ExecuteAndCaptureAsync(async () =>
             {
                 return await LeggiListaPrenotazioniAssociateGiftCard2();
             });
+            if (res.Outcome == OutcomeType.Failure)
+                await App.Current.MainPage.DisplayAlert("Elenco prenotazioni associate per carta regalo", "Ci sono stati dei problemi con la creazione dell'elenco.", "OK");
+            lista = res.Result;
             // Only non-empty lists are cached, for one day. Nothing in this class reads the cache
             // back; the list is always fetched from the web API.
             if (lista != null && lista.Count > 0)
@@ -290,12 +293,15 @@ namespace ObneLin.ViewModels
             }
             IsWaiting = false;
 
-            // On failure the user sees an alert and null is returned, which CreateList treats as
+            // Network, HTTP and timeout failures are thrown again for the retry policy. On any
+            // other failure the user sees an alert and null is returned, which CreateList treats as
             // an empty list. If a success body is not a JSON array, DeserializeObject throws
             // instead.
             if (_error != null)
             {
                 Analytics.TrackEvent("ListaPrenotazioniAssociateGiftCard | LeggiListaPrenotazioniAssociateGiftCard2 | KO");
+                if (_error is WebException || _error is HttpRequestException || _error is TimeoutException)
+                    throw _error;
                 await App.Current.MainPage.DisplayAlert("Elenco prenotazioni associate per carta regalo", "Ci sono stati dei problemi con la creazione dell'elenco.", "OK");
                 return null;
             }
