@@ -259,10 +259,13 @@ namespace ObneLin.ViewModels
             ObservableCollection<PrenotazioniAssociateAbbonamentoGiftCard> VerListaPrenotazioniAssociateAbbonamento = new ObservableCollection<PrenotazioniAssociateAbbonamentoGiftCard>();
 
             // Waits grow as 2^attempt seconds: 2, 4, 8, 16, 32, so up to 62 s over 5 retries.
-            // LeggiListaPrenotazioniAssociateAbbonamento2 catches every exception itself, so none
-            // of the handled types ever reaches the policy.
-            VerListaPrenotazioniAssociateAbbonamento = await Policy.Handle<WebException>().Or<HttpRequestException>().Or<TimeoutException>().WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
-    .ExecuteAsync(async () => await LeggiListaPrenotazioniAssociateAbbonamento2());
+            // LeggiListaPrenotazioniAssociateAbbonamento2 throws the handled types again; once the
+            // retries run out the alert is shown here and the result is null.
+            var res = await Policy.Handle<WebException>().Or<HttpRequestException>().Or<TimeoutException>().WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
+    .ExecuteAndCaptureAsync(async () => await LeggiListaPrenotazioniAssociateAbbonamento2());
+            if (res.Outcome == OutcomeType.Failure)
+                await Application.Current.MainPage.DisplayAlert("Elenco prenotazioni associate per abbonamento", "Ci sono stati dei problemi con la creazione dell'elenco.", "OK");
+            VerListaPrenotazioniAssociateAbbonamento = res.Result;
 
             if (VerListaPrenotazioniAssociateAbbonamento != null)
             {
@@ -320,9 +323,11 @@ namespace ObneLin.ViewModels
             if (error != null)
             {
                 Analytics.TrackEvent("ListaPrenotazioniAssociateAbbonamento | LeggiListaPrenotazioniAssociateAbbonamento2 | KO", null);
+                if (error is WebException || error is HttpRequestException || error is TimeoutException)
+                    throw error;
 
-                // This alert runs on the network path and returns null, which CreateList shows as
-                // an empty list.
+                // Network failures are thrown above for the retry policy; this alert runs on any
+                // other failure and returns null, which CreateList shows as an empty list.
                 await Application.Current.MainPage.DisplayAlert("Elenco prenotazioni associate per abbonamento", "Ci sono stati dei problemi con la creazione dell'elenco.", "OK");
                 return null;
             }
