@@ -117,7 +117,7 @@ namespace ObneLin.ViewModels
                 .WaitAndRetryAsync(5,
                     retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)));
 
-            // The inner method throws the listed types again, so the policy retries them.
+            // The inner method throws its failures, and the policy retries the listed types.
             var res = await retryPolicy.ExecuteAndCaptureAsync(async () => await LeggiRigaDocumento2());
             if (res.Outcome == OutcomeType.Failure)
                 await Application.Current.MainPage.DisplayAlert(AppResources.Documenti, AppResources.ElencoPosizioniMsg, AppResources.AlertOK);
@@ -158,10 +158,7 @@ namespace ObneLin.ViewModels
             if (error != null)
             {
                 Analytics.TrackEvent("GestioneDocumenti | LeggiDocumenti2 | KO");
-                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
-                    throw error;
-                await Application.Current.MainPage.DisplayAlert(AppResources.Documenti, AppResources.ElencoPosizioniMsg, AppResources.AlertOK);
-                return null;
+                throw error;
             }
             // The reply body is parsed only after a success status; an empty body gives null, which
             // CreateList treats as an empty list.

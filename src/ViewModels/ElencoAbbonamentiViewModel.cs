@@ -353,7 +353,7 @@ namespace ObneLin.ViewModels
                     // Up to five retries after the first attempt, waiting 2^n seconds each time
                     // (2, 4, 8, 16, 32), so a failing call can hold the screen about 62 seconds.
                     // Only WebException, HttpRequestException and TimeoutException trigger a
-                    // retry; once the retries run out the alert is shown here and the result is
+                    // retry; once the policy gives up the alert is shown here and the result is
                     // null.
                     var res = await Policy
                     .Handle<WebException>()
@@ -427,10 +427,7 @@ namespace ObneLin.ViewModels
             if (excc != null)
             {
                 Microsoft.AppCenter.Analytics.Analytics.TrackEvent($"ElencoAbbonamenti | LeggiListaAbbonamenti2 | KO");
-                if (excc is WebException || excc is HttpRequestException || excc is TimeoutException)
-                    throw excc;
-                await Application.Current.MainPage.DisplayAlert("Elenco Abbonamenti", "Ci sono stati dei problemi con la creazione dell'elenco degli abbonamenti.", "OK");
-                return null;
+                throw excc;
             }
             // An empty or "null" body deserializes to null, which CreateList treats the same as an
             // empty list.

@@ -416,9 +416,9 @@ namespace ObneLin.ViewModels
         }
 
         /// <summary>
-        /// Posts the business and client ids as JSON and deserializes the reply. Network, HTTP and
-        /// timeout exceptions are thrown again for the retry policy; any other shows an alert and
-        /// returns null, which the caller treats as "no cards".
+        /// Posts the business and client ids as JSON and deserializes the reply. A failure is
+        /// thrown to the retry policy; once it gives up, LeggiListaGiftCards shows an alert and the
+        /// list is null, which it treats as "no cards".
         /// </summary>
         private async Task<ObservableCollection<AbbonamentiGiftCardCliente>> LeggiListaGiftCards2()
         {
@@ -469,11 +469,7 @@ namespace ObneLin.ViewModels
             if (error != null)
             {
                 Analytics.TrackEvent("ElencoGiftCards | LeggiListaGiftCards2 | KO");
-                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
-                    throw error;
-                await Application.Current.MainPage.DisplayAlert("Elenco Gift Cards Cliente", "Ci sono stati dei problemi con la creazione " +
-                    "dell'elenco delle gift cards per il cliente scelto.", "OK");
-                return null;
+                throw error;
             }
             else
             {

@@ -156,8 +156,8 @@ namespace ObneLin.ViewModels
             return res.Result ?? "";
         }
         /// <summary>
-        /// Network, HTTP and timeout exceptions are thrown again for the retry policy above. Any
-        /// other failure shows an alert and returns "".
+        /// A failure is thrown to the retry policy above, which shows an alert and returns "" once
+        /// it gives up.
         /// </summary>
         private async Task<string> ScriviDati2()
         {
@@ -203,10 +203,7 @@ namespace ObneLin.ViewModels
             if (error != null)
             {
                 Analytics.TrackEvent("Feedback | Invia | KO");
-                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
-                    throw error;
-                await Application.Current.MainPage.DisplayAlert(AppResources.Invio + _tipo, AppResources.InvioNonRiuscito, AppResources.AlertOK);
-                return "";
+                throw error;
             }
             return risultato;
         }

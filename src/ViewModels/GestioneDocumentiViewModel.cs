@@ -202,10 +202,7 @@ namespace ObneLin.ViewModels
             if (error != null)
             {
                 Analytics.TrackEvent("GestioneDocumenti | LeggiDocumenti2 | KO");
-                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
-                    throw error;
-                await Application.Current.MainPage.DisplayAlert(AppResources.Documenti, AppResources.ElencoPosizioniMsg, AppResources.AlertOK);
-                return null;
+                throw error;
             }
             // The body is parsed only after a success status; an empty body gives null.
             return JsonConvert.DeserializeObject<ObservableCollection<DocumentoPerElenco>>(risultato);

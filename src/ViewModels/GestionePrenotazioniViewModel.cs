@@ -437,13 +437,10 @@ namespace ObneLin.ViewModels
 
             if (error != null)
             {
-                // Network, HTTP and timeout exceptions go to the retry policy; any other is
-                // reduced to an empty result, which callers treat as "not cancelled".
+                // The failure goes to the retry policy, which gives an empty result once it gives
+                // up; callers treat that as "not cancelled".
                 Microsoft.AppCenter.Analytics.Analytics.TrackEvent("GestionePrenotazioni | ScriviDati | KO");
-                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
-                    throw error;
-
-                return "";
+                throw error;
             }
 
             return risultato;
@@ -504,9 +501,7 @@ namespace ObneLin.ViewModels
             if (error != null)
             {
                 Microsoft.AppCenter.Analytics.Analytics.TrackEvent("GestionePrenotazioni | CancellaPacchetto2 | KO");
-                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
-                    throw error;
-                return "";
+                throw error;
             }
 
             return risultato;
@@ -646,11 +641,9 @@ namespace ObneLin.ViewModels
             if (error != null)
             {
                 Microsoft.AppCenter.Analytics.Analytics.TrackEvent("GestionePrenotazioni | CreateList | KO");
-                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
-                    throw error;
-                // Null signals a failed read. CreateList turns it into an empty list and shows the
-                // empty state.
-                return null;
+                // Once the retry policy gives up, null signals a failed read. CreateList turns it
+                // into an empty list and shows the empty state.
+                throw error;
             }
 
             // The body is deserialized as is. An empty JSON array yields an empty list, which

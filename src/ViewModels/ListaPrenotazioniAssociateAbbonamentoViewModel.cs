@@ -259,8 +259,8 @@ namespace ObneLin.ViewModels
             ObservableCollection<PrenotazioniAssociateAbbonamentoGiftCard> VerListaPrenotazioniAssociateAbbonamento = new ObservableCollection<PrenotazioniAssociateAbbonamentoGiftCard>();
 
             // Waits grow as 2^attempt seconds: 2, 4, 8, 16, 32, so up to 62 s over 5 retries.
-            // LeggiListaPrenotazioniAssociateAbbonamento2 throws the handled types again; once the
-            // retries run out the alert is shown here and the result is null.
+            // LeggiListaPrenotazioniAssociateAbbonamento2 throws its failures; once the policy
+            // gives up the alert is shown here and the result is null.
             var res = await Policy.Handle<WebException>().Or<HttpRequestException>().Or<TimeoutException>().WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
     .ExecuteAndCaptureAsync(async () => await LeggiListaPrenotazioniAssociateAbbonamento2());
             if (res.Outcome == OutcomeType.Failure)
@@ -323,13 +323,7 @@ namespace ObneLin.ViewModels
             if (error != null)
             {
                 Analytics.TrackEvent("ListaPrenotazioniAssociateAbbonamento | LeggiListaPrenotazioniAssociateAbbonamento2 | KO", null);
-                if (error is WebException || error is HttpRequestException || error is TimeoutException)
-                    throw error;
-
-                // Network failures are thrown above for the retry policy; this alert runs on any
-                // other failure and returns null, which CreateList shows as an empty list.
-                await Application.Current.MainPage.DisplayAlert("Elenco prenotazioni associate per abbonamento", "Ci sono stati dei problemi con la creazione dell'elenco.", "OK");
-                return null;
+                throw error;
             }
             else
             {

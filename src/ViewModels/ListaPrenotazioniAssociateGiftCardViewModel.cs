@@ -237,8 +237,8 @@ namespace ObneLin.ViewModels
             string key = "LeggiListaPrenotazioniAssociateGiftCard" + "|" + App.ID_Barbiere.ToString();
             ObservableCollection<PrenotazioniAssociateAbbonamentoGiftCard> lista = new ObservableCollection<PrenotazioniAssociateAbbonamentoGiftCard>();
             // Up to 5 retries after the first attempt, waiting 2, 4, 8, 16 and 32 seconds, which
-            // is 62 seconds at most. LeggiListaPrenotazioniAssociateGiftCard2 throws these types
-            // again; once the retries run out the alert is shown here and the result is null.
+            // is 62 seconds at most. LeggiListaPrenotazioniAssociateGiftCard2 throws its failures;
+            // once the policy gives up the alert is shown here and the result is null.
             var res = await Policy
             .Handle<WebException>()
             .Or<HttpRequestException>()
@@ -293,17 +293,13 @@ namespace ObneLin.ViewModels
             }
             IsWaiting = false;
 
-            // Network, HTTP and timeout failures are thrown again for the retry policy. On any
-            // other failure the user sees an alert and null is returned, which CreateList treats as
-            // an empty list. If a success body is not a JSON array, DeserializeObject throws
-            // instead.
+            // A failure is thrown to the retry policy. Once it gives up the user sees an alert and
+            // the list is null, which CreateList treats as an empty list. So does a success body
+            // that is not a JSON array.
             if (_error != null)
             {
                 Analytics.TrackEvent("ListaPrenotazioniAssociateGiftCard | LeggiListaPrenotazioniAssociateGiftCard2 | KO");
-                if (_error is WebException || _error is HttpRequestException || _error is TimeoutException)
-                    throw _error;
-                await App.Current.MainPage.DisplayAlert("Elenco prenotazioni associate per carta regalo", "Ci sono stati dei problemi con la creazione dell'elenco.", "OK");
-                return null;
+                throw _error;
             }
             return JsonConvert.DeserializeObject<ObservableCollection<PrenotazioniAssociateAbbonamentoGiftCard>>(risultato);
         }

@@ -542,7 +542,7 @@ namespace ObneLin.ViewModels
 
             // Retries only on network-type exceptions, up to 5 times after the first try, waiting
             // 2^attempt seconds: 2, 4, 8, 16, 32, so about 62 seconds of waiting at most.
-            // LeggiPrestazioni2 throws these again, and once the retries run out Lista is null.
+            // LeggiPrestazioni2 throws its failures, and once the policy gives up Lista is null.
             Lista = (await Policy
                   .Handle<WebException>()
                   .Or<HttpRequestException>()
@@ -616,15 +616,13 @@ namespace ObneLin.ViewModels
                 error = err;
             }
 
-            // Network and timeout failures are thrown again so the retry policy sees them. Any
-            // other failure, including a non-JSON body, is reported as null. Callers treat null
-            // like an empty price list. IsWaiting stays true on this path.
+            // A failure is thrown to the retry policy, and once it gives up, as for a non-JSON
+            // body, the list is null. Callers treat null like an empty price list. IsWaiting stays
+            // true on this path.
             if (error != null)
             {
                 Analytics.TrackEvent("ListinoPrestazioni | CreateList | KO");
-                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
-                    throw error;
-                return null;
+                throw error;
             }
 
             IsWaiting = false;

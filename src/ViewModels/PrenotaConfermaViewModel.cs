@@ -1087,9 +1087,7 @@ namespace ObneLin.ViewModels
             if (error != null)
             {
                 Analytics.TrackEvent("PrenotaConferma | Conferma | KO");
-                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
-                    throw error;
-                return "";
+                throw error;
             }
             else
             {
@@ -1149,9 +1147,7 @@ namespace ObneLin.ViewModels
             if (error != null)
             {
                 Analytics.TrackEvent("PrenotaConferma | ScriviPrenotazionePacchetto2 | KO");
-                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
-                    throw error;
-                return "";
+                throw error;
             }
             else
             {
@@ -1217,9 +1213,7 @@ namespace ObneLin.ViewModels
             if (error != null)
             {
                 Analytics.TrackEvent("PrenotaConferma | PrenotazionePagata | KO");
-                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
-                    throw error;
-                return "";
+                throw error;
             }
             else
             {
@@ -1451,10 +1445,7 @@ namespace ObneLin.ViewModels
             if (error != null)
             {
                 Analytics.TrackEvent("PrenotaConferma | VerificaNCellularePresente2 | KO");
-                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
-                    throw error;
-                await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(AppResources.AssociaCliente,AppResources.AssociaClienteMsg, AppResources.AlertOK);
-                return "";
+                throw error;
             }
             else
             {
@@ -1509,9 +1500,7 @@ namespace ObneLin.ViewModels
             if (error != null)
             {
                 Analytics.TrackEvent("PrenotaConferma | ScriviDatiCliente2 | KO");
-                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
-                    throw error;
-                return "";
+                throw error;
             }
             else
             {
@@ -1565,9 +1554,7 @@ namespace ObneLin.ViewModels
             if (error != null)
             {
                 Analytics.TrackEvent("PrenotaConferma | ScriviPasswordCliente2 | KO");
-                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
-                    throw error;
-                return "";
+                throw error;
             }
             else
             {
@@ -1625,9 +1612,7 @@ namespace ObneLin.ViewModels
             if (error != null)
             {
                 Analytics.TrackEvent("PrenotaConferma | LeggiIDPostazioneDaIDDisponibilita2 | KO");
-                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
-                    throw error;
-                return 0;
+                throw error;
             }
             else
             {
@@ -1996,9 +1981,7 @@ namespace ObneLin.ViewModels
 			if (error != null)
 			{
 				Analytics.TrackEvent("PrenotaConferma | ScriviDatiCliente2 | KO");
-				if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
-					throw error;
-				return "";
+				throw error;
 			}
 			else
 			{

@@ -549,8 +549,8 @@ namespace ObneLin.ViewModels
         }
 
         /// <summary>
-        /// Returns the raw tagged text from the server, or an empty string if the call throws.
-        /// Network and timeout failures are thrown again so the retry policy sees them.
+        /// Returns the raw tagged text from the server. A failure is thrown to the retry policy,
+        /// which gives an empty string once it gives up.
         /// </summary>
         private async Task<string> LeggiDateDisponibili2()
         {
@@ -632,9 +632,7 @@ namespace ObneLin.ViewModels
             if (error != null)
             {
                 Analytics.TrackEvent("PrenotaData | ChiediDateDisponibili | KO");
-                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
-                    throw error;
-                return "";
+                throw error;
             }
 
             return risultato;
@@ -1039,9 +1037,7 @@ namespace ObneLin.ViewModels
             if (error != null)
             {
                 Analytics.TrackEvent("PrenotaOra | ChiediFasceDisponibili | KO");
-                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
-                    throw error;
-                return null;
+                throw error;
             }
 
             if (risultato.Contains("Ci sono stati dei problemi"))
@@ -1237,9 +1233,7 @@ namespace ObneLin.ViewModels
             if (error != null)
             {
                 Analytics.TrackEvent("PrenotaOra | LeggiFasceOccupate2 | KO");
-                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
-                    throw error;
-                return null;
+                throw error;
             }
 
             return JsonConvert.DeserializeObject<ObservableCollection<FasciaConNPostazioni>>(risultato);
@@ -1313,9 +1307,7 @@ namespace ObneLin.ViewModels
             if (error != null)
             {
                 Analytics.TrackEvent("Prenota | CreateList | KO");
-                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
-                    throw error;
-                return null;
+                throw error;
             }
             return JsonConvert.DeserializeObject<ObservableCollection<Prestazione>>(risultato);
         }
@@ -1418,9 +1410,7 @@ namespace ObneLin.ViewModels
             if (error != null)
             {
                 Analytics.TrackEvent("PrenotaOra | ChiediFasceDisponibili | KO");
-                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
-                    throw error;
-                return null;
+                throw error;
             }
 
             if (risultato.Contains("Ci sono stati dei problemi"))

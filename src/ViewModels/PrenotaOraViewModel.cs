@@ -493,9 +493,7 @@ namespace ObneLin.ViewModels
             {
                 Analytics.TrackEvent("PrenotaOra | ChiediFasceDisponibili | KO");
                 IsVisibleRileggi = true;
-                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
-                    throw error;
-                return null;
+                throw error;
             }
             else
             {
@@ -883,9 +881,7 @@ namespace ObneLin.ViewModels
             {
                 Analytics.TrackEvent("PrenotaOra | ChiediFasceDisponibili | KO");
                 IsVisibleRileggi = true;
-                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
-                    throw error;
-                return null;
+                throw error;
             }
             else
             {
@@ -945,9 +941,7 @@ namespace ObneLin.ViewModels
             if (error != null)
             {
                 Analytics.TrackEvent("Prenota | CreateList | KO");
-                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
-                    throw error;
-                return null;
+                throw error;
             }
             else
             {
@@ -1048,9 +1042,7 @@ namespace ObneLin.ViewModels
             if (error != null)
             {
                 Analytics.TrackEvent("PrenotaOra | LeggiFasceOccupate2 | KO");
-                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
-                    throw error;
-                return null;
+                throw error;
             }
             else
             {

@@ -1271,8 +1271,8 @@ namespace ObneLin.ViewModels
             var ListaDaVisualizzareCompleta = new ObservableCollection<FasciaConNPostazioni>();
 
             // Polly retries only on network and timeout exceptions, up to five times with waits of
-            // 2, 4, 8, 16 and 32 seconds. LeggiFasceDisponibili2 throws network failures again so
-            // they reach this policy; once the retries run out the result is null.
+            // 2, 4, 8, 16 and 32 seconds. LeggiFasceDisponibili2 throws its failures to this
+            // policy; once it gives up the result is null.
             ListaDaVisualizzareCompleta = (await Policy.Handle<System.Net.WebException>()
                 .Or<System.Net.Http.HttpRequestException>()
                 .Or<TimeoutException>()
@@ -1354,11 +1354,10 @@ namespace ObneLin.ViewModels
             if (error != null)
             {
                 Analytics.TrackEvent("PrenotaQuando2 | ChiediFasceDisponibili | KO"); // appCenter
-                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
-                    throw error;
-                // Null means failure. ChiediFasceDisponibili handles null by hiding that day's
-                // list and showing one of the two empty-state messages.
-                return null; // In caso di KO
+                // Once the retry policy gives up, null means failure. ChiediFasceDisponibili
+                // handles null by hiding that day's list and showing one of the two empty-state
+                // messages.
+                throw error;
             }
             else
             {
@@ -1721,9 +1720,7 @@ namespace ObneLin.ViewModels
             if (error != null)
             {
                 Analytics.TrackEvent("PrenotaQuando2 | ChiediFasceDisponibili | KO"); // appCenter
-                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
-                    throw error;
-                return null; // In caso di KO
+                throw error;
             }
             else
             {
@@ -1812,9 +1809,7 @@ namespace ObneLin.ViewModels
             if (error != null)
             {
                 Analytics.TrackEvent("PrenotaQuando2 | LeggiFasceOccupate2 | KO"); // appCenter
-                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
-                    throw error;
-                return null; // In caso di KO
+                throw error;
             }
             else
             {

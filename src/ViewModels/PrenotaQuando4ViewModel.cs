@@ -568,8 +568,8 @@ namespace ObneLin.ViewModels
             return ListaDaVisualizzare;
         }
         /// <summary>
-        /// Posts the slot query for one day and one workstation. Network failures are thrown again
-        /// for the retry policy; it returns null on any other exception or when the server's error
+        /// Posts the slot query for one day and one workstation. A failure is thrown to the retry
+        /// policy, which gives null once it gives up; so does this method when the server's error
         /// text comes back, and the caller treats null like a full day.
         /// </summary>
         private async Task<ObservableCollection<FasciaConNPostazioni>> LeggiFasceDisponibili2(DateTime Data, Postazione postazione)
@@ -630,9 +630,7 @@ namespace ObneLin.ViewModels
             if (error != null)
             {
                 Microsoft.AppCenter.Analytics.Analytics.TrackEvent("PrenotaQuando4 | ChiediFasceDisponibili | KO");
-                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
-                    throw error;
-                return null;
+                throw error;
             }
             else
             {
@@ -966,9 +964,7 @@ namespace ObneLin.ViewModels
             if (error != null)
             {
                 Microsoft.AppCenter.Analytics.Analytics.TrackEvent("PrenotaQuando4 | ChiediFasceDisponibili | KO");
-                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
-                    throw error;
-                return null;
+                throw error;
             }
             else
             {
@@ -1058,9 +1054,7 @@ namespace ObneLin.ViewModels
             if (error != null)
             {
                 Microsoft.AppCenter.Analytics.Analytics.TrackEvent("PrenotaQuando4 | LeggiFasceOccupate2 | KO");
-                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
-                    throw error;
-                return null;
+                throw error;
             }
             else
             {

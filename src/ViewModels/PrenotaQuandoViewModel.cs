@@ -430,7 +430,7 @@ namespace ObneLin.ViewModels
                    .WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
                    .ExecuteAndCaptureAsync(async () =>
                    {
-                       // LeggiFasceDisponibili2 throws network failures again so they are retried.
+                       // LeggiFasceDisponibili2 throws its failures, and network ones are retried.
                        return await LeggiFasceDisponibili2();
                    }
                    )).Result;
@@ -496,9 +496,7 @@ namespace ObneLin.ViewModels
             if (errore != null)
             {
                 Analytics.TrackEvent("PrenotaQuando | ChiediFasceDisponibili | KO");
-                if (errore is System.Net.WebException || errore is HttpRequestException || errore is TimeoutException)
-                    throw errore;
-                return null;
+                throw errore;
             }
             else
             {
@@ -571,8 +569,8 @@ namespace ObneLin.ViewModels
                    .WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
                    .ExecuteAndCaptureAsync(async () =>
                    {
-                       // LeggiFasceOccupate2 throws network failures again so they are retried;
-                       // once the retries run out the caller gets null.
+                       // LeggiFasceOccupate2 throws its failures, and network ones are retried;
+                       // once the policy gives up the caller gets null.
                        return await LeggiFasceOccupate2();
                    }
                    )).Result;
@@ -631,9 +629,7 @@ namespace ObneLin.ViewModels
             if (errore != null)
             {
                 Analytics.TrackEvent("PrenotaQuando | LeggiFasceOccupate2 | KO");
-                if (errore is System.Net.WebException || errore is HttpRequestException || errore is TimeoutException)
-                    throw errore;
-                return null;
+                throw errore;
             }
             else
             {

@@ -324,9 +324,7 @@ namespace ObneLin.ViewModels
             if (error != null)
             {
                 Microsoft.AppCenter.Analytics.Analytics.TrackEvent("Prenota | LeggiPrePos2 | KO");
-                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
-                    throw error;
-                return null;
+                throw error;
             }
             // The body is deserialized only after a success status. A success body that is not
             // JSON would throw here, outside the catch.
@@ -403,12 +401,9 @@ namespace ObneLin.ViewModels
             if (error != null)
             {
                 Microsoft.AppCenter.Analytics.Analytics.TrackEvent("Prenota | LeggiPrePosPacchetto2 | KO");
-                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
-                    throw error;
-                // Unlike LeggiPrePos2, this variant tells the user about the failure before
-                // returning null; LeggiPrePosPacchetto does so once the retries run out.
-                await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(AppResources.LeggiPostazioniPerPrestazione, AppResources.ElencoPosizioniMsg, AppResources.AlertOK);
-                return null;
+                // Unlike LeggiPrePos, LeggiPrePosPacchetto tells the user about the failure once
+                // the retry policy gives up.
+                throw error;
             }
             return JsonConvert.DeserializeObject<ObservableCollection<PostazionePrestazione>>(risultato);
         }
@@ -719,9 +714,7 @@ namespace ObneLin.ViewModels
             if (error != null)
             {
                 Microsoft.AppCenter.Analytics.Analytics.TrackEvent("Prenota | CreateList | KO");
-                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
-                    throw error;
-                return null;
+                throw error;
             }
             else
             {
@@ -1731,10 +1724,8 @@ namespace ObneLin.ViewModels
             if (error != null)
             {
                 Microsoft.AppCenter.Analytics.Analytics.TrackEvent("Prenota | ChiediSceltaPostazioneBarbiere | KO");
-                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
-                    throw error;
-                // Failures return "" (network ones once the retries run out), so callers see "not True".
-                return "";
+                // Once the retry policy gives up the result is "", so callers see "not True".
+                throw error;
             }
             return risultato;
         }

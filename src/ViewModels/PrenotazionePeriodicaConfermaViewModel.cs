@@ -384,8 +384,8 @@ namespace ObneLin.ViewModels
 
         /// <summary>
         /// Retries up to 5 times, waiting 2, 4, 8, 16 and 32 seconds, but only on network or
-        /// timeout exceptions, which CreaPrenotazioni2 throws again. Once the retries run out the
-        /// result is null.
+        /// timeout exceptions, which CreaPrenotazioni2 throws with its other failures. Once the
+        /// policy gives up the result is null.
         /// </summary>
         async Task<List<PrenotazioneSemplice>> CreaPrenotazioni()
         {
@@ -406,8 +406,8 @@ namespace ObneLin.ViewModels
         }
         /// <summary>
         /// Sends the series parameters and returns the bookings the server created, or null if the
-        /// call threw or the reply is not valid JSON; network, HTTP and timeout exceptions are
-        /// thrown again for the retry policy. An HTTP error status is not treated as a
+        /// reply is not valid JSON; a failed call is thrown to the retry policy, which gives null
+        /// once it gives up. An HTTP error status is not treated as a
         /// failure here; its body goes straight to deserialization.
         /// </summary>
         async Task<List<PrenotazioneSemplice>> CreaPrenotazioni2()
@@ -489,9 +489,7 @@ namespace ObneLin.ViewModels
             if (error is not null)
             {
                 Analytics.TrackEvent("PrenotazionePeriodicaConferma | CreaPrenotazioni2 | KO");
-                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
-                    throw error;
-                return null;
+                throw error;
             }
 
             try
@@ -547,8 +545,8 @@ namespace ObneLin.ViewModels
 
         /// <summary>
         /// Uses the same request fields as CreaPrenotazioni2, without creatoda and note, so the
-        /// count matches what creation would attempt. Network, HTTP and timeout exceptions are
-        /// thrown again for the retry policy; any other returns an empty string.
+        /// count matches what creation would attempt. A failure is thrown to the retry policy,
+        /// which gives an empty string once it gives up.
         /// </summary>
         async Task<string> LeggiPossibiliPrenotazioni2()
         {
@@ -614,9 +612,7 @@ namespace ObneLin.ViewModels
             if (error is not null)
             {
                 Analytics.TrackEvent("PrenotazionePeriodicaConferma | LeggiPossibiliPrenotazioni2 | KO");
-                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
-                    throw error;
-                return "";
+                throw error;
             }
 
             return risultato;
@@ -865,12 +861,7 @@ namespace ObneLin.ViewModels
             if (error != null)
             {
                 Analytics.TrackEvent("PrenotaConferma | VerificaNCellularePresente2 | KO");
-                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
-                    throw error;
-                // Network failures are thrown above for the retry policy, and
-                // VerificaNCellularePresente1 shows this alert once the retries run out.
-                await Application.Current.MainPage.DisplayAlert(AppResources.AssociaCliente, AppResources.AssociaClienteMsg, AppResources.AlertOK);
-                return "";
+                throw error;
             }
 
             return risultato;
@@ -936,9 +927,7 @@ namespace ObneLin.ViewModels
             if (error is not null)
             {
                 Analytics.TrackEvent("PrenotaConferma | ScriviDatiCliente2 | KO");
-                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
-                    throw error;
-                return "";
+                throw error;
             }
 
             return "OK";

@@ -470,9 +470,9 @@ namespace ObneLin.ViewModels
 
             // Up to 5 retries after the first attempt, waiting 2^n seconds before retry n: 2, 4,
             // 8, 16 and 32 seconds, about a minute in total. Only WebException,
-            // HttpRequestException and TimeoutException trigger a retry; ChiediOrari2 throws them
-            // again for this policy, and once the retries run out the alert is shown here and the
-            // result is null.
+            // HttpRequestException and TimeoutException trigger a retry; ChiediOrari2 throws its
+            // failures to this policy, and once it gives up the alert is shown here and the result
+            // is null.
             var res = await Policy.Handle<WebException>().Or<HttpRequestException>().Or<TimeoutException>().WaitAndRetryAsync(
                     5, // quante volte
                     (retryAttempt) => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt))).ExecuteAndCaptureAsync(async () => await ChiediOrari2());
@@ -499,9 +499,8 @@ namespace ObneLin.ViewModels
             Exception error = null;
             try
             {
-                // Any failure, including a failure to get the key, is caught below; network,
-                // HTTP and timeout errors are thrown again for the retry policy, any other
-                // becomes a null result after an alert.
+                // Any failure, including a failure to get the key, is caught below and thrown to
+                // the retry policy, which gives a null result after an alert once it gives up.
                 using (var client = new HttpClient())
                 {
                     var url = "https://booking-functions.example/api/LeggiBarbiereOrari";
@@ -531,12 +530,7 @@ namespace ObneLin.ViewModels
             if (error != null)
             {
                 Analytics.TrackEvent("PrenotazionePeriodicaGiorno | ChiediOrari2 | KO");
-                if (error is WebException || error is HttpRequestException || error is TimeoutException)
-                    throw error;
-
-                await Prism.PrismApplicationBase.Current.MainPage.DisplayAlert(AppResources.LetturaImpostazioni, AppResources.AssociaClienteMsg, AppResources.AlertOK);
-                return null;
-
+                throw error;
             }
             else
             {

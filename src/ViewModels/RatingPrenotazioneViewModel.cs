@@ -456,10 +456,8 @@ namespace ObneLin.ViewModels
             if (error != null)
             {
                 Analytics.TrackEvent("RatingPrenotazione | LeggiProssimoR2 | KO");
-                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
-                    throw error;
-                // Null, here or once the retries run out, makes LeggiProssimoRating navigate home.
-                return null;
+                // Once the retry policy gives up, null makes LeggiProssimoRating navigate home.
+                throw error;
             }
             else
             {
