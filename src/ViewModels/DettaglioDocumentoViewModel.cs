@@ -119,6 +119,10 @@ namespace ObneLin.ViewModels
 
             // The inner method throws its failures, and the policy retries the listed types.
             var res = await retryPolicy.ExecuteAndCaptureAsync(async () => await LeggiRigaDocumento2());
+            // Cleared before the alert, so the busy indicator is gone while the message is on
+            // screen, and only once the policy is done: the page's RefreshView reloads the rows
+            // each time IsWaiting turns true.
+            IsWaiting = false;
             if (res.Outcome == OutcomeType.Failure)
                 await Application.Current.MainPage.DisplayAlert(AppResources.Documenti, AppResources.ElencoPosizioniMsg, AppResources.AlertOK);
 
@@ -153,8 +157,6 @@ namespace ObneLin.ViewModels
             {
                 error = ex;
             }
-            // Reset before the alert so the busy indicator is gone while the message is on screen.
-            IsWaiting = false;
             if (error != null)
             {
                 Analytics.TrackEvent("GestioneDocumenti | LeggiDocumenti2 | KO");

@@ -151,6 +151,9 @@ namespace ObneLin.ViewModels
                     retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)));
 
             var res = await retryPolicy.ExecuteAndCaptureAsync(async () => await LeggiDocumenti2());
+            // Cleared once the policy is done, not between attempts: the page's RefreshView
+            // reloads the list each time IsWaiting turns true.
+            IsWaiting = false;
             if (res.Outcome == OutcomeType.Failure)
                 await Application.Current.MainPage.DisplayAlert(AppResources.Documenti, AppResources.ElencoPosizioniMsg, AppResources.AlertOK);
 
@@ -198,7 +201,6 @@ namespace ObneLin.ViewModels
             {
                 error = ex;
             }
-            IsWaiting = false;
             if (error != null)
             {
                 Analytics.TrackEvent("GestioneDocumenti | LeggiDocumenti2 | KO");

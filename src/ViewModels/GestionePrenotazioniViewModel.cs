@@ -393,15 +393,19 @@ namespace ObneLin.ViewModels
                     .WaitAndRetryAsync(5, retryAttempt =>
                     TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)));
 
-            return (await _policy.ExecuteAndCaptureAsync(async () => await CancellaPrenotazione2(ID))).Result ?? "";
+            var res = await _policy.ExecuteAndCaptureAsync(async () => await CancellaPrenotazione2(ID));
+            // Cleared once the policy is done, not between attempts: the page's RefreshView
+            // reloads the list each time IsWaiting turns true.
+            IsWaiting = false;
+            return res.Result ?? "";
         }
 
         async Task<String> CancellaPrenotazione2(Int32 ID)
         {
             Microsoft.AppCenter.Analytics.Analytics.TrackEvent("GestionePrenotazioni | CancellaPrenotazione2");
 
-            // IsWaiting is set here and reset below on both the success and the error path, so the
-            // busy indicator is cleared even when the request throws.
+            // IsWaiting is set here and cleared by CancellaPrenotazione once its policy is done,
+            // so the busy indicator is cleared even when the request throws.
             IsWaiting = true;
 
             Exception error = null;
@@ -433,8 +437,6 @@ namespace ObneLin.ViewModels
                 error = ex;
             }
 
-            IsWaiting = false;
-
             if (error != null)
             {
                 // The failure goes to the retry policy, which gives an empty result once it gives
@@ -458,7 +460,10 @@ namespace ObneLin.ViewModels
                     .WaitAndRetryAsync(5, retryAttempt =>
                     TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)));
 
-            return (await _policy.ExecuteAndCaptureAsync(async () => await CancellaPacchetto2(ID))).Result ?? "";
+            var res = await _policy.ExecuteAndCaptureAsync(async () => await CancellaPacchetto2(ID));
+            // Cleared once the policy is done, as in CancellaPrenotazione.
+            IsWaiting = false;
+            return res.Result ?? "";
         }
 
         async Task<String> CancellaPacchetto2(Int32 ID)
@@ -495,8 +500,6 @@ namespace ObneLin.ViewModels
             {
                 error = ex;
             }
-
-            IsWaiting = false;
 
             if (error != null)
             {
@@ -575,7 +578,10 @@ namespace ObneLin.ViewModels
                     .WaitAndRetryAsync(5, retryAttempt =>
                     TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)));
 
-            return (await _policy.ExecuteAndCaptureAsync(async () => await LeggiPrenotazioni2())).Result;
+            var res = await _policy.ExecuteAndCaptureAsync(async () => await LeggiPrenotazioni2());
+            // Cleared once the policy is done, as in CancellaPrenotazione.
+            IsWaiting = false;
+            return res.Result;
         }
 
         async Task<List<PrenotazioneInChiaro>> LeggiPrenotazioni2()
@@ -635,8 +641,6 @@ namespace ObneLin.ViewModels
             {
                 error = ex;
             }
-
-            IsWaiting = false;
 
             if (error != null)
             {

@@ -623,14 +623,19 @@ namespace ObneLin.ViewModels
             // Retries on WebException, HttpRequestException or TimeoutException. There are up to 5
             // retries after the first attempt, each waiting 2^attempt seconds: 2, 4, 8, 16 and 32
             // s, so about 62 s in all before the last try. A failure left after that gives null.
-            return (await Policy
+            var res = await Policy
             .Handle<System.Net.WebException>()
             .Or<System.Net.Http.HttpRequestException>()
             .Or<TimeoutException>()          
             .WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)))
             .ExecuteAndCaptureAsync(async () =>
                 await LeggiArticoli2()
-            )).Result;
+            );
+            // Cleared once the policy is done, not between attempts: the page's RefreshView
+            // reloads the articles each time IsRefreshing turns true.
+            IsWaiting = false;
+            IsRefreshing = false;
+            return res.Result;
         }
 
         private async Task<ObservableCollection<Articolo>> LeggiArticoli2()
@@ -641,8 +646,8 @@ namespace ObneLin.ViewModels
             string risultato = "";
 
             // Any exception from the key lookup, the POST or reading the body is caught here and
-            // recorded in error. Network and timeout errors are rethrown so the retry policy can
-            // handle them; for any other error the caller gets null instead of an exception.
+            // recorded in error, then thrown to the retry policy, which retries the network and
+            // timeout ones and gives null once it gives up.
             try
             {
                 using (HttpClient client = new HttpClient())
@@ -672,17 +677,10 @@ namespace ObneLin.ViewModels
                 error = ex;
             }
 
-            IsWaiting = false;
-            IsRefreshing = false;
-
             if (error != null)
             {
                 Analytics.TrackEvent("ListinoArticoli | CreateList | KO");
-                if (error is System.Net.WebException || error is HttpRequestException || error is TimeoutException)
-                {
-                    System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(error).Throw();
-                }
-                return null;
+                throw error;
             }
             // A body of "null" deserializes to null. CreateList turns that into an empty list.
             return JsonConvert.DeserializeObject<ObservableCollection<Articolo>>(risultato);
