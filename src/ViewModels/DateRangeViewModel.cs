@@ -185,9 +185,8 @@ namespace ObneLin.ViewModels
             DataInizio = SelectedRange?.StartDate ?? default;
             DataFine = SelectedRange?.EndDate ?? default;
             Analytics.TrackEvent("DateRange | DoAction");
-            // MinData is set with DateTime.Now in OnNavigatedTo and keeps its time of day unless a
-            // MinData is passed. A start on today's date can then compare below it and be
-            // rejected; only the recurring flow resets it to DateTime.Today.
+            // MinData is a whole date (DateTime.Today unless a MinData is passed), so a start on
+            // today's date passes.
             if (DataInizio.Date < MinData)
             {
                 await Application.Current.MainPage.DisplayAlert(AppResources.IntervalloDate, AppResources.MsgAlertDateRangeWrongIniziale, AppResources.AlertOK);
@@ -271,7 +270,7 @@ namespace ObneLin.ViewModels
         public void OnNavigatedTo(INavigationParameters parameters)
         {
             IsWaiting = false;
-            MinData = DateTime.Now;
+            MinData = DateTime.Today;
             MaxData = DateTime.Now.AddYears(1);
             _MaxGiorni = 365;
             if (parameters.ContainsKey("Azione"))
