@@ -996,6 +996,18 @@ namespace ObneLin.ViewModels
                                 }
                             }
                         }
+                        else
+                        {
+                            Hide();
+                            if (Device.RuntimePlatform == "iOS")
+                            {
+                                await _navigationService.NavigateAsync("MainPage");
+                            }
+                            else
+                            {
+                                await _navigationService.NavigateAsync("/MainPage");
+                            }
+                        }
                     }
                     else
                     {
@@ -1006,6 +1018,12 @@ namespace ObneLin.ViewModels
                         {
                             await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(AppResources.ConfermaPrenotazione, AppResources.ScegliUnAltraFasciaOrariaPerPrenotare, AppResources.AlertOK);
                             IsVisibleSceltiAltroOrario = true;
+                        }
+                        else
+                        {
+                            await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(AppResources.ConfermaPrenotazione, AppResources.InvioNonRiuscito, AppResources.AlertOK);
+                            _confermaEffettuato = false;
+                            IsEnabledConferma = true;
                         }
                     }
                 }
@@ -1309,11 +1327,11 @@ namespace ObneLin.ViewModels
                 {
                     if (await CrossPermissions.Current.ShouldShowRequestPermissionRationaleAsync(Permission.Calendar))
                     {
-                        await CrossPermissions.Current.RequestPermissionAsync<CalendarPermission>();
+                        status = await CrossPermissions.Current.RequestPermissionAsync<CalendarPermission>();
                     }
                     else
                     {
-                        await CrossPermissions.Current.RequestPermissionAsync<CalendarPermission>();
+                        status = await CrossPermissions.Current.RequestPermissionAsync<CalendarPermission>();
                     }
                 }
                 if (status == Plugin.Permissions.Abstractions.PermissionStatus.Granted)

@@ -183,6 +183,27 @@ namespace ObneLin.Tests
             Assert.DoesNotContain(p.Nuove, x => x.ID_Cliente == 88);
         }
 
+        /// <summary>The salon refuses the booking at the confirmation (the customer was blocked meanwhile): the page says so, and Conferma works again.</summary>
+        [Fact]
+        public void UnaConfermaRifiutataSiPuoRipetere()
+        {
+            using var p = new Prova();
+            var giorno = Prova.Giorno();
+            p.S.Tap("Taglio uomo");
+            p.S.Tap("Avanti");
+            p.S.Tap("Marco");
+            p.ScegliData(giorno);
+            p.S.Tap("Button: 11:00");
+            p.S.Wait("Button: Conferma");
+            p.Stato.Cliente(88).Bloccato = true;
+
+            Assert.Contains("[alert] Conferma prenotazione: Invio non riuscito", p.S.Tap("Button: Conferma"));
+            p.S.Run("answer OK");
+            p.Stato.Cliente(88).Bloccato = false;
+            p.S.Tap("Button: Conferma");
+            Assert.Equal(giorno.AddHours(11), Assert.Single(p.Nuove).DataOra);
+        }
+
         /// <summary>Of the next three days, one the Server leaves out is not shown and a full one is offered to wait for.</summary>
         [Fact]
         public void IGiorniChiusiNonCompaionoQuelliPieniSonoDaAttendere()
