@@ -1,4 +1,6 @@
+using ObneLin.Helpers;
 using ObneLin.Models;
+using ObneLin.ViewModels;
 using Prism.Navigation;
 using Syncfusion.SfCalendar.XForms;
 using Xamarin.Forms;
@@ -33,6 +35,9 @@ namespace ObneLin.Views {
                 // the command parameter, so a command can tell which station the button belongs
                 // to.
                 seSiLibera.SetBinding(Button.CommandParameterProperty, ".");
+                seSiLibera.SetBinding(Button.TextProperty, new TranslateExtension { Text = "SeSiLibera2" }.ProvideValue(null));
+                seSiLibera.SetBinding(Button.CommandProperty, new Binding("SeSiLiberaCommand",
+                    source: new RelativeBindingSource(RelativeBindingSourceMode.FindAncestorBindingContext, typeof(PrenotaQuando4ViewModel))));
 
                 var noDisponibilita = new Label();
                 noDisponibilita.SetBinding(VisualElement.IsVisibleProperty, nameof(DataPostazioneUnica.IsVisibleNoDisponibilita));
